@@ -1,0 +1,61 @@
+using UnityEngine;
+
+namespace Beldavik.Tests
+{
+    /// <summary>
+    /// Equips starting skills for each class at scene start.
+    /// </summary>
+    public class AssignStartSkillsToPlayer : MonoBehaviour
+    {
+        public int[] warriorSkills;
+        public int[] rangerSkills;
+        public int[] mageSkills;
+
+        private void Start()
+        {
+            SkillManager skillManager = Beldavik.PlayerController.GetGameObject().GetComponent<SkillManager>();
+            for (int i = 0; i < warriorSkills.Length; ++i)
+            {
+                // Only the first four entries are used. The index is cast to SkillInputType, so
+                // list order decides the input slot.
+                if (i >= 4)
+                {
+                    break;
+                }
+
+                skillManager.EquipSkill(
+                    PlayerClassType.Warrior,
+                    warriorSkills[i],
+                    (SkillInputType)i);
+            }
+
+            // Uses the same four-slot rule as the warrior list.
+            for (int i = 0; i < rangerSkills.Length; ++i)
+            {
+                if (i >= 4)
+                {
+                    break;
+                }
+
+                skillManager.EquipSkill(
+                    PlayerClassType.Ranger,
+                    rangerSkills[i],
+                    (SkillInputType)i);
+            }
+
+            // Uses the same four-slot rule as the warrior list.
+            for (int i = 0; i < mageSkills.Length; ++i)
+            {
+                if (i >= 4)
+                {
+                    break;
+                }
+
+                skillManager.EquipSkill(
+                    PlayerClassType.Mage,
+                    mageSkills[i],
+                    (SkillInputType)i);
+            }
+        }
+    }
+}
