@@ -1,0 +1,32 @@
+using UnityEngine;
+
+/// <summary>
+/// Small helpers the game's scripts share.
+/// </summary>
+public static class Utility
+{
+    /// <summary>The direction from one point to another in the horizontal plane, normalised.</summary>
+    public static Vector3 DirectionXZ(Vector3 from, Vector3 to)
+    {
+        Vector3 dir = to - from;
+        dir.y = 0f;
+        return dir.normalized;
+    }
+
+    /// <summary>True when the value lies between min and max, both included.</summary>
+    public static bool WithinRange(float value, float min, float max)
+    {
+        return value >= min && value <= max;
+    }
+
+    /// <summary>Draws an arrow gizmo: a ray with two head lines of the given length and angle.</summary>
+    public static void GizmoDrawArrow(Vector3 position, Vector3 direction, Color color, float headLength, float headAngle)
+    {
+        Gizmos.color = color;
+        Gizmos.DrawRay(position, direction);
+        Vector3 right = Quaternion.LookRotation(direction) * Quaternion.Euler(0f, 180f + headAngle, 0f) * Vector3.forward;
+        Vector3 left = Quaternion.LookRotation(direction) * Quaternion.Euler(0f, 180f - headAngle, 0f) * Vector3.forward;
+        Gizmos.DrawRay(position + direction, right * headLength);
+        Gizmos.DrawRay(position + direction, left * headLength);
+    }
+}
