@@ -52,7 +52,7 @@ namespace MeshTK
                         combines.Add(new ArrayList());
 
                         CombineInstance combine = new CombineInstance();
-                        combine.transform = filter.transform.localToWorldMatrix * parent.transform.worldToLocalMatrix;
+                        combine.transform = parent.transform.worldToLocalMatrix * filter.transform.localToWorldMatrix;
                         combine.subMeshIndex = s;
                         combine.mesh = filter.sharedMesh;
 
