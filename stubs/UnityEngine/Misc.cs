@@ -182,6 +182,18 @@ namespace UnityEngine
             return null;
         }
 
+        /// <summary>The assets of that type in the folder and its subfolders (the Lua package's script loader lists them).</summary>
+        public static Object[] LoadAll(string path, Type systemTypeInstance)
+        {
+            string folder = string.IsNullOrEmpty(path) ? "" : path.TrimEnd('/') + "/";
+            var found = new List<Object>();
+            foreach (KeyValuePair<string, Object> entry in s_assets)
+            {
+                if (entry.Key.StartsWith(folder, StringComparison.Ordinal) && entry.Value != null && systemTypeInstance.IsInstanceOfType(entry.Value)) found.Add(entry.Value);
+            }
+            return found.ToArray();
+        }
+
         public static AsyncOperation UnloadUnusedAssets() { return AsyncOperation.Done(); }
     }
 }

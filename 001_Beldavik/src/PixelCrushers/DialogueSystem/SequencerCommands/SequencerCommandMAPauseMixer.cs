@@ -17,6 +17,7 @@ namespace PixelCrushers.DialogueSystem.SequencerCommands
         {
             if (DialogueDebug.LogInfo) Debug.Log("Dialogue System: Sequencer: MAPauseMixer()");
             DarkTonic.MasterAudio.MasterAudio.PauseMixer();
+            Stop();
         }
 
     }

@@ -17,6 +17,7 @@ namespace PixelCrushers.DialogueSystem.SequencerCommands
         {
             if (DialogueDebug.LogInfo) Debug.Log("Dialogue System: Sequencer: MAStopMixer()");
             DarkTonic.MasterAudio.MasterAudio.StopMixer();
+            Stop();
         }
 
     }

@@ -1,0 +1,148 @@
+// Replacement for the Dialogue System library (PixelCrushers.DialogueSystem): its Lua environment, run by
+// the MoonSharp interpreter, and the persistent data kept in it, with only the members the game's files
+// call. Variables and actor fields are Lua tables (Variable[name], Actor[actor][field]), so that Lua code
+// and the calls see the same values. With no dialogue database, the defaults are empty tables.
+using System;
+using MoonSharp.Interpreter;
+using MoonSharp.Interpreter.Serialization;
+using UnityEngine;
+
+namespace PixelCrushers.DialogueSystem
+{
+    public static class Lua
+    {
+        /// <summary>A value Lua gave.</summary>
+        public struct Result
+        {
+            private readonly DynValue m_value;
+
+            internal Result(DynValue value) { m_value = value; }
+
+            /// <summary>The value as an int; 0 when it is no number.</summary>
+            public int AsInt
+            {
+                get
+                {
+                    double? number = m_value == null ? null : m_value.CastToNumber();
+                    return number.HasValue ? (int)number.Value : 0;
+                }
+            }
+
+            internal bool AsBool { get { return m_value != null && m_value.CastToBool(); } }
+        }
+
+        private static Script s_environment;
+
+        internal static Script Environment
+        {
+            get
+            {
+                if (s_environment == null)
+                {
+                    s_environment = new Script(CoreModules.Preset_SoftSandbox);
+                    s_environment.Globals["Variable"] = new Table(s_environment);
+                    s_environment.Globals["Actor"] = new Table(s_environment);
+                }
+                return s_environment;
+            }
+        }
+
+        /// <summary>Back to the defaults: a new environment with empty tables.</summary>
+        internal static void ResetEnvironment() { s_environment = null; }
+
+        /// <summary>Runs the code and gives what it returns; an error is logged and gives nil.</summary>
+        public static Result Run(string luaCode, bool debug)
+        {
+            if (debug) Debug.Log(string.Format("{0}: Lua({1})", DialogueDebug.Prefix, luaCode));
+            if (string.IsNullOrEmpty(luaCode)) return new Result(DynValue.Nil);
+            try
+            {
+                return new Result(Environment.DoString(luaCode));
+            }
+            catch (InterpreterException e)
+            {
+                if (DialogueDebug.LogWarnings) Debug.LogError(string.Format("{0}: Lua code '{1}' threw exception '{2}'", DialogueDebug.Prefix, luaCode, e.DecoratedMessage));
+                return new Result(DynValue.Nil);
+            }
+        }
+
+        internal static bool IsTrue(string luaCondition)
+        {
+            return Run("return " + luaCondition, false).AsBool;
+        }
+    }
+
+    public static class DialogueLua
+    {
+        public static Lua.Result GetVariable(string variable)
+        {
+            return new Lua.Result(GlobalTable("Variable").Get(variable));
+        }
+
+        public static void SetVariable(string variable, int value)
+        {
+            GlobalTable("Variable").Set(variable, DynValue.NewNumber(value));
+        }
+
+        public static void SetActorField(string actor, string field, bool value)
+        {
+            Table actors = GlobalTable("Actor");
+            if (actors.Get(actor).Type != DataType.Table) actors.Set(actor, DynValue.NewTable(Lua.Environment));
+            actors.Get(actor).Table.Set(field, DynValue.NewBoolean(value));
+        }
+
+        /// <summary>The global table of that name, made anew when Lua code has taken it away.</summary>
+        internal static Table GlobalTable(string name)
+        {
+            Table globals = Lua.Environment.Globals;
+            if (globals.Get(name).Type != DataType.Table) globals[name] = new Table(Lua.Environment);
+            return globals.Get(name).Table;
+        }
+    }
+
+    /// <summary>Saves and restores the dialogue state: the variables and actor fields.</summary>
+    public static class PersistentDataManager
+    {
+        /// <summary>The state as Lua code that, run, sets it again.</summary>
+        public static string GetSaveData()
+        {
+            return "Variable = " + Prime(DialogueLua.GlobalTable("Variable")).Serialize() + "\nActor = " + Prime(DialogueLua.GlobalTable("Actor")).Serialize();
+        }
+
+        /// <summary>A copy of the table's data (numbers, strings, booleans and tables of them) that the
+        /// interpreter's serializer takes.</summary>
+        private static Table Prime(Table table)
+        {
+            var copy = new Table(null);
+            foreach (TablePair pair in table.Pairs)
+            {
+                DataType type = pair.Value.Type;
+                if (type == DataType.Table) copy.Set(pair.Key, DynValue.NewTable(Prime(pair.Value.Table)));
+                else if (type == DataType.Number || type == DataType.String || type == DataType.Boolean) copy.Set(pair.Key, pair.Value);
+            }
+            return copy;
+        }
+
+        /// <summary>Resets to the defaults, then restores the saved state over them.</summary>
+        public static void ApplySaveData(string saveData, DatabaseResetOptions databaseResetOptions)
+        {
+            Reset(databaseResetOptions);
+            Lua.Run(saveData, false);
+        }
+
+        /// <summary>Back to the database's defaults; with one database loaded both options do the same.</summary>
+        public static void Reset(DatabaseResetOptions databaseResetOptions)
+        {
+            Lua.ResetEnvironment();
+        }
+
+        /// <summary>Tells every object of the scene that the level is about to be unloaded.</summary>
+        public static void LevelWillBeUnloaded()
+        {
+            foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<GameObject>())
+            {
+                if (go.transform.parent == null) go.BroadcastMessage("OnLevelWillBeUnloaded", SendMessageOptions.DontRequireReceiver);
+            }
+        }
+    }
+}
