@@ -26,5 +26,6 @@ public static class Program
         Host.SetPersistentDataPath(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "beldavik-example"));
         TweenScene.Run();
         EngineScene.Run();
+        MusicScene.Run();
     }
 }
