@@ -27,5 +27,6 @@ public static class Program
         TweenScene.Run();
         EngineScene.Run();
         MusicScene.Run();
+        BulletCameraScene.Run();
     }
 }
