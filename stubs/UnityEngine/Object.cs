@@ -45,7 +45,8 @@ namespace UnityEngine
         {
             if (other == null) return IsNull(this);
             Object o = other as Object;
-            return o != null && this == o;
+            // As the engine compares: destroyed objects are equal, so a destroyed one still equals itself (and a list can remove it).
+            return !ReferenceEquals(o, null) && this == o;
         }
 
         public override int GetHashCode() { return m_instanceID; }
