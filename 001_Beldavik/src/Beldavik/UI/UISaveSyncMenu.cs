@@ -3,7 +3,6 @@ using System.Collections;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using Daikon.Extensions;
 using Beldavik.Saving;
 
 namespace Beldavik.UI
