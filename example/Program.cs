@@ -28,5 +28,6 @@ public static class Program
         EngineScene.Run();
         MusicScene.Run();
         BulletCameraScene.Run();
+        ThirdPartyScene.Run();
     }
 }
