@@ -5,10 +5,11 @@ using UnityEngine;
 /// </summary>
 public static class Utility
 {
-    /// <summary>The direction from one point to another in the horizontal plane, normalised.</summary>
-    public static Vector3 DirectionXZ(Vector3 from, Vector3 to)
+    /// <summary>The direction in the horizontal plane from the other point toward this one, normalised: the
+    /// way away from the other (fleeing, being knocked back).</summary>
+    public static Vector3 DirectionXZ(Vector3 self, Vector3 other)
     {
-        Vector3 dir = to - from;
+        Vector3 dir = self - other;
         dir.y = 0f;
         return dir.normalized;
     }
