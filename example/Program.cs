@@ -29,5 +29,6 @@ public static class Program
         MusicScene.Run();
         BulletCameraScene.Run();
         ThirdPartyScene.Run();
+        AIScene.Run();
     }
 }
