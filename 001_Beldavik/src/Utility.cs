@@ -29,4 +29,23 @@ public static class Utility
         Gizmos.DrawRay(position + direction, right * headLength);
         Gizmos.DrawRay(position + direction, left * headLength);
     }
+
+    /// <summary>Where the attacker stands as the defender sees it: within 45 degrees of the defender's
+    /// facing is the front, within 45 degrees of its back the rear, and the rest the flanks.</summary>
+    public static AttackDirection FindAttackDirection(Transform attacker, Transform defender)
+    {
+        Vector3 forward = defender.forward;
+        forward.y = 0f;
+        float angle = Vector3.Angle(forward, DirectionXZ(defender.position, attacker.position));
+        if (angle <= 45f) return AttackDirection.Front;
+        if (angle >= 135f) return AttackDirection.Rear;
+        return AttackDirection.Flank;
+    }
+
+    /// <summary>The component of that type on the object, added first when it has none.</summary>
+    public static T GetOrAddComponent<T>(this Component component) where T : Component
+    {
+        T existing = component.GetComponent<T>();
+        return existing != null ? existing : component.gameObject.AddComponent<T>();
+    }
 }

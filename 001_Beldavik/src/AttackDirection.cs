@@ -1,0 +1,9 @@
+/// <summary>
+/// Where a hit comes from, seen from the defender.
+/// </summary>
+public enum AttackDirection
+{
+    Front,
+    Flank,
+    Rear
+}
