@@ -21,6 +21,7 @@ public class CharacterHitbox : MonoBehaviour
 		// Character must be assigned.
 		Character = m_root != null ? m_root.GetComponent<Character>() : null;
 		m_collider = GetComponent<Collider>();
+		BlockStatus = GetComponent<BlockStatus>();
 	}
 
 	/// <summary>
@@ -37,8 +38,8 @@ public class CharacterHitbox : MonoBehaviour
 		// Rear hits and unblockable attacks get no block effect.
 		if (Character.IsBlocking && hitInfo.canBeBlocked && (hitInfo.direction == AttackDirection.Front || hitInfo.direction == AttackDirection.Flank))
 		{
-			// BlockStatus is assigned from outside and may be absent, in which case a blocked hit
-			// plays no effect.
+			// BlockStatus comes from this hitbox's object or is assigned from outside; it may be
+			// absent, in which case a blocked hit plays no effect.
 			if (BlockStatus != null)
 				BlockStatus.OnHit(hitInfo);
 		}

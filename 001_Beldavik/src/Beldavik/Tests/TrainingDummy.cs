@@ -83,12 +83,12 @@ namespace Beldavik.Tests {
             transform.position = m_startPosition;
             transform.rotation = m_startRotation;
 
-            if(m_isPlayerInSight) {
-                m_playerCombatController.OnRegisterEnemy(m_character);
-            }
             Character character = GetComponent<Character>();
             // Heals by the full MaxHealth, whatever damage was taken.
             character.Heal(character.Stats.MaxHealth);
+            if(m_isPlayerInSight) {
+                m_playerCombatController.OnRegisterEnemy(m_character);
+            }
         }
 
         public bool OnStunBegin(Character attacker) {
