@@ -25,5 +25,6 @@ public static class Program
         Host.Echo = true;
         Host.SetPersistentDataPath(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "beldavik-example"));
         TweenScene.Run();
+        CombatScene.Run();
     }
 }
