@@ -30,5 +30,6 @@ public static class Program
         BulletCameraScene.Run();
         ThirdPartyScene.Run();
         AIScene.Run();
+        CombatScene.Run();
     }
 }

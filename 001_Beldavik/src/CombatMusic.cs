@@ -1,4 +1,3 @@
-using Beldavik.World;
 using DarkTonic.MasterAudio;
 using UnityEngine;
 
