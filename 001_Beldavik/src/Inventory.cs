@@ -536,7 +536,7 @@ public class Inventory : MonoBehaviour {
         }
 
         switch (item.type) {
-            case UsableType.Potion:
+            case UsableType.HealthPotion:
                 playerClass.Health += item.health;
                 playerClass.Energy += item.energy;
                 break;

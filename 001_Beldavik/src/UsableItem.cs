@@ -83,7 +83,7 @@ public class UsableItem
     public bool HasCooldown
     {
         // Same set as CanBeUsed; a type added to one usually belongs in the other.
-        get { return type == UsableType.Consumable || type == UsableType.BuffPotion || type == UsableType.DoubleGold || type == UsableType.DoubleXP || type == UsableType.AirPotion; }
+        get { return type == UsableType.HealthPotion || type == UsableType.BuffPotion || type == UsableType.DoubleGold || type == UsableType.DoubleXP || type == UsableType.AirPotion; }
     }
     
     public bool CanRequireLevel
@@ -97,17 +97,17 @@ public class UsableItem
     }
     public bool CanBeUsed
     {
-        get { return type == UsableType.Consumable || type == UsableType.BuffPotion || type == UsableType.DoubleGold || type == UsableType.DoubleXP || type == UsableType.AirPotion; }
+        get { return type == UsableType.HealthPotion || type == UsableType.BuffPotion || type == UsableType.DoubleGold || type == UsableType.DoubleXP || type == UsableType.AirPotion; }
     }
     public bool CanBeEquipped
     {
         // Mounts can be equipped but not used, unlike the other equipable types here.
-        get { return type == UsableType.Consumable || type == UsableType.BuffPotion || type == UsableType.DoubleGold || type == UsableType.DoubleXP || type == UsableType.Mount || type == UsableType.AirPotion; }
+        get { return type == UsableType.HealthPotion || type == UsableType.BuffPotion || type == UsableType.DoubleGold || type == UsableType.DoubleXP || type == UsableType.Mount || type == UsableType.AirPotion; }
     }
     public bool CanBeSold
     {
         // Junk can only be sold; quest items, map keys and gold never can.
-        get { return type == UsableType.Consumable || type == UsableType.BuffPotion || type == UsableType.DoubleGold || type == UsableType.DoubleXP || type == UsableType.Mount || type == UsableType.Junk || type == UsableType.AirPotion; }
+        get { return type == UsableType.HealthPotion || type == UsableType.BuffPotion || type == UsableType.DoubleGold || type == UsableType.DoubleXP || type == UsableType.Mount || type == UsableType.Junk || type == UsableType.AirPotion; }
     }
     public bool CanBeDropped
     {
