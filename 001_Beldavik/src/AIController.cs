@@ -37,6 +37,7 @@ public abstract class AIController : MonoBehaviour, IStatusEffectHandler
         m_character = GetComponent<Character>();
         m_aiRig = GetComponentInChildren<RAIN.Core.AIRig>();
         m_entityRig = GetComponentInChildren<RAIN.Entities.EntityRig>();
+        m_character.HealthDepleted += delegate { OnDead(); };
 
         RuntimeAvatarGenerator avatarGenerator = GetComponent<RuntimeAvatarGenerator>();
         if (avatarGenerator != null)

@@ -21,6 +21,7 @@ public class AIControllerPassive : MonoBehaviour, IStatusEffectHandler
     {
         m_aiRig = GetComponentInChildren<RAIN.Core.AIRig>();
         m_character = GetComponent<Character>();
+        m_character.HealthDepleted += delegate { OnDead(); };
 
         // With a runtime avatar the Animator exists only once the avatar is built, so it is
         // fetched again on every create or update instead of once here.

@@ -197,7 +197,7 @@ public class AIControllerRanged : AIController
             if (m_arrowInstance != null)
             {
                 m_arrowProjectile.Fire(m_arrowInstance, this.Character,
-                    aimTargetPosition: aimTargetPosition);
+                    destination: aimTargetPosition);
                 // Cleared after firing so the next draw spawns a fresh arrow and HasArrowInHand
                 // drops to false.
                 m_arrowInstance = null;
@@ -218,7 +218,7 @@ public class AIControllerRanged : AIController
                 }
 
                 m_bulletProjectile.SpawnAndFire(this.Character, projectilePosition,
-                    aimTargetPosition: aimTargetPosition);
+                    destination: aimTargetPosition);
             }
         }
     }

@@ -150,4 +150,14 @@ public static class RPGUtils
             attacker.Heal(stats.LifeOnHit);
         }
     }
+
+    public static bool AreCharactersEnemies(Character a, Character b)
+    {
+        return Resources.Load<FactionSettings>(FACTION_SETTINGS_PATH).AreCharactersEnemies(a, b);
+    }
+
+    public static bool AreCharactersNeutral(Character a, Character b)
+    {
+        return Resources.Load<FactionSettings>(FACTION_SETTINGS_PATH).AreCharactersNeutral(a, b);
+    }
 }

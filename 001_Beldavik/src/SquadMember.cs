@@ -19,6 +19,7 @@ public class SquadMember : MonoBehaviour
         // Either component may be absent, and each call below checks for null.
         m_aiController = GetComponent<AIController>();
         m_creatureController = GetComponent<CreatureControllerAggressive>();
+        GetComponent<Character>().HealthDepleted += delegate { if (Dead != null) Dead(this); };
     }
 
     public void SetSquadController(SquadController squadController)

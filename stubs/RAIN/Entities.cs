@@ -1,5 +1,5 @@
 // Replacement for the RAIN AI library: RAIN.Entities, the rig that makes an object an entity other AIs can
-// perceive, and whether it is active.
+// perceive, whether it is active, and the object it stands for.
 using System;
 using UnityEngine;
 
@@ -12,6 +12,12 @@ namespace RAIN.Entities
         public RAINEntity Entity
         {
             get { return m_entity; }
+        }
+
+        /// <summary>The object the entity stands for: the rig's parent, else the rig's own object.</summary>
+        public GameObject Form
+        {
+            get { return transform.parent != null ? transform.parent.gameObject : gameObject; }
         }
     }
 

@@ -1,5 +1,5 @@
 // Replacement for the RAIN AI library: RAIN.Minds, the mind that runs the AI's behaviour tree every tick;
-// RAIN.BehaviorTrees, the tree asset and the tree's move node; RAIN.Animation, the base of an AI's animator.
+// RAIN.BehaviorTrees, the tree asset and the tree's own nodes (move, sequencer, selector); RAIN.Animation, the base of an AI's animator.
 using System;
 using UnityEngine;
 using AI = RAIN.Core.AI;
@@ -68,6 +68,53 @@ namespace RAIN.BehaviorTrees
             if (!target.IsValid) return ActionResult.FAILURE;
             ai.Motor.MoveTarget = target;
             return ai.Motor.Move() ? ActionResult.SUCCESS : ActionResult.RUNNING;
+        }
+    }
+}
+
+namespace RAIN.BehaviorTrees
+{
+    /// <summary>The tree's sequencer: runs its children in order, each to its end, and fails at the first that
+    /// fails; SUCCESS once all have succeeded. A running child is resumed on the next tick.</summary>
+    public class SequencerNode : RAINDecision
+    {
+        [NonSerialized] private int m_current;
+
+        public override void Start(AI ai)
+        {
+            m_current = 0;
+        }
+
+        public override ActionResult Execute(AI ai)
+        {
+            for (; m_current < _children.Count; m_current++)
+            {
+                ActionResult result = _children[m_current].Run(ai);
+                if (result != ActionResult.SUCCESS) return result;
+            }
+            return ActionResult.SUCCESS;
+        }
+    }
+
+    /// <summary>The tree's selector: runs its children in order until one succeeds; FAILURE when none does. A
+    /// running child is resumed on the next tick.</summary>
+    public class SelectorNode : RAINDecision
+    {
+        [NonSerialized] private int m_current;
+
+        public override void Start(AI ai)
+        {
+            m_current = 0;
+        }
+
+        public override ActionResult Execute(AI ai)
+        {
+            for (; m_current < _children.Count; m_current++)
+            {
+                ActionResult result = _children[m_current].Run(ai);
+                if (result != ActionResult.FAILURE) return result;
+            }
+            return ActionResult.FAILURE;
         }
     }
 }

@@ -9,13 +9,14 @@ namespace RAIN.Motion
 {
     /// <summary>
     /// Moves the body straight toward its MoveTarget at Speed (units per second), turning it to face the way it
-    /// goes, and turns it toward its FaceTarget on the horizontal plane.
+    /// goes, until it is within CloseEnoughDistance, and turns it toward its FaceTarget on the horizontal plane.
     /// </summary>
     [Serializable]
     public class RAINMotor
     {
         [SerializeField] private float m_speed = 1f;
         [SerializeField] private float m_maxHeightOffset = 0.5f;
+        [SerializeField] private float m_closeEnoughDistance;
         [NonSerialized] internal AI m_ai;
         [NonSerialized] private MoveLookTarget m_faceTarget;
         [NonSerialized] private MoveLookTarget m_moveTarget;
@@ -31,6 +32,13 @@ namespace RAIN.Motion
         {
             get { return m_maxHeightOffset; }
             set { m_maxHeightOffset = value; }
+        }
+
+        /// <summary>How near the MoveTarget the body counts as arrived, where it stops.</summary>
+        public float CloseEnoughDistance
+        {
+            get { return m_closeEnoughDistance; }
+            set { m_closeEnoughDistance = value; }
         }
 
         public MoveLookTarget FaceTarget
@@ -60,6 +68,7 @@ namespace RAIN.Motion
             Transform body = m_ai.Body.transform;
             Vector3 toTarget = m_moveTarget.Position - body.position;
             float step = m_speed * m_ai.DeltaTime;
+            if (toTarget.magnitude <= m_closeEnoughDistance) return true;
             if (toTarget.magnitude <= step)
             {
                 body.position = m_moveTarget.Position;

@@ -1,0 +1,47 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Beldavik.UI
+{
+    /// <summary>
+    /// The HUD, one in the scene: the prompt shown while the player can interact with something,
+    /// and its message.
+    /// </summary>
+    public class UIInterface : MonoBehaviour
+    {
+        [SerializeField]
+        private GameObject m_interactPrompt;
+        [SerializeField]
+        private Text m_interactMessage;
+
+        public static UIInterface Instance { get; private set; }
+
+        private void Awake()
+        {
+            Instance = this;
+        }
+
+        private void OnDestroy()
+        {
+            if (Instance == this)
+            {
+                Instance = null;
+            }
+        }
+
+        public void ShowInteractPrompt()
+        {
+            m_interactPrompt.SetActive(true);
+        }
+
+        public void HideInteractPrompt()
+        {
+            m_interactPrompt.SetActive(false);
+        }
+
+        public void SetInteractMessage(string message)
+        {
+            m_interactMessage.text = message;
+        }
+    }
+}
