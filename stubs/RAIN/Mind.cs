@@ -1,5 +1,5 @@
 // Replacement for the RAIN AI library: RAIN.Minds, the mind that runs the AI's behaviour tree every tick;
-// RAIN.BehaviorTrees, the tree asset and the tree's own nodes (move, sequencer, selector); RAIN.Animation, the base of an AI's animator.
+// RAIN.BehaviorTrees, the tree asset and the tree's own nodes (move, sequencer, selector, constraint); RAIN.Animation, the base of an AI's animator.
 using System;
 using UnityEngine;
 using AI = RAIN.Core.AI;
@@ -93,6 +93,26 @@ namespace RAIN.BehaviorTrees
                 if (result != ActionResult.SUCCESS) return result;
             }
             return ActionResult.SUCCESS;
+        }
+    }
+
+    /// <summary>The tree's constraint: when its Constraint (a memory variable or a literal) is true as it begins, it
+    /// runs its children as a sequencer does; otherwise it fails.</summary>
+    public class ConstraintNode : SequencerNode
+    {
+        public Expression Constraint = new Expression();
+
+        [NonSerialized] private bool m_passed;
+
+        public override void Start(AI ai)
+        {
+            base.Start(ai);
+            m_passed = Constraint.Evaluate<bool>(ai.DeltaTime, ai.WorkingMemory);
+        }
+
+        public override ActionResult Execute(AI ai)
+        {
+            return m_passed ? base.Execute(ai) : ActionResult.FAILURE;
         }
     }
 
