@@ -1,4 +1,4 @@
-using Beldavik.Saving.SaveSystem;
+using static Beldavik.Saving.SaveSystem;
 using UnityEngine;
 using UnityEngine.Events;
 

@@ -57,6 +57,20 @@ public class PlayerCharacter : Character, ILevelingCharacter, ILeveledCharacter
         }
     }
 
+    /// <summary>
+    /// Takes back the level and experience of a save.
+    /// </summary>
+    public void Restore(int level, int experience)
+    {
+        m_level = level;
+        m_experience = experience;
+
+        if (XPChanged != null)
+        {
+            XPChanged(this);
+        }
+    }
+
     private static int GetLevelExperience(int level)
     {
         return EXPERIENCE_FACTOR * (level - 1) * (level - 1);

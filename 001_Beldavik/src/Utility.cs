@@ -49,4 +49,38 @@ public static class Utility
         T existing = component.GetComponent<T>();
         return existing != null ? existing : component.gameObject.AddComponent<T>();
     }
+
+    /// <summary>The text's UTF-8 bytes, as a save stores the dialogue state; null stays null.</summary>
+    public static byte[] StringToByteArray(string text)
+    {
+        return text != null ? System.Text.Encoding.UTF8.GetBytes(text) : null;
+    }
+
+    /// <summary>The text back from its UTF-8 bytes; null stays null.</summary>
+    public static string ByteArrayToString(byte[] bytes)
+    {
+        return bytes != null ? System.Text.Encoding.UTF8.GetString(bytes) : null;
+    }
+
+    /// <summary>The date and time the text gives, or DateTime.MinValue when it gives none.</summary>
+    public static System.DateTime ParseDateTime(string text)
+    {
+        System.DateTime value;
+        System.DateTime.TryParse(text, out value);
+        return value;
+    }
+
+    /// <summary>The number the text gives, or the default.</summary>
+    public static int ParseInt(string text, int defValue)
+    {
+        int value;
+        return int.TryParse(text, out value) ? value : defValue;
+    }
+
+    /// <summary>The enum member the text names, or the default.</summary>
+    public static T ToEnum<T>(string text, T defValue) where T : struct
+    {
+        T value;
+        return System.Enum.TryParse(text, out value) ? value : defValue;
+    }
 }

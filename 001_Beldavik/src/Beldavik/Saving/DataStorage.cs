@@ -49,7 +49,7 @@ namespace Beldavik.Saving
         /// A stored value of another type returns defValue, not an exception; a stored null also
         /// returns defValue because null is not T.
         /// </summary>
-        public T Get<T>(string key, T defValue)
+        public T Get<T>(string key, T defValue = default(T))
         {
             object val = null;
             if (m_storage.TryGetValue(key, out val) && val is T)

@@ -1,5 +1,4 @@
 using System.Collections;
-using Beldavik.Rendering;
 using UnityEngine;
 
 namespace Beldavik.Saving

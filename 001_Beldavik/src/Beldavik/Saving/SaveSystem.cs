@@ -47,7 +47,7 @@ namespace Beldavik.Saving
 		/// </summary>
 		private SaveState m_currentSession;
 		private SaveGameManager m_saveGameManager;
-		private RuntimeObjectManager m_runtimeObjectManager;
+		private SceneDataCollector m_runtimeObjectManager;
 		private DataSerializer m_serializer;
 		private Texture2D m_screenshot;
 		
@@ -363,7 +363,7 @@ namespace Beldavik.Saving
 		/// Register a runtime object manager that will do the spawning and restoring of all objects that are instantiated at runtime.
 		/// </summary>
 		/// <param name="runtimeObejctManager"> The component that will manage the restoring of runtime-instantiated prefabs. </param>
-		public static void Register( RuntimeObjectManager runtimeObejctManager )
+		public static void Register( SceneDataCollector runtimeObejctManager )
 		{
 			if ( m_instance != null )
 			{
@@ -375,7 +375,7 @@ namespace Beldavik.Saving
 		/// Unregisters a runtime object manager.
 		/// </summary>
 		/// <param name="runtimeObejctManager"> The component that will manage the restoring of runtime-instantiated prefabs. </param>
-		public static void Unregister( RuntimeObjectManager runtimeObejctManager )
+		public static void Unregister( SceneDataCollector runtimeObejctManager )
 		{
 			// Only clears the manager if it is the one registered, so a late unregister from an
 			// old scene cannot drop a newer scene's manager.

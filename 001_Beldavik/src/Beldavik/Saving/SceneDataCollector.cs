@@ -22,6 +22,14 @@ namespace Beldavik.Saving
 		{
 			base.Awake();
 			Initialize();
+			// this collector also spawns and keeps the scene's runtime objects
+			SaveSystem.Register( this );
+		}
+
+		protected override void OnDestroy()
+		{
+			base.OnDestroy();
+			SaveSystem.Unregister( this );
 		}
 
 		/// <summary>
@@ -207,6 +215,18 @@ namespace Beldavik.Saving
 			}
 			
 			return null;
+		}
+
+		public GameObject InstantiateRuntimeObject( GameObject prefab, Vector3 position, Quaternion rotation )
+		{
+			GameObject obj = InstantiateRuntimeObject( prefab );
+			if ( obj != null )
+			{
+				obj.transform.position = position;
+				obj.transform.rotation = rotation;
+			}
+
+			return obj;
 		}
 
 		private GameObject InstantiateRuntimeObject( string resourceID )

@@ -311,7 +311,7 @@ namespace Beldavik.Saving
 		/// <returns>The unique identifier.</returns>
 		public static string GetUniqueID()
 		{
-			return Utility.GetUniqueID();
+			return SaveSystemUtils.GetUniqueID();
 		}
 
 		#endregion
