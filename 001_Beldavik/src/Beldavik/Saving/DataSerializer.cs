@@ -43,7 +43,9 @@ namespace Beldavik.Saving
             SaveState saveState = null;
             Read(saveGame.SavePath, reader =>
             {
-                reader.BaseStream.Position += reader.ReadInt32();
+                // skips the header by its length prefix
+                int length = reader.ReadInt32();
+                reader.BaseStream.Position += length;
                 Deserialize(reader.BaseStream, out saveState);
             });
             return saveState;
@@ -165,19 +167,21 @@ namespace Beldavik.Saving
         {
             try
             {
-                if (File.Exists(path))
+                if (!File.Exists(path))
                 {
-                    using (BinaryReader reader = new BinaryReader(File.OpenRead(path)))
+                    return false;
+                }
+
+                using (BinaryReader reader = new BinaryReader(File.OpenRead(path)))
+                {
+                    byte[] id = reader.ReadBytes(FormatID.Length);
+                    if (reader.ReadByte() == FormatVersion && id.SequenceEqual(FormatID))
                     {
-                        byte[] id = reader.ReadBytes(FormatID.Length);
-                        if (reader.ReadByte() == FormatVersion && id.SequenceEqual(FormatID))
-                        {
-                            read(reader);
-                            return true;
-                        }
+                        read(reader);
+                        return true;
                     }
                 }
-                Debug.LogWarning("Not a save file of this format: " + path);
+                Debug.LogWarning("Not a file of this format and version: " + path);
             }
             catch (Exception e)
             {

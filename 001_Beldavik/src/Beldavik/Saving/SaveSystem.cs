@@ -531,6 +531,12 @@ namespace Beldavik.Saving
 			// The screenshot is taken asynchronously, so the save file exists on disk before its
 			// image does.
 			AsyncTask<RenderTexture> task = camera.TakeScreenshot();
+			if ( task == null )
+			{
+				// another capture is running: this save keeps no screenshot
+				return;
+			}
+
 			task.Finished += ( IAsyncTask obj ) =>
 			{
 				// save screenshot to disk
