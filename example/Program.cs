@@ -32,5 +32,6 @@ public static class Program
         AIScene.Run();
         CombatScene.Run();
         AIEnemyScene.Run();
+        SaveScene.Run();
     }
 }
