@@ -66,11 +66,10 @@ public class Character : MonoBehaviour
     {
         float deltaTime = TimeManager.deltaTime;
 
-        if (m_health > 0)
+        if (Health > 0)
         {
-            Health += Regenerate(ref m_healthRegenPart, Stats.HealthRegenRate, m_health < Stats.MaxHealth, deltaTime);
-            m_energy = Mathf.Min(m_energy + Regenerate(ref m_energyRegenPart, Stats.EnergyRegenRate,
-                AllowEnergyRegen && m_energy < Stats.MaxEnergy, deltaTime), Stats.MaxEnergy);
+            Health += Regenerate(ref m_healthRegenPart, Stats.HealthRegenRate, Health < Stats.MaxHealth, deltaTime);
+            RestoreEnergy(Regenerate(ref m_energyRegenPart, Stats.EnergyRegenRate, AllowEnergyRegen && Energy < Stats.MaxEnergy, deltaTime));
         }
 
         // A copy is walked, since a buff's Done handler may remove buffs.

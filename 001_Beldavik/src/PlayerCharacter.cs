@@ -3,7 +3,8 @@ using System;
 /// <summary>
 /// The player's character: a Character that gains experience and levels up. The experience needed
 /// to reach a level grows with the square of the level: level 2 at 100, level 3 at 400, level 4
-/// at 900, and so on.
+/// at 900, and so on. With a PlayerClassManager on the player, the stats, health, energy and buffs
+/// are those of the current class.
 /// </summary>
 public class PlayerCharacter : Character, ILevelingCharacter, ILeveledCharacter
 {
@@ -13,6 +14,38 @@ public class PlayerCharacter : Character, ILevelingCharacter, ILeveledCharacter
 
     private int m_level = 1;
     private int m_experience;
+    private PlayerClassManager m_classManager;
+
+    public override ICharacterStats Stats
+    {
+        get { return CurrentClass != null ? CurrentClass.Stats : base.Stats; }
+    }
+
+    public override int Health
+    {
+        get { return CurrentClass != null ? CurrentClass.Health : base.Health; }
+        set
+        {
+            if (CurrentClass != null)
+            {
+                CurrentClass.Health = value;
+            }
+            else
+            {
+                base.Health = value;
+            }
+        }
+    }
+
+    public override int Energy
+    {
+        get { return CurrentClass != null ? CurrentClass.Energy : base.Energy; }
+    }
+
+    private PlayerClass CurrentClass
+    {
+        get { return m_classManager != null ? m_classManager.CurrentClass : null; }
+    }
 
     public int Level
     {
@@ -54,6 +87,57 @@ public class PlayerCharacter : Character, ILevelingCharacter, ILeveledCharacter
         if (XPChanged != null)
         {
             XPChanged(this);
+        }
+    }
+
+    public override void RestoreEnergy(int amount)
+    {
+        if (CurrentClass != null)
+        {
+            CurrentClass.Energy += amount;
+        }
+        else
+        {
+            base.RestoreEnergy(amount);
+        }
+    }
+
+    public override void AddBuff(Buff buff)
+    {
+        if (CurrentClass != null)
+        {
+            CurrentClass.AddBuff(buff);
+        }
+        else
+        {
+            base.AddBuff(buff);
+        }
+    }
+
+    public override void RemoveBuff(Buff buff)
+    {
+        if (CurrentClass != null)
+        {
+            CurrentClass.RemoveBuff(buff);
+        }
+        else
+        {
+            base.RemoveBuff(buff);
+        }
+    }
+
+    protected override void Awake()
+    {
+        m_classManager = GetComponent<PlayerClassManager>();
+        base.Awake();
+    }
+
+    protected override void Update()
+    {
+        base.Update();
+        if (CurrentClass != null)
+        {
+            CurrentClass.Update(TimeManager.deltaTime);
         }
     }
 

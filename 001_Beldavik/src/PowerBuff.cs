@@ -2,6 +2,10 @@ using UnityEngine;
 using ProtoBuf;
 
 [ProtoContract]
+[ProtoInclude(10, typeof(ArmorBuff))]
+[ProtoInclude(11, typeof(AttackPowerBuff))]
+[ProtoInclude(12, typeof(SpellPowerBuff))]
+[ProtoInclude(13, typeof(MagicResistanceBuff))]
 public class PowerBuff : Buff 
 {
 	/// <summary>

@@ -150,4 +150,43 @@ public static class RPGUtils
             attacker.Heal(stats.LifeOnHit);
         }
     }
+
+    /// <summary>
+    /// A skill's hit: a base damage of one attack type, an element's damage, or both; it can't be
+    /// blocked.
+    /// </summary>
+    public static void CalculateSkillDamage(Character defender, Character attacker, AttackType? attackType, int attackDamage,
+        ElementalDamage? elementType, int elementalDamage, out int damage, out bool isCritical)
+    {
+        ICharacterStats stats = attacker.Stats;
+        int total = 0;
+        if (attackType.HasValue)
+        {
+            int attack = attackType.Value == AttackType.Physical
+                ? FORMULA_PhysicalDamage(stats.AttackPower, attackDamage)
+                : FORMULA_MagicalDamage(stats.SpellPower, attackDamage);
+            total += Reduce(attack, attackType.Value, defender);
+        }
+        if (elementType.HasValue)
+        {
+            total += ReduceElemental(defender, elementType.Value, FORMULA_ElementalDamage(stats.SpellPower, elementalDamage));
+        }
+
+        ApplyDamage(defender, attacker, new AttackHitInfo { attacker = attacker }, total, out damage, out isCritical);
+    }
+
+    /// <summary>
+    /// A tick of burning or poison: the damage less the defender's fire or poison resistance, with
+    /// no critical hit. A dead defender takes nothing.
+    /// </summary>
+    public static void CalculateStatusEffectDamage(Character defender, Character attacker, StatusEffect effect, int damage, out int damageDone)
+    {
+        int resistance = effect == StatusEffect.Burning ? defender.Stats.FireResistance : defender.Stats.PoisonResistance;
+        damageDone = 0;
+        if (defender.Health > 0)
+        {
+            damageDone = damage - damage * resistance / 100;
+            defender.TakeDamage(attacker, damageDone);
+        }
+    }
 }

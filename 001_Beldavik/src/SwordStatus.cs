@@ -17,6 +17,8 @@ public class SwordStatus : MonoBehaviour
     private GameObject m_characterHitEffectPrefab;
     [SerializeField]
     private GameObject m_genericHitEffectPrefab;
+    [SerializeField]
+    private GameObject m_trail;
 
     private Collider m_collider;
     private Character m_attacker;
@@ -26,6 +28,20 @@ public class SwordStatus : MonoBehaviour
 
     public CombatVisualEffect OverrideCharacterHitEffect { get; set; }
     public CombatVisualEffect OverrideGenericHitEffect { get; set; }
+
+    /// <summary>
+    /// Shows or hides the blade's trail; a skill's swing shows it.
+    /// </summary>
+    public bool ShowTrails
+    {
+        set
+        {
+            if (m_trail != null)
+            {
+                m_trail.SetActive(value);
+            }
+        }
+    }
 
     private void Awake()
     {

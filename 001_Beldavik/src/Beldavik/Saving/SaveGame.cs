@@ -155,7 +155,7 @@ namespace Beldavik.Saving
         public int[] skills = null;
 
         [ProtoBuf.ProtoMember(26)]
-        public Velvavio.RAIN.Components.Buff[] buffs = null;
+        public Buff[] buffs = null;
 
         /// <summary>
         /// The constructor repeats the field initializers, so both places must be changed together

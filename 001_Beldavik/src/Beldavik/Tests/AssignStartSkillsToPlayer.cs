@@ -13,11 +13,11 @@ namespace Beldavik.Tests
 
         private void Start()
         {
-            SkillManager skillManager = Beldavik.PlayerController.GetGameObject().GetComponent<SkillManager>();
+            SkillManager skillManager = PlayerController.GetGameObject().GetComponent<SkillManager>();
             for (int i = 0; i < warriorSkills.Length; ++i)
             {
-                // Only the first four entries are used. The index is cast to SkillInputType, so
-                // list order decides the input slot.
+                // Only the first four entries are used. The index is the slot, so list order decides
+                // the input slot.
                 if (i >= 4)
                 {
                     break;
@@ -26,7 +26,7 @@ namespace Beldavik.Tests
                 skillManager.EquipSkill(
                     PlayerClassType.Warrior,
                     warriorSkills[i],
-                    (SkillInputType)i);
+                    i);
             }
 
             // Uses the same four-slot rule as the warrior list.
@@ -40,7 +40,7 @@ namespace Beldavik.Tests
                 skillManager.EquipSkill(
                     PlayerClassType.Ranger,
                     rangerSkills[i],
-                    (SkillInputType)i);
+                    i);
             }
 
             // Uses the same four-slot rule as the warrior list.
@@ -54,7 +54,7 @@ namespace Beldavik.Tests
                 skillManager.EquipSkill(
                     PlayerClassType.Mage,
                     mageSkills[i],
-                    (SkillInputType)i);
+                    i);
             }
         }
     }
