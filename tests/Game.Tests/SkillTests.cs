@@ -117,14 +117,22 @@ public class SkillTests : SceneTest
         return Host.Prefab(name, go => Add<CombatProjectile>(go, "m_projectileTemplate", template));
     }
 
+    static void Small(GameObject go)
+    {
+        var sphere = go.AddComponent<SphereCollider>();
+        sphere.radius = 0.1f;
+        sphere.isTrigger = true;
+    }
+
     /// <summary>A flying trigger that expires on what it meets.</summary>
-    static GameObject Flying(string name, Vector3 direction)
+    static GameObject Flying(string name, Vector3 direction, Action<GameObject> extra = null)
     {
         return Projectile(name, 1f, (go, pooled) =>
         {
-            go.AddComponent<SphereCollider>().isTrigger = true;
+            Small(go);
             var controller = Add<SkillProjectileController>(go, "m_direction", direction, "m_speed", 20f);
             Host.AddPersistentListener(Host.Get<UnityEvent>(controller, "m_onCollided"), pooled, "Expire");
+            if (extra != null) extra(go);
         });
     }
 
@@ -138,7 +146,7 @@ public class SkillTests : SceneTest
     {
         return Projectile("Arrow", 1f, (go, pooled) =>
         {
-            go.AddComponent<SphereCollider>().isTrigger = true;
+            Small(go);
             Add<ArrowController>(go, "m_direction", Vector3.forward, "m_speed", 20f);
             go.AddComponent<ProjectileStatus>();
         });
@@ -305,5 +313,108 @@ public class SkillTests : SceneTest
         m_enemy.TakeDamage(null, m_enemy.Health - 500);
         UseAndSwing(7, m_sword);
         Assert.Equal(0, m_enemy.Health);
+    }
+
+    [Fact]
+    public void RangerSkillsShootSlowStunFreezePoisonAndRainArrowsAsTheirRanksSay()
+    {
+        Scene(PlayerClassType.Ranger,
+            Rank<Blast>("m_damage", 30, "m_slowDownDuration", 10f, "m_slowDownPercentage", 50, "m_chanceToSlowDown", 100, "m_areaOfEffect", 2f,
+                "m_areaOfEffectMask", Hitboxes, "m_attackPrefab", Bullet()),
+            Rank<PrecisionShot>("m_damage", 30, "m_stunDuration", 10f, "m_chanceToStun", 100, "m_attackPrefab", Bullet()),
+            Rank<Shackle>("m_damage", 30, "m_stunDuration", 10f, "m_chanceToStun", 100, "m_attackPrefab", Flying("Shackle", Vector3.forward)),
+            Rank<IceShot>("m_damageMultiplier", 100, "m_freezeDuration", 10f, "m_chanceToFreeze", 100, "m_areaOfEffect", 2f, "m_areaOfEffectMask", Hitboxes,
+                "m_attackPrefab", Arrow(), "m_iceMaterial", Host.NewMaterial("Ice")),
+            Rank<DeadlyShot>("m_damage", 30, "m_attackPrefab", Flying("Deadly", Vector3.forward, go => go.AddComponent<DeadlyShotProjectile>())),
+            Rank<FireShot>("m_damage", 30, "m_attackPrefab", Flying("Fire", Vector3.forward)),
+            Rank<Incinerate>("m_damage", 30, "m_attackPrefab", Bullet(true)),
+            Rank<PoisonShot>("m_damageMultiplier", 100, "m_poisonDuration", 1f, "m_chanceToPoison", 100, "m_poisonDamagePerSecond", 5, "m_attackPrefab", Arrow()),
+            Rank<RainOfArrows>("m_damage", 30, "m_spellDuration", 0.1f, "m_arrowSpawnHeight", 3f, "m_arrowSpawnInterval", 1f,
+                "m_arrowPrefab", Projectile("Rain", 0.3f, (go, pooled) => Add<RainOfArrowsProjectile>(go, "m_raycastOrigin", go.transform,
+                    "m_raycastLength", 5f, "m_collisionRadius", 0.2f, "m_collisionMask", Hitboxes))),
+            Rank<Brave>("m_attackPowerBonus", 5, "m_duration", 3f));
+
+        // Blast slows, the precision shot's stun ends the slow, the shackle stuns again and the ice shot's freeze,
+        // on a doubled arrow, ends the stun.
+        Assert.Equal(30, Use(0));
+        Assert.Equal(0.5f, m_enemyAnimator.speed);
+        Assert.Same(m_enemy, m_character.GetComponent<CombatController>().CurrentTarget);
+        Assert.Equal(30, Use(1));
+        Assert.True(m_enemyAnimator.GetBool("IsStunned"));
+        Assert.Equal(1f, m_enemyAnimator.speed);
+        Assert.Equal(30, Use(2));
+        Assert.True(m_enemy.GetComponent<StunStatus>().IsActive);
+        Assert.Equal(20, Use(3));
+        Assert.True(m_enemy.GetComponent<FreezeStatus>().IsActive);
+        Assert.False(m_enemyAnimator.GetBool("IsStunned"));
+        Assert.Equal(0f, m_enemyAnimator.speed);
+        Assert.Equal(1f, m_classes.Ranger.Stats.DamageMultiplier);
+
+        // Their own damage; the poisoned arrow doubles and its poison hurts at once; one arrow rains on the target.
+        Assert.Equal(30, Use(4));
+        Assert.Equal(30, Use(5));
+        Assert.Equal(30, Use(6));
+        Assert.Equal(25, Use(7));
+        Assert.Equal(30, Use(8));
+        Assert.Null(m_classes.Ranger.overrideProjectile);
+
+        // Brave raises the ranger's attack power while it lasts.
+        Use(9);
+        Assert.Equal(5, m_classes.Ranger.Stats.AttackPower);
+        Host.Run(2f);
+        Assert.Equal(0, m_classes.Ranger.Stats.AttackPower);
+    }
+
+    [Fact]
+    public void MageSkillsBurnFreezeKnockDownHealAndBuffAsTheirRanksSay()
+    {
+        var lightning = Projectile("Lightning", 0.3f, (go, pooled) =>
+        {
+            var sphere = go.AddComponent<SphereCollider>();
+            sphere.isTrigger = true;
+            Add<LightningStrikeProjectile>(go, "m_collider", sphere);
+        });
+        Scene(PlayerClassType.Mage,
+            Rank<BurnDown>("m_damage", 30, "m_burnDamagePerSecond", 5, "m_burnDuration", 1f, "m_chanceToBurn", 100, "m_attackPrefab", Flying("BurnDown", Vector3.forward)),
+            Rank<DeepBurn>("m_damage", 5, "m_burnDuration", 1f, "m_chanceToBurn", 100),
+            Rank<Fireball>("m_damage", 30, "m_attackPrefab", Flying("Fireball", Vector3.forward)),
+            Rank<HealingSpell>("m_healthRestore", 20, "m_energyRestore", 20),
+            Rank<Shockwave>("m_damage", 30, "m_knockDownDuration", 10f, "m_areaOfEffect", 5f, "m_areaOfEffectMask", Hitboxes),
+            Rank<IceShatterer>("m_damage", 30, "m_freezeDuration", 10f, "m_chanceToFreeze", 100, "m_iceMaterial", Host.NewMaterial("Ice"),
+                "m_iceEffectPrefab", Effect("IceShards", 0.5f, Volume<IceShattererCollisionHelper>)),
+            Rank<LightningStrike>("m_damage", 30, "m_spellDuration", 0.1f, "m_lightningSpawnInterval", 1f, "m_lightningPrefab", lightning),
+            Rank<SkyOnFire>("m_damage", 30, "m_burnDamagePerSecond", 5, "m_burnDuration", 1f, "m_chanceToBurn", 100, "m_spellDuration", 0.1f,
+                "m_meteorSpawnHeight", 3f, "m_meteorSpawnInterval", 1f, "m_meteorPrefab", Flying("Meteor", Vector3.down)),
+            Rank<Storm>("m_damagePerSecond", 10, "m_stormDuration", 1.5f, "m_areaOfEffect", 3f, "m_areaOfEffectMask", Hitboxes, "m_stormEffectPrefab", Effect("Storm", 0f)),
+            Rank<Faith>("m_spellPowerBonus", 5, "m_duration", 10f),
+            Rank<Protection>("m_magicResistanceBonus", 5, "m_duration", 3f));
+
+        // Burn down's fireball burns at once; deep burn burns the target for a twentieth of its health.
+        Assert.Equal(35, Use(0));
+        Assert.Equal(50, Use(1));
+        Assert.Equal(30, Use(2));
+
+        // The healing spell gives back health and energy.
+        m_character.TakeDamage(m_enemy, 50);
+        Assert.Equal(0, Use(3));
+        Assert.Equal(70, m_character.Health);
+        Assert.Equal(80, m_character.Energy);
+
+        // The shockwave knocks down, the shards freeze; lightning, meteors and the storm's two seconds strike.
+        Assert.Equal(30, Use(4));
+        Assert.True(m_enemyAnimator.GetBool("KnockDown"));
+        Assert.Equal(30, Use(5));
+        Assert.Equal(0f, m_enemyAnimator.speed);
+        Assert.Equal(30, Use(6));
+        Assert.Equal(35, Use(7));
+        Assert.Equal(20, Use(8));
+        Assert.Contains("StormSkillShake", m_shakes.names);
+
+        // Faith and protection raise the mage's spell power and magic resistance.
+        Use(9);
+        Use(10);
+        Assert.Equal(5, m_classes.Mage.Stats.SpellPower);
+        Assert.Equal(5, m_classes.Mage.Stats.MagicResistance);
+        Assert.Equal(0, m_classes.Warrior.Stats.SpellPower);
     }
 }
