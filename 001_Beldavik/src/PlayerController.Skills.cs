@@ -4,12 +4,13 @@ using UnityEngine.Events;
 
 /// <summary>
 /// The player's skills and shots. A skill is used by its ID among the current class's skills: one
-/// that is not equipped, still cools down or costs more energy than the class has, or one asked for
-/// while another skill's animation plays, is refused. Otherwise the energy is spent, the cooldown
-/// starts, the rank's instance wakes and the skill's animation is triggered. The animator's skill
-/// states tell the player their start and end (their SendMessageOnState: "OnSkillAnimationStart",
-/// "OnSkillAnimationEnd") and the clip's event the moment the skill acts ("OnSkillExecute"). The
-/// player's death aborts the skill whose animation plays.
+/// that is locked or not equipped, still cools down or costs more energy than the class has, or
+/// one asked for while another skill's animation plays, is refused. Otherwise the energy is spent,
+/// the cooldown starts, the rank's instance wakes and the skill's animation is triggered. The
+/// animator's skill states tell the player their start and end (their SendMessageOnState:
+/// "OnSkillAnimationStart", "OnSkillAnimationEnd") and the clip's event the moment the skill acts
+/// ("OnSkillExecute"). The player's death aborts the skill whose animation plays, if it can be
+/// aborted.
 /// </summary>
 public partial class PlayerController
 {
@@ -41,8 +42,8 @@ public partial class PlayerController
     {
         PlayerClass playerClass = CurrentClass;
         Skill skill = SkillDatabase.GetSkill(playerClass.Type, skillID);
-        if (m_skillInstance != null || skill == null || playerClass.skills == null || Array.IndexOf(playerClass.skills, skill) < 0
-            || skill.Cooldown > 0f || playerClass.Energy < skill.EnergyCost)
+        if (m_skillInstance != null || skill == null || !skill.CanBeEquipped || playerClass.skills == null
+            || Array.IndexOf(playerClass.skills, skill) < 0 || skill.Cooldown > 0f || playerClass.Energy < skill.EnergyCost)
         {
             return false;
         }
@@ -78,9 +79,16 @@ public partial class PlayerController
         }
     }
 
+    /// <summary>
+    /// Death aborts the skill; one that can't be aborted plays on to its animation's end.
+    /// </summary>
     private void HandleCharacterDead(Character character)
     {
-        EndSkillAnimation().Abort();
+        m_skillInstance.Abort();
+        if (!m_skillInstance.IsActive)
+        {
+            EndSkillAnimation();
+        }
     }
 
     private SkillInstance EndSkillAnimation()

@@ -31,6 +31,7 @@ public class SkillTests : SceneTest
     SwordStatus m_sword;
     ShieldStatus m_shield;
     Shakes m_shakes;
+    Action m_build;
 
     public SkillTests() { Host.ThrowExceptions = true; }
 
@@ -152,9 +153,13 @@ public class SkillTests : SceneTest
         });
     }
 
-    static PlayerClass Class(PlayerClassType type, params object[] stats)
+    /// <summary>A class with its stats and its model under the player.</summary>
+    static PlayerClass Class(PlayerClassType type, Transform player, params object[] stats)
     {
-        return Set(new PlayerClass(), "m_type", type, "m_stats", Stats(stats));
+        var playerClass = Set(new PlayerClass(), "m_type", type, "m_stats", Stats(stats));
+        playerClass.model = new GameObject(type + "Model");
+        playerClass.model.transform.SetParent(player, false);
+        return playerClass;
     }
 
     /// <summary>
@@ -199,10 +204,11 @@ public class SkillTests : SceneTest
             m_sword = Box("Sword", new Vector3(0.5f, 1f, 0.5f), new Vector3(0.1f, 0.1f, 1f), player.transform).AddComponent<SwordStatus>();
             Host.Set(m_sword, "m_trail", new GameObject("Trail"));
             m_shield = Box("Shield", new Vector3(-0.5f, 1f, 0.5f), new Vector3(0.5f, 0.5f, 0.1f), player.transform).AddComponent<ShieldStatus>();
-            PlayerClass warrior = Class(PlayerClassType.Warrior);
+            PlayerClass warrior = Class(PlayerClassType.Warrior, player.transform);
             warrior.weaponModels.Add(m_sword.gameObject);
             warrior.shieldModel = m_shield.gameObject;
-            m_classes = Add<PlayerClassManager>(player, "m_warrior", warrior, "m_ranger", Class(PlayerClassType.Ranger), "m_mage", Class(PlayerClassType.Mage));
+            m_classes = Add<PlayerClassManager>(player, "m_warrior", warrior, "m_ranger", Class(PlayerClassType.Ranger, player.transform, "m_maxHealth", 80),
+                "m_mage", Class(PlayerClassType.Mage, player.transform));
             m_character = Add<PlayerCharacter>(player, "m_faction", Faction.Player);
             player.AddComponent<PlayerCombatController>();
             Add<CharacterHitbox>(Box("Hitbox", Vector3.up, new Vector3(1f, 2f, 1f), player.transform), "m_root", player);
@@ -218,6 +224,7 @@ public class SkillTests : SceneTest
             Add<TrainingDummy>(enemy, "m_animator", m_enemyAnimator, "m_character", m_enemy, "m_renderer", enemy.AddComponent<MeshRenderer>(), "m_resurectDelay", 100f);
 
             Add<SkillDatabase>(new GameObject("SkillDatabase"), "m_databaseAsset", asset);
+            if (m_build != null) m_build();
         });
         m_sword.SetAttacker(m_character);
         // As SkillManager equips them; a class other than the warrior is bought first.
@@ -416,5 +423,267 @@ public class SkillTests : SceneTest
         Assert.Equal(5, m_classes.Mage.Stats.SpellPower);
         Assert.Equal(5, m_classes.Mage.Stats.MagicResistance);
         Assert.Equal(0, m_classes.Warrior.Stats.SpellPower);
+    }
+
+    static bool Playing(string effect)
+    {
+        return Array.Exists(UnityEngine.Object.FindObjectsOfType<ParticleSystem>(), p => p.isPlaying && p.name.Contains(effect));
+    }
+
+    [Fact]
+    public void ABuffFromASkillOrAnItemHoldsForItsDurationARecastRefreshesTheOneBuffAndASavedBuffKeepsItsKindAndValues()
+    {
+        Scene(PlayerClassType.Warrior,
+            Rank<Courage>("m_attackPowerBonus", 5, "m_duration", 3f),
+            Rank<Courage>("m_attackPowerBonus", 5, "m_duration", 3f),
+            Rank<Defence>("m_armorBonus", 4, "m_duration", 1f));
+        PlayerClass warrior = m_classes.Warrior;
+
+        // The second courage, cast before the first has run out, starts the one buff's time again.
+        Use(0);
+        CourageBuff courage = warrior.GetBuff<CourageBuff>();
+        Assert.Equal(5, warrior.Stats.AttackPower);
+        Use(1);
+        Assert.Same(courage, warrior.GetBuff<CourageBuff>());
+        Assert.Equal(5, warrior.Stats.AttackPower);
+        Assert.InRange(courage.Progress, 0.4f, 0.6f);
+        Host.Run(2f);
+        Assert.Equal(0, warrior.Stats.AttackPower);
+        Assert.Null(warrior.GetBuff<CourageBuff>());
+
+        // Defence, and a potion's power buff, each for their time.
+        MobileInputAdapter.UseSkill(2);
+        Host.Run(1f);
+        var potion = new PowerBuff(new UsableItem(), 1f) { AttackPower = 3, Armor = 2 };
+        m_character.AddBuff(potion);
+        Assert.Equal(6, warrior.Stats.Armor);
+        Assert.Equal(3, warrior.Stats.AttackPower);
+        Host.Run(1.1f);
+        Assert.Equal(0, warrior.Stats.Armor + warrior.Stats.AttackPower);
+
+        // A buff marked to be saved is written with its kind and values, as the class's save data holds it.
+        Assert.True(courage.CanBeSaved);
+        var saved = Assert.IsType<CourageBuff>(ProtoBuf.Serializer.DeepClone<Buff>(courage));
+        Assert.Equal(5, saved.AttackPower);
+        Assert.Equal(3f, saved.Duration);
+        Assert.True(saved.CanBeSaved);
+    }
+
+    [Fact]
+    public void StatusesUseTheVictimsOwnEffectsHurtStopSlowAndThrowEndOnTimeOrDeathAndExcludeEachOther()
+    {
+        SkinnedMeshRenderer skin = null;
+        RAIN.Core.AIRig rig = null;
+        m_build = () =>
+        {
+            Add<OverrideSkillEffects>(m_enemy.gameObject, "m_heavySmashStunEffectPrefab", Effect("BanditStun"));
+            rig = m_enemy.gameObject.AddComponent<RAIN.Core.AIRig>();
+            skin = new GameObject("Body").AddComponent<SkinnedMeshRenderer>();
+            skin.transform.SetParent(m_enemy.transform, false);
+            skin.sharedMaterials = new[] { Host.NewMaterial("Skin") };
+        };
+        Scene(PlayerClassType.Warrior, Rank<HeavySmash>("m_stunDuration", 1f, "m_chanceToStun", 100, "m_stunRadius", 5f, "m_enemyMask", Hitboxes,
+            "m_fallbackStunEffectPrefab", Effect("FallbackStun")));
+        Vector3 from = m_character.transform.position;
+
+        // The heavy smash's stun shows the bandit's own effect; no slow while stunned; the stun ends on time.
+        MobileInputAdapter.UseSkill(0);
+        Host.Run(0.7f);
+        Assert.True(Playing("BanditStun"));
+        Assert.False(Playing("FallbackStun"));
+        SlowDownStatus slow = m_enemy.GetOrAddComponent<SlowDownStatus>();
+        slow.OnApplyEffect(m_character, 5f, 50);
+        Assert.False(slow.IsActive);
+        Host.Run(1.3f);
+        StunStatus stun = m_enemy.GetComponent<StunStatus>();
+        Assert.False(stun.IsActive);
+        Assert.False(m_enemyAnimator.GetBool("IsStunned"));
+
+        // A freeze ends the slow, stops the animator and the AI, turns the body to ice, refuses a stun and a
+        // knock-down, and gives everything back on time.
+        slow.OnApplyEffect(m_character, 5f, 50);
+        Assert.Equal(0.5f, m_enemyAnimator.speed);
+        Material ice = Host.NewMaterial("Ice");
+        m_enemy.GetOrAddComponent<FreezeStatus>().OnApplyEffect(ice, 1f);
+        Assert.False(slow.IsActive);
+        Assert.Equal(0f, m_enemyAnimator.speed);
+        Assert.False(rig.enabled);
+        Assert.Same(ice, skin.sharedMaterials[0]);
+        KnockDownStatus knockDown = m_enemy.GetOrAddComponent<KnockDownStatus>();
+        stun.OnApplyEffect(m_character, null, 5f);
+        knockDown.OnApplyEffect(m_character, 5f, from);
+        Assert.False(stun.IsActive || knockDown.IsActive);
+        Host.Run(1.2f);
+        Assert.Equal(1f, m_enemyAnimator.speed);
+        Assert.True(rig.enabled);
+        Assert.Equal("Skin", skin.sharedMaterials[0].name);
+
+        // A stun holds a knock-down past its time; death ends both.
+        knockDown.OnApplyEffect(m_character, 0.5f, from);
+        Assert.True(m_enemyAnimator.GetBool("KnockDown"));
+        stun.OnApplyEffect(m_character, null, 5f);
+        Host.Run(1f);
+        Assert.True(knockDown.IsActive);
+        m_enemy.TakeDamage(null, m_enemy.Health);
+        Assert.False(stun.IsActive || knockDown.IsActive);
+
+        // Burning hurts every second for its time, less the fire resistance; poison until death.
+        m_enemy.Heal(1000);
+        Host.Set(m_enemy.Stats, "m_fireResistance", 50);
+        BurnStatus burn = m_enemy.GetOrAddComponent<BurnStatus>();
+        burn.OnApplyEffect(m_enemy, m_character, 10, 2.5f, null);
+        Host.Run(3.2f);
+        Assert.False(burn.IsActive);
+        Assert.Equal(985, m_enemy.Health);
+        m_enemy.TakeDamage(null, 973);
+        PoisonStatus poison = m_enemy.GetOrAddComponent<PoisonStatus>();
+        poison.OnApplyEffect(m_enemy, m_character, 10, 5f, null);
+        Host.Run(1.2f);
+        Assert.Equal(0, m_enemy.Health);
+        Assert.False(poison.IsActive);
+    }
+
+    [Fact]
+    public void ASkillIsRefusedUnequippedCoolingDownShortOfEnergyOrDuringAnotherAndDeathAbortsOnlyOneThatCanBe()
+    {
+        Scene(PlayerClassType.Warrior,
+            Rank<Courage>("m_attackPowerBonus", 5, "m_duration", 10f),
+            Rank<HeavySmash>("m_damageMultiplier", 100, "m_enemyMask", Hitboxes),
+            Rank<Spinner>("m_damage", 30));
+        PlayerClass warrior = m_classes.Warrior;
+        warrior.skills[2] = null;
+
+        Assert.False(m_player.UseSkill(2));
+        Assert.False(m_player.UseSkill(7));
+        Assert.True(m_player.UseSkill(0));
+        Assert.False(m_player.UseSkill(1));
+        Host.Run(2f);
+        Assert.Equal(5, warrior.Stats.AttackPower);
+        Assert.False(m_player.UseSkill(0));
+
+        // As SkillManager ticks the class's skills, the cooldown runs out; but not without the energy.
+        for (int i = 0; i < 31; i++)
+        {
+            Host.Step();
+            m_skills[0].Update();
+        }
+        Assert.Equal(0f, m_skills[0].Cooldown);
+        m_character.RestoreEnergy(-85);
+        Assert.False(m_player.UseSkill(0));
+        Assert.Equal(5, m_character.Energy);
+        m_character.RestoreEnergy(100);
+
+        // Dying before the buff is cast aborts the courage, and its buff with it.
+        Assert.True(m_player.UseSkill(0));
+        Host.Run(0.2f);
+        m_character.TakeDamage(m_enemy, 100);
+        Host.Run(2f);
+        Assert.Equal(0, warrior.Stats.AttackPower);
+
+        // The heavy smash can't be aborted: it plays on and takes its damage buff back at its end.
+        m_character.Heal(100);
+        Assert.True(m_player.UseSkill(1));
+        Host.Run(0.2f);
+        Assert.Equal(2f, warrior.Stats.DamageMultiplier);
+        m_character.TakeDamage(m_enemy, 100);
+        Host.Run(2f);
+        Assert.Equal(1f, warrior.Stats.DamageMultiplier);
+    }
+
+    [Fact]
+    public void TheDatabaseFindsSkillsByClassAndIDAndASkillUnlocksItsRanksInOrderForGoldAndRestoresASavedRankAndCooldown()
+    {
+        Scene(PlayerClassType.Warrior, Rank<Spinner>("m_damage", 30));
+        Skill skill = m_skills[0];
+        var ranks = new List<Skill.Rank>
+        {
+            new Skill.Rank { instance = Rank<Spinner>("m_damage", 30), price = 50 },
+            new Skill.Rank { instance = Rank<Spinner>("m_damage", 60), price = 200 },
+        };
+        Set(skill, "m_ranks", ranks, "m_startUnlocked", false);
+        skill.Initialize();
+
+        Assert.Same(skill, SkillDatabase.GetSkill(PlayerClassType.Warrior, 0));
+        Assert.Null(SkillDatabase.GetSkill(PlayerClassType.Mage, 0));
+        Assert.Null(SkillDatabase.GetSkill(PlayerClassType.Warrior, 1));
+        Assert.False(skill.CanBeEquipped);
+        Assert.False(m_player.UseSkill(0));
+        Assert.Equal(50, skill.NextRankPrice);
+        skill.UnlockNextRank(m_character);
+        Assert.True(skill.CanBeEquipped);
+        Assert.Equal(200, skill.NextRankPrice);
+        skill.UnlockNextRank(m_character);
+        Assert.Equal(1, skill.CurrentRankIndex);
+        Assert.False(skill.CanUnlockNextRank(m_character));
+        Assert.Equal(0, skill.NextRankPrice);
+
+        // A saved rank and cooldown come back; the rank in force is the one used.
+        skill.Initialize(0, 4f);
+        Assert.Equal(0, skill.CurrentRankIndex);
+        Assert.False(m_player.UseSkill(0));
+        skill.Initialize(1, 0f);
+        Assert.Equal(60, UseAndSwing(0, m_sword));
+    }
+
+    [Fact]
+    public void TheClassManagerSwitchesToAnUnlockedClassWhoseStatsHealthModelsSkillsAndBuffsThePlayerThenHas()
+    {
+        UnityEngine.UI.Image bar = null;
+        m_build = () => bar = new GameObject("HealthBar").AddComponent<UnityEngine.UI.Image>().gameObject.AddComponent<Beldavik.UI.HealthBar>().GetComponent<UnityEngine.UI.Image>();
+        Scene(PlayerClassType.Warrior, Rank<Courage>("m_attackPowerBonus", 5, "m_duration", 10f));
+        var changes = new List<PlayerClass>();
+        m_classes.ClassChanged += changes.Add;
+        Use(0);
+        m_character.TakeDamage(m_enemy, 30);
+        Assert.Equal(0.7f, bar.fillAmount, 3);
+
+        // The ranger can't be chosen until it is bought.
+        Assert.False(m_classes.ChangeClass(PlayerClassType.Ranger));
+        m_classes.UnlockPlayerClass(PlayerClassType.Ranger);
+        Assert.True(m_classes.ChangeClass(PlayerClassType.Ranger));
+        Assert.Same(m_classes.Ranger, m_player.CurrentClass);
+        Assert.Equal(new[] { m_classes.Ranger }, changes.ToArray());
+        Assert.Equal(80, m_character.Health);
+        Assert.Equal(1f, bar.fillAmount);
+        Assert.Equal(0, m_character.Stats.AttackPower);
+        Assert.False(m_classes.Warrior.model.activeSelf);
+        Assert.True(m_classes.Ranger.model.activeSelf);
+        Assert.False(m_player.UseSkill(0));
+        m_character.TakeDamage(m_enemy, 20);
+
+        Assert.False(m_classes.ChangeClass(PlayerClassType.Ranger));
+        Assert.False(m_classes.ChangeClass(PlayerClassType.Mage));
+        Assert.True(m_classes.ChangeClass(PlayerClassType.Warrior));
+        Assert.Equal(70, m_character.Health);
+        Assert.Equal(60, m_classes.Ranger.Health);
+        Assert.Equal(5, m_character.Stats.AttackPower);
+        Assert.Same(m_sword.gameObject, m_player.CurrentClass.weaponModels[0]);
+    }
+
+    [Fact]
+    public void ExperienceRaisesTheLevelAtEachThresholdTwiceWhileDoubleXPLastsAndTheLevelGatesASkillsRank()
+    {
+        Scene(PlayerClassType.Warrior, Rank<Spinner>("m_damage", 30));
+        Skill skill = m_skills[0];
+        Set(skill, "m_ranks", new List<Skill.Rank> { new Skill.Rank { instance = Rank<Spinner>() }, new Skill.Rank { instance = Rank<Spinner>(), requiredLevel = 3 } });
+        skill.Initialize();
+
+        m_character.GainXP(99);
+        Assert.Equal(1, m_character.Level);
+        m_character.GainXP(1);
+        Assert.Equal(2, m_character.Level);
+        Assert.False(skill.CanUnlockNextRank(m_character));
+
+        var doubleXP = new DoubleXPBuff(new UsableItem());
+        m_classes.Warrior.AddBuff(doubleXP);
+        m_character.GainXP(150);
+        Assert.Equal(400, m_character.Experience);
+        Assert.Equal(3, m_character.Level);
+        Assert.True(skill.CanUnlockNextRank(m_character));
+
+        doubleXP.Expire();
+        Host.Step();
+        m_character.GainXP(10);
+        Assert.Equal(410, m_character.Experience);
     }
 }
