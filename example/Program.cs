@@ -31,5 +31,6 @@ public static class Program
         ThirdPartyScene.Run();
         AIScene.Run();
         CombatScene.Run();
+        SkillScene.Run();
     }
 }
