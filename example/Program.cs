@@ -33,5 +33,6 @@ public static class Program
         CombatScene.Run();
         AIEnemyScene.Run();
         SaveScene.Run();
+        SkillScene.Run();
     }
 }
