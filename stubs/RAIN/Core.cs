@@ -27,6 +27,12 @@ namespace RAIN.Core
             get { m_ai.m_rig = this; return m_ai; }
         }
 
+        // The AI is initialised as the rig wakes, so its elements are ready before the other scripts' Start.
+        private void Awake()
+        {
+            AI.Init();
+        }
+
         private void Update()
         {
             AI.Tick(Time.deltaTime);
@@ -44,7 +50,8 @@ namespace RAIN.Core
 
     /// <summary>
     /// An agent's AI: its body, working memory, motor, navigator, senses, animator, mind (the behaviour tree)
-    /// and the custom elements. Each tick runs every element's AIInit once, then Pre(), the tree, then Post().
+    /// and the custom elements. The rig's waking runs every element's AIInit once; each tick then runs Pre(), the tree,
+    /// then Post().
     /// </summary>
     [Serializable]
     public class AI
@@ -131,19 +138,22 @@ namespace RAIN.Core
         {
             if (!m_isActive) return;
             m_deltaTime = deltaTime;
-            if (!m_initialized)
-            {
-                m_initialized = true;
-                m_motor.m_ai = this;
-                foreach (CustomAIElement element in m_customElements.ToArray())
-                {
-                    element.AI = this;
-                    element.AIInit();
-                }
-            }
+            Init();
             foreach (CustomAIElement element in m_customElements.ToArray()) element.Pre();
             m_mind.Think(this);
             foreach (CustomAIElement element in m_customElements.ToArray()) element.Post();
+        }
+
+        internal void Init()
+        {
+            if (m_initialized) return;
+            m_initialized = true;
+            m_motor.m_ai = this;
+            foreach (CustomAIElement element in m_customElements.ToArray())
+            {
+                element.AI = this;
+                element.AIInit();
+            }
         }
 
         // After a clone: the parts a game class may derive from are not copied by the engine, so each AI gets
