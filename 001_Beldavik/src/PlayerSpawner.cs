@@ -26,7 +26,6 @@ public class PlayerSpawner : MonoBehaviour
 			
 		string spawnLocation = m_spawnLocation;
 
-#if DEBUG
 		if (SaveSystem.TempState.Has("DesiredSpawnLocation"))
 		{
 			spawnLocation = SaveSystem.TempState.Get<string>("DesiredSpawnLocation");
@@ -35,6 +34,7 @@ public class PlayerSpawner : MonoBehaviour
 			
 			SaveSystem.TempState.Delete("DesiredSpawnLocation");
 		}
+#if DEBUG
 		else
 		{
 			// This should only happen when testing a level

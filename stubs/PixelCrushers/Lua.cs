@@ -1,8 +1,11 @@
 // Replacement for the Dialogue System library (PixelCrushers.DialogueSystem): its Lua environment, run by
 // the MoonSharp interpreter, and the persistent data kept in it, with only the members the game's files
 // call. Variables and actor fields are Lua tables (Variable[name], Actor[actor][field]), so that Lua code
-// and the calls see the same values. With no dialogue database, the defaults are empty tables.
+// and the calls see the same values. With no dialogue database, the defaults are empty tables. C# methods
+// registered as Lua functions stay callable through a reset.
 using System;
+using System.Collections.Generic;
+using System.Reflection;
 using MoonSharp.Interpreter;
 using MoonSharp.Interpreter.Serialization;
 using UnityEngine;
@@ -42,6 +45,7 @@ namespace PixelCrushers.DialogueSystem
                     s_environment = new Script(CoreModules.Preset_SoftSandbox);
                     s_environment.Globals["Variable"] = new Table(s_environment);
                     s_environment.Globals["Actor"] = new Table(s_environment);
+                    foreach (KeyValuePair<string, Func<CallbackArguments, object>> function in s_functions) Define(function.Key, function.Value);
                 }
                 return s_environment;
             }
@@ -50,8 +54,44 @@ namespace PixelCrushers.DialogueSystem
         /// <summary>Back to the defaults: a new environment with empty tables.</summary>
         internal static void ResetEnvironment() { s_environment = null; }
 
+        // C# functions registered by name; they stay through a reset of the environment.
+        private static readonly Dictionary<string, Func<CallbackArguments, object>> s_functions = new Dictionary<string, Func<CallbackArguments, object>>();
+
+        /// <summary>Makes the method callable from Lua under the name; a dotted name (module.function) puts it in
+        /// that table. Lua's arguments are converted to the method's parameter types.</summary>
+        public static void RegisterFunction(string functionName, object target, MethodInfo method)
+        {
+            ParameterInfo[] parameters = method.GetParameters();
+            Func<CallbackArguments, object> function = args =>
+            {
+                var values = new object[parameters.Length];
+                for (int i = 0; i < parameters.Length; i++) values[i] = args[i].ToObject(parameters[i].ParameterType);
+                return method.Invoke(target, values);
+            };
+            s_functions[functionName] = function;
+            if (s_environment != null) Define(functionName, function);
+        }
+
+        private static void Define(string functionName, Func<CallbackArguments, object> function)
+        {
+            string[] path = functionName.Split('.');
+            Table table = s_environment.Globals;
+            for (int i = 0; i < path.Length - 1; i++)
+            {
+                if (table.Get(path[i]).Type != DataType.Table) table[path[i]] = new Table(s_environment);
+                table = table.Get(path[i]).Table;
+            }
+            table[path[path.Length - 1]] = DynValue.NewCallback((context, args) => DynValue.FromObject(context.GetScript(), function(args)));
+        }
+
         /// <summary>Runs the code and gives what it returns; an error is logged and gives nil.</summary>
         public static Result Run(string luaCode, bool debug)
+        {
+            return Run(luaCode, debug, false);
+        }
+
+        /// <summary>As Run, but with allowExceptions an error is thrown on to the caller instead.</summary>
+        public static Result Run(string luaCode, bool debug, bool allowExceptions)
         {
             if (debug) Debug.Log(string.Format("{0}: Lua({1})", DialogueDebug.Prefix, luaCode));
             if (string.IsNullOrEmpty(luaCode)) return new Result(DynValue.Nil);
@@ -61,6 +101,7 @@ namespace PixelCrushers.DialogueSystem
             }
             catch (InterpreterException e)
             {
+                if (allowExceptions) throw;
                 if (DialogueDebug.LogWarnings) Debug.LogError(string.Format("{0}: Lua code '{1}' threw exception '{2}'", DialogueDebug.Prefix, luaCode, e.DecoratedMessage));
                 return new Result(DynValue.Nil);
             }
