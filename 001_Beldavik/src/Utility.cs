@@ -83,4 +83,10 @@ public static class Utility
         T value;
         return System.Enum.TryParse(text, out value) ? value : defValue;
     }
+
+    /// <summary>The array's element at the index, or the default when the index lies outside it.</summary>
+    public static T GetArrayElementAtOrDefault<T>(T[] array, int index, T defaultValue)
+    {
+        return index >= 0 && index < array.Length ? array[index] : defaultValue;
+    }
 }

@@ -1,8 +1,10 @@
 // Replacement for the Dialogue System library (PixelCrushers.DialogueSystem): its Lua environment, run by
 // the MoonSharp interpreter, and the persistent data kept in it, with only the members the game's files
-// call. Variables and actor fields are Lua tables (Variable[name], Actor[actor][field]), so that Lua code
-// and the calls see the same values. With no dialogue database, the defaults are empty tables.
+// call. Variables, actor fields and quests are Lua tables (Variable[name], Actor[actor][field],
+// Item[quest].State), so that Lua code and the calls see the same values. With no dialogue database, the
+// defaults are empty tables.
 using System;
+using System.Collections.Generic;
 using MoonSharp.Interpreter;
 using MoonSharp.Interpreter.Serialization;
 using UnityEngine;
@@ -42,6 +44,7 @@ namespace PixelCrushers.DialogueSystem
                     s_environment = new Script(CoreModules.Preset_SoftSandbox);
                     s_environment.Globals["Variable"] = new Table(s_environment);
                     s_environment.Globals["Actor"] = new Table(s_environment);
+                    s_environment.Globals["Item"] = new Table(s_environment);
                 }
                 return s_environment;
             }
@@ -100,13 +103,49 @@ namespace PixelCrushers.DialogueSystem
         }
     }
 
-    /// <summary>Saves and restores the dialogue state: the variables and actor fields.</summary>
+    /// <summary>The quests: the entries of the Lua table Item under their titles, each with its State
+    /// ("active", "success", ...) and Description.</summary>
+    public static class QuestLog
+    {
+        public const string ActiveStateString = "active";
+
+        /// <summary>The titles of the active quests, in order.</summary>
+        public static string[] GetAllQuests()
+        {
+            var titles = new List<string>();
+            foreach (TablePair pair in DialogueLua.GlobalTable("Item").Pairs)
+            {
+                if (pair.Key.Type == DataType.String && GetQuestState(pair.Key.String) == ActiveStateString) titles.Add(pair.Key.String);
+            }
+            titles.Sort(StringComparer.Ordinal);
+            return titles.ToArray();
+        }
+
+        /// <summary>The quest's state; "unassigned" for a quest with none.</summary>
+        public static string GetQuestState(string questName)
+        {
+            return QuestField(questName, "State") ?? "unassigned";
+        }
+
+        public static string GetQuestDescription(string questName)
+        {
+            return QuestField(questName, "Description") ?? "";
+        }
+
+        private static string QuestField(string questName, string field)
+        {
+            DynValue quest = DialogueLua.GlobalTable("Item").Get(questName);
+            return quest.Type == DataType.Table ? quest.Table.Get(field).CastToString() : null;
+        }
+    }
+
+    /// <summary>Saves and restores the dialogue state: the variables, actor fields and quests.</summary>
     public static class PersistentDataManager
     {
         /// <summary>The state as Lua code that, run, sets it again.</summary>
         public static string GetSaveData()
         {
-            return "Variable = " + Prime(DialogueLua.GlobalTable("Variable")).Serialize() + "\nActor = " + Prime(DialogueLua.GlobalTable("Actor")).Serialize();
+            return "Variable = " + Prime(DialogueLua.GlobalTable("Variable")).Serialize() + "\nActor = " + Prime(DialogueLua.GlobalTable("Actor")).Serialize() + "\nItem = " + Prime(DialogueLua.GlobalTable("Item")).Serialize();
         }
 
         /// <summary>A copy of the table's data (numbers, strings, booleans and tables of them) that the

@@ -7,13 +7,37 @@ namespace Beldavik.Saving
 {
     // The save-data classes that SaveState, PlayerStorage and ComponentStorage name, with the
     // fields their users write and read. The tag numbers are stored in saves and must not change.
-    // Those that no code fills yet (customization, fetch quests, item containers and shops,
-    // colliders) hold nothing so far.
+    // Those that no code fills yet (fetch quests, item containers and shops, colliders) hold
+    // nothing so far.
 
+    /// <summary>
+    /// A class's avatar as the player made it: the gender, the index of each choice in the
+    /// customization set (body, face, hair, beard and their colours) and the value of each slider
+    /// of the body and face.
+    /// </summary>
     [Serializable]
     [ProtoContract]
     public class CustomizationSaveData
     {
+        [ProtoMember(1)] public PlayerGender gender;
+        [ProtoMember(2)] public int bodyType;
+        [ProtoMember(3)] public int bodyTone;
+        [ProtoMember(4)] public int faceType;
+        [ProtoMember(5)] public int eyebrows;
+        [ProtoMember(6)] public int faceMarkings;
+        [ProtoMember(7)] public int hairType;
+        [ProtoMember(8)] public int hairColor;
+        [ProtoMember(9)] public int beardType;
+        [ProtoMember(10)] public int beardColor;
+        [ProtoMember(11)] public float breastSize;
+        [ProtoMember(12)] public float upperWeight;
+        [ProtoMember(13)] public float lowerWeight;
+        [ProtoMember(14)] public float waist;
+        [ProtoMember(15)] public float noseSize;
+        [ProtoMember(16)] public float noseInclination;
+        [ProtoMember(17)] public float jawSize;
+        [ProtoMember(18)] public float mouthSize;
+        [ProtoMember(19)] public float height;
     }
 
     [Serializable]

@@ -43,5 +43,16 @@ namespace Beldavik.UI
         {
             m_interactMessage.text = message;
         }
+
+        /// <summary>
+        /// The HUD's quest tracker.
+        /// </summary>
+        [SerializeField]
+        private QuestTracker m_questTracker;
+
+        public QuestTracker QuestTracker
+        {
+            get { return m_questTracker; }
+        }
     }
 }
