@@ -7,7 +7,8 @@ namespace Beldavik.UI
 {
     /// <summary>
     /// The HUD's quest tracker: a line for each active quest of the Dialogue System's quest log, its
-    /// title and then its description. The lines are read again when asked, for every quest or for one.
+    /// title and then its description. The lines are read again when asked, for every quest or for one,
+    /// and each time the HUD is shown (a message to the hidden HUD reaches nobody).
     /// </summary>
     public class QuestTracker : MonoBehaviour
     {
@@ -16,7 +17,7 @@ namespace Beldavik.UI
 
         private SortedDictionary<string, string> m_entries = new SortedDictionary<string, string>(System.StringComparer.Ordinal);
 
-        private void Start()
+        private void OnEnable()
         {
             UpdateTracker();
         }
