@@ -35,5 +35,6 @@ public static class Program
         AIEnemyScene.Run();
         SaveScene.Run();
         SkillScene.Run();
+        QuestScene.Run();
     }
 }
