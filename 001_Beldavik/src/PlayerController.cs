@@ -75,6 +75,10 @@ public partial class PlayerController : MonoBehaviour
     private void Awake()
     {
         s_instance = this;
+        if (Character != null)
+        {
+            Character.HealthDepleted += HandleHealthDepleted;
+        }
     }
 
     private void OnDestroy()

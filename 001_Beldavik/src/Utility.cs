@@ -83,4 +83,10 @@ public static class Utility
         T value;
         return System.Enum.TryParse(text, out value) ? value : defValue;
     }
+
+    /// <summary>True for an address of the form name@domain.tld, with no spaces; false for null.</summary>
+    public static bool IsEmailAddressValid(string address)
+    {
+        return address != null && System.Text.RegularExpressions.Regex.IsMatch(address, @"^[^@\s]+@[^@\s]+\.[^@\s]+$");
+    }
 }

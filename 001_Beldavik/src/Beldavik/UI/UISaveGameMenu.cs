@@ -89,7 +89,7 @@ namespace Beldavik.UI {
             for (int i = 0; i < SaveSystem.SaveGameManager.SaveGameCount; i++) {
                 var saveGame = SaveSystem.SaveGameManager.GetSaveGame(i);
                 // Only manual saves are listed, so entry IDs can have gaps, for example 0, 2, 3.
-                if (saveGame.Type == SaveType.Manual) {
+                if (saveGame.Type == SaveGameType.ManualSave) {
                     var entry = CreateEntry(saveGame);
                     entry.ID = i;
                 }
