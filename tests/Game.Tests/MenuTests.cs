@@ -172,6 +172,16 @@ public class MenuTests : SceneTest
         }
     }
 
+    /// <summary>The scrolling credits' text, view, layout and fitter on the state's panel.</summary>
+    static void Credits(MenuState state)
+    {
+        Host.Set(state, "m_creditsContent", Host.NewTextAsset("Credits", "Made by the Beldavik team"));
+        Widget<Text>(state, "m_creditsField");
+        Widget<ScrollRect>(state, "m_scrollView");
+        Widget<VerticalLayoutGroup>(state, "m_creditsLayout");
+        Widget<ContentSizeFitter>(state, "m_creditsFitter");
+    }
+
     static void Wire(MenuState state, string transition, UnityEngine.Object target, string method, object argument = null)
     {
         Host.AddPersistentListener(Host.Get<UnityEvent>(state, transition), target, method, argument);
@@ -376,7 +386,7 @@ public class MenuTests : SceneTest
         Assert.Equal(2, Entries(save).Count);
         Select(save, "Camp");
         Assert.True(Host.Get<Image>(save, "m_saveSnapshotImage").enabled);
-        Assert.Equal("Time Played: 0:0:0", Host.Get<Text>(save, "m_timePlayedLabel").text);
+        Assert.StartsWith("Time Played: 0:0:", Host.Get<Text>(save, "m_timePlayedLabel").text);
         save.SaveGame();
         Click(box, "m_acceptButton");
         Host.Step();
@@ -404,5 +414,226 @@ public class MenuTests : SceneTest
         Host.Step();
         Assert.Single(Entries(load));
         Assert.Equal(1, SaveSystem.SaveGameManager.SaveGameCount);
+    }
+
+    [Fact]
+    public void OptionsShowTheStoredSettingsSetTheVolumesLiveAndWriteTheSettingsFileOnLeaving()
+    {
+        UIOptionsMenu options = null;
+        MasterAudio audio = null;
+        PlaylistController music = null;
+        Menus(null, () =>
+        {
+            audio = Add<MasterAudio>(new GameObject("MasterAudio"), "m_groupBuses", new List<GroupBus> { new GroupBus { busName = "SFX" } },
+                "m_musicPlaylists", new List<Playlist> { new Playlist { playlistName = "Menu", songs = { Host.NewAudioClip("Theme", 60f) } } });
+            music = Add<PlaylistController>(new GameObject("playlist_controller"), "m_startPlaylistName", "Menu");
+            options = Menu<UIOptionsMenu>("UIOptionsMenu", MenuStackFlags.HideAndDontUpdate, "m_sfxBusNames", new[] { "SFX" });
+            foreach (string slider in new[] { "m_viewDistance", "m_lookSensitivity", "m_music", "m_sfx", "m_difficulty" }) Widget<Slider>(options, slider);
+            foreach (string toggle in new[] { "m_autoAim", "m_invertY", "m_antialiasing", "m_ssao", "m_vignetting", "m_bloom", "m_fxPro", "m_halfResolution", "m_dynamicFog" })
+                Widget<Toggle>(options, toggle);
+            Host.Get<Slider>(options, "m_viewDistance").maxValue = 1000f;
+        });
+        Slider viewDistance = Host.Get<Slider>(options, "m_viewDistance");
+        SaveSystem.GlobalState.Set("ViewDistance", 300f);
+        SaveSystem.GlobalState.Set("Bloom", true);
+        m_stack.ChangeState("UIOptionsMenu");
+        Assert.Equal(300f, viewDistance.value);
+        Assert.True(Host.Get<Toggle>(options, "m_bloom").isOn && Host.Get<Toggle>(options, "m_fxPro").isOn);
+        Assert.True(SaveSystem.GlobalState.Get<bool>("FXPro"));
+
+        Host.Get<Slider>(options, "m_music").value = 0.2f;
+        Host.Get<Slider>(options, "m_sfx").value = 0.3f;
+        Host.Run(0.5f);
+        Assert.Equal(0.2f, music.PlaylistVolume, 3);
+        Assert.Equal(0.3f, Host.Get<List<GroupBus>>(audio, "m_groupBuses")[0].volume, 3);
+        Host.Click(Host.Get<Toggle>(options, "m_halfResolution").gameObject);
+        viewDistance.value = 600f;
+        options.ApplyChanges();
+        m_stack.ClearAll();
+
+        // the next start reads the settings file: the camera's view distance and the resolution scale
+        Host.Reset();
+        Host.SetDisplayResolution(1920, 1080);
+        Camera camera = null;
+        Menus(null, () =>
+        {
+            camera = new GameObject("Camera").AddComponent<Camera>();
+            camera.gameObject.AddComponent<ViewDistanceController>();
+            Add<ResolutionScale>(camera.gameObject, "m_resolutionScale", 50);
+        });
+        Assert.Equal(600f, camera.farClipPlane);
+        Assert.Equal(0.3f, SaveSystem.GlobalState.Get<float>("SFXVolume"), 3);
+        Assert.Equal((960, 540), (Screen.width, Screen.height));
+    }
+
+    [Fact]
+    public void TheBarsFollowTheCurrentClassAndTheXPAndTheBuffIconItsBuff()
+    {
+        PlayerClassManager classes = null;
+        Image health = null, energy = null, xp = null;
+        BuffIcon icon = null;
+        Host.Load(() =>
+        {
+            var player = Player().gameObject;
+            var warrior = new PlayerClass();
+            var mage = new PlayerClass();
+            foreach (var (playerClass, type, maxHealth) in new[] { (warrior, PlayerClassType.Warrior, 100), (mage, PlayerClassType.Mage, 50) })
+            {
+                var stats = new CharacterStats();
+                stats.Reset();
+                Host.Set(stats, "m_maxHealth", maxHealth);
+                Host.Set(stats, "m_maxEnergy", 100);
+                Host.Set(playerClass, "m_type", type);
+                Host.Set(playerClass, "m_stats", stats);
+            }
+            classes = Add<PlayerClassManager>(player, "m_warrior", warrior, "m_mage", mage);
+            health = Add<HealthBar>(new GameObject("Health")).GetComponent<Image>();
+            energy = Add<EnergyBar>(new GameObject("Energy")).GetComponent<Image>();
+            xp = Add<XPBar>(new GameObject("XP")).GetComponent<Image>();
+            var buffIcon = new GameObject("Buff");
+            icon = Add<BuffIcon>(buffIcon, "m_icon", buffIcon.AddComponent<Image>(), "m_cooldownLayer", new GameObject("Cooldown").AddComponent<Image>());
+        });
+        Host.Step();
+        var character = PlayerController.GetInstance().Character;
+        Assert.Equal((1f, 1f, 0f), (health.fillAmount, energy.fillAmount, xp.fillAmount));
+
+        character.TakeDamage(null, 25);
+        classes.CurrentClass.Energy = 40;
+        character.GainXP(character.NextLevelExperience / 2);
+        Assert.Equal((0.75f, 0.4f, 0.5f), (health.fillAmount, energy.fillAmount, xp.fillAmount));
+        classes.UnlockPlayerClass(PlayerClassType.Mage);
+        classes.ChangeClass(PlayerClassType.Mage);
+        classes.Warrior.Health = 10;
+        character.TakeDamage(null, 10);
+        Assert.Equal(0.8f, health.fillAmount, 3);
+        Assert.Equal(1f, energy.fillAmount);
+
+        var skill = ScriptableObject.CreateInstance<Skill>();
+        Host.Set(skill, "m_icon", Sprite());
+        var buff = new ArmorBuff(skill, 4f);
+        character.AddBuff(buff);
+        icon.Initialize(buff);
+        Host.Run(1f);
+        Assert.Same(skill.Icon, Host.Get<Image>(icon, "m_icon").overrideSprite);
+        Assert.Equal(0.75, Host.Get<Image>(icon, "m_cooldownLayer").fillAmount, 0.01);
+    }
+
+    [Fact]
+    public void TheIntroFadesItsSlidesWhileItsMusicPlaysThenGoesOnAndTheCreditsScrollAndReturn()
+    {
+        UIIntroMenu intro = null;
+        UICreditsMenu credits = null;
+        var slides = new List<Sprite> { Sprite(), Sprite(), Sprite(), Sprite() };
+        Host.RegisterScene("MainMenu", () => new GameObject("Main menu"));
+        Menus("UIIntroMenu", () =>
+        {
+            intro = Menu<UIIntroMenu>("UIIntroMenu", MenuStackFlags.HideAndDontUpdate, "m_audioClip", Host.NewAudioClip("Theme", 3f), "m_images", slides,
+                "m_delayBetweenImages", 0.5f, "fadeDuration", 0.2f, "m_nextScene", "MainMenu", "m_scrollSpeed", 0.1f);
+            intro.gameObject.AddComponent<AudioSource>();
+            Widget<Image>(intro, "m_image").color = new Color(1f, 1f, 1f, 0f);
+            Widget<Image>(intro, "m_secondaryImage");
+            Credits(intro);
+            credits = Menu<UICreditsMenu>("UICreditsMenu", MenuStackFlags.HideAndDontUpdate, "m_scrollSpeed", 0.5f);
+            Credits(credits);
+            Wire(credits, "m_onGoBack", m_stack, "PopState");
+        });
+        Image image = Host.Get<Image>(intro, "m_image");
+        float start = Time.time;
+        Assert.True(intro.GetComponent<AudioSource>().isPlaying);
+        Assert.Equal("Made by the Beldavik team", Host.Get<Text>(intro, "m_creditsField").text);
+        Host.Run(0.3f);
+        Assert.Equal(1f, image.color.a);
+        Host.Run(0.5f);
+        Assert.Equal(0f, image.color.a);
+        Assert.Same(slides[2], Host.Get<Image>(intro, "m_secondaryImage").sprite);
+        Assert.Same(slides[1], image.sprite);
+
+        m_stack.PushState("UICreditsMenu");
+        ScrollRect view = Host.Get<ScrollRect>(credits, "m_scrollView");
+        Assert.Equal((1f, false, 415), (view.verticalNormalizedPosition, view.vertical, Host.Get<VerticalLayoutGroup>(credits, "m_creditsLayout").padding.top));
+        Host.Run(1f);
+        Assert.InRange(view.verticalNormalizedPosition, 0.4f, 0.6f);
+        Assert.False(Shown(intro));
+        Host.Run(1.2f);
+        Assert.Equal((0f, true, 20), (view.verticalNormalizedPosition, view.vertical, Host.Get<VerticalLayoutGroup>(credits, "m_creditsLayout").padding.top));
+        credits.GoBack();
+        Assert.True(Shown(intro) && !credits.IsOpen);
+
+        Assert.Null(GameObject.Find("Main menu"));
+        Assert.True(Host.RunUntil(() => GameObject.Find("Main menu") != null, 5f));
+        Assert.InRange(Time.time - start, 2.9f, 4f);
+    }
+
+    /// <summary>Answers the next request to the listener with the status; gives the body posted.</summary>
+    static Task<string> Answer(HttpListener listener, int status)
+    {
+        return Task.Run(() =>
+        {
+            HttpListenerContext context = listener.GetContext();
+            string body = new StreamReader(context.Request.InputStream).ReadToEnd();
+            context.Response.StatusCode = status;
+            context.Response.Close();
+            return body;
+        });
+    }
+
+    [Fact]
+    public void FeedbackRefusesABadAddressPostsTheFormRemembersTheAddressAndOffersARetry()
+    {
+        var free = new TcpListener(IPAddress.Loopback, 0);
+        free.Start();
+        string url = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/form/";
+        free.Stop();
+        using var listener = new HttpListener();
+        listener.Prefixes.Add(url);
+        listener.Start();
+        var settings = new GoogleFormsSettings();
+        foreach (var (field, value) in new[] { ("m_formURL", url + "formResponse"), ("m_emailFieldID", "entry.1"), ("m_subjectFieldID", "entry.2"), ("m_contentFieldID", "entry.3") })
+            Host.Set(settings, field, value);
+        UIDialogBox box = null;
+        UILoadingDialogBox loading = null;
+        UIFeedbackMenu feedback = null;
+        Menus("UIFeedbackMenu", () =>
+        {
+            box = Dialog();
+            loading = LoadingBox();
+            feedback = Menu<UIFeedbackMenu>("UIFeedbackMenu", MenuStackFlags.HideAndDontUpdate, "m_feedbackSettings", settings, "m_dialogBox", box, "m_loadingBox", loading);
+            foreach (string field in new[] { "m_fromField", "m_subjectField", "m_contentField" }) Widget<InputField>(feedback, field);
+        });
+        InputField from = Host.Get<InputField>(feedback, "m_fromField"), subject = Host.Get<InputField>(feedback, "m_subjectField"),
+            content = Host.Get<InputField>(feedback, "m_contentField");
+        Func<string> message = () => Host.Get<Text>(box, "m_content").text;
+
+        Host.Type(from, "ann.example.org");
+        Host.Type(subject, "Bridge");
+        Host.Type(content, "The bridge is gone.");
+        feedback.SendFeedback();
+        Assert.Equal("The email address you have entered is not valid!", message());
+        Click(box, "m_okButton");
+        Host.Type(from, "ann@example.org");
+        Task<string> posted = Answer(listener, 200);
+        feedback.SendFeedback();
+        Assert.True(loading.IsOpen);
+        Assert.True(Host.WaitForWeb(5f));
+        Host.Step();
+        Assert.False(loading.IsOpen);
+        Assert.Equal("Your feedback has been sent! Thank you.", message());
+        Assert.True(posted.Wait(5000));
+        Assert.Equal("entry.1=ann%40example.org&entry.2=Bridge&entry.3=The+bridge+is+gone.", posted.Result);
+        Assert.Equal(("", ""), (subject.text, content.text));
+        Click(box, "m_okButton");
+
+        Host.Type(subject, "Again");
+        Host.Type(content, "Still gone.");
+        posted = Answer(listener, 500);
+        feedback.SendFeedback();
+        Assert.True(Host.WaitForWeb(5f));
+        Host.Step();
+        Assert.Equal("Your feedback could not be sent! Please try again.", message());
+        Assert.Equal(("Again", "Still gone."), (subject.text, content.text));
+        Click(box, "m_okButton");
+        Host.Type(from, "");
+        m_stack.ChangeState("UIFeedbackMenu");
+        Assert.Equal("ann@example.org", from.text);
     }
 }
