@@ -24,6 +24,7 @@ public static class Program
     {
         Host.Echo = true;
         Host.SetPersistentDataPath(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "beldavik-example"));
+        MenuScene.Run();
         TweenScene.Run();
         EngineScene.Run();
         MusicScene.Run();
