@@ -25,6 +25,7 @@ public static class Program
         Host.Echo = true;
         Host.SetPersistentDataPath(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "beldavik-example"));
         BootScene.Run();
+        MenuScene.Run();
         TweenScene.Run();
         EngineScene.Run();
         MusicScene.Run();

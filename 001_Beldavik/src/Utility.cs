@@ -89,4 +89,10 @@ public static class Utility
     {
         return index >= 0 && index < array.Length ? array[index] : defaultValue;
     }
+
+    /// <summary>True for an address of the form name@domain.tld, with no spaces; false for null.</summary>
+    public static bool IsEmailAddressValid(string address)
+    {
+        return address != null && System.Text.RegularExpressions.Regex.IsMatch(address, @"^[^@\s]+@[^@\s]+\.[^@\s]+$");
+    }
 }
