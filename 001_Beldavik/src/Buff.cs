@@ -13,6 +13,7 @@ using UnityEngine;
 [ProtoInclude(11, typeof(DamageMultiplierBuff))]
 [ProtoInclude(12, typeof(DoubleXPBuff))]
 [ProtoInclude(13, typeof(LifeAndDeathBuff))]
+[ProtoInclude(14, typeof(DoubleGoldBuff))]
 public abstract class Buff
 {
     public event Action<Buff> Done;

@@ -14,4 +14,16 @@ public static class MobileInputAdapter
             player.UseSkill(skillID);
         }
     }
+
+    /// <summary>
+    /// Interacts with what the player stands at.
+    /// </summary>
+    public static void Interact()
+    {
+        PlayerController player = PlayerController.GetInstance();
+        if (player != null)
+        {
+            player.Interact();
+        }
+    }
 }

@@ -79,11 +79,35 @@ public class PlayerClass
     }
 
     /// <summary>
+    /// The cap of the damage that armour and magic resistance take off, in percent.
+    /// </summary>
+    public int MaxDamageReduction
+    {
+        get { return RPGUtils.MAX_DAMAGE_REDUCTION; }
+    }
+
+    /// <summary>
+    /// Puts the item in the equipment slot (null empties it); PlayerEquipUtils changes the stats.
+    /// </summary>
+    public void SetEquippedItem(PlayerEquipSlotType slot, EquipableItem item)
+    {
+        m_equipment[(int)slot] = item;
+    }
+
+    /// <summary>
     /// The item in an equipment slot, or null when the slot is empty.
     /// </summary>
     public EquipableItem GetEquippedItem(PlayerEquipSlotType slot)
     {
         return m_equipment[(int)slot];
+    }
+
+    /// <summary>
+    /// The buffs the class holds.
+    /// </summary>
+    public Buff[] Buffs
+    {
+        get { return m_buffs.ToArray(); }
     }
 
     /// <summary>

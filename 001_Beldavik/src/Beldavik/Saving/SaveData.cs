@@ -7,8 +7,7 @@ namespace Beldavik.Saving
 {
     // The save-data classes that SaveState, PlayerStorage and ComponentStorage name, with the
     // fields their users write and read. The tag numbers are stored in saves and must not change.
-    // Those that no code fills yet (customization, fetch quests, item containers and shops,
-    // colliders) hold nothing so far.
+    // Those that no code fills yet (customization, fetch quests, colliders) hold nothing so far.
 
     [Serializable]
     [ProtoContract]
@@ -99,12 +98,22 @@ namespace Beldavik.Saving
     [ProtoContract]
     public class ItemContainerSaveData : ComponentStorage
     {
+        [ProtoMember(1)]
+        public int pageCount;
+
+        [ProtoMember(2)]
+        public ItemStack[] items;
     }
 
     [Serializable]
     [ProtoContract]
     public class ItemShopSaveData : ComponentStorage
     {
+        [ProtoMember(1)]
+        public int pageCount;
+
+        [ProtoMember(2)]
+        public ItemStack[] items;
     }
 
     [Serializable]

@@ -41,8 +41,8 @@ namespace Beldavik.Tests
         public void FillInventory()
         {
             Debug.Log("Filling inventory on start");
-            Inventory playerInventory = Beldavik.PlayerController.GetGameObject().GetComponent<Inventory>();
-            PlayerClassManager playerClassManager = Beldavik.PlayerController.GetGameObject().GetComponent<PlayerClassManager>();
+            Inventory playerInventory = PlayerController.GetGameObject().GetComponent<Inventory>();
+            PlayerClassManager playerClassManager = PlayerController.GetGameObject().GetComponent<PlayerClassManager>();
 
             // A mount ID of -1 means no mount. The mount is equipped on the Warrior class only.
             if (mountID != -1)

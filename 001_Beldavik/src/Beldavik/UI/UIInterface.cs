@@ -5,7 +5,7 @@ namespace Beldavik.UI
 {
     /// <summary>
     /// The HUD, one in the scene: the prompt shown while the player can interact with something,
-    /// and its message.
+    /// and its message; notifications, each shown for a few seconds.
     /// </summary>
     public class UIInterface : MonoBehaviour
     {
@@ -13,6 +13,10 @@ namespace Beldavik.UI
         private GameObject m_interactPrompt;
         [SerializeField]
         private Text m_interactMessage;
+        [SerializeField]
+        private Text m_notification;
+        [SerializeField]
+        private float m_notificationDuration = 3f;
 
         public static UIInterface Instance { get; private set; }
 
@@ -42,6 +46,19 @@ namespace Beldavik.UI
         public void SetInteractMessage(string message)
         {
             m_interactMessage.text = message;
+        }
+
+        public void PushNotification(string format, params object[] args)
+        {
+            m_notification.text = string.Format(format, args);
+            m_notification.gameObject.SetActive(true);
+            CancelInvoke("HideNotification");
+            Invoke("HideNotification", m_notificationDuration);
+        }
+
+        private void HideNotification()
+        {
+            m_notification.gameObject.SetActive(false);
         }
     }
 }

@@ -360,9 +360,9 @@ namespace Beldavik.UI
 
             if (m_selectedSlot.Content == ItemType.Usable)
             {
-                InvErrorCode error = m_inventory.AddUsableItem(m_selectedSlot.ContentID, 1);
+                int leftOver = m_inventory.AddUsableItem(m_selectedSlot.ContentID, 1);
 
-                if (error == InvErrorCode.Success)
+                if (leftOver == 0)
                 {
                     // It can still be bought and added to the inventory
                     if (m_selectedSlot.ContentStackSize > 1)

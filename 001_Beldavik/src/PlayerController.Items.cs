@@ -1,0 +1,42 @@
+using UnityEngine;
+
+/// <summary>
+/// The player's controller: its inventory, its HUD, and the interaction with the one target it
+/// has registered (a chest, a door, a plant...), which the touch controls start.
+/// </summary>
+public partial class PlayerController
+{
+    public Inventory Inventory
+    {
+        get { return GetComponent<Inventory>(); }
+    }
+
+    /// <summary>
+    /// The HUD's root object, which holds the UIInterface.
+    /// </summary>
+    public GameObject UI
+    {
+        get { return m_ui; }
+    }
+
+    public IIntractableItem InteractionTarget
+    {
+        get { return m_interactionTarget; }
+    }
+
+    /// <summary>
+    /// True while the player rides a horse; mounting (the horse area) sets it.
+    /// </summary>
+    public bool IsRiding { get; private set; }
+
+    /// <summary>
+    /// Interacts with the registered target, if the player can.
+    /// </summary>
+    public void Interact()
+    {
+        if (m_interactionTarget != null && CanInteract)
+        {
+            m_interactionTarget.Interact();
+        }
+    }
+}
