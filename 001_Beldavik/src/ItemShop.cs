@@ -1,10 +1,12 @@
 using Beldavik.Saving;
+using Beldavik.UI;
 using UnityEngine;
 
 /// <summary>
 /// A merchant's stock of items for gold, shown by UIItemShopScreen: the player buys at the items'
 /// gold price times BuyValue and sells at their gold price times SellValue. What the player sells
-/// goes into the stock, which is saved with the scene.
+/// goes into the stock, which is saved with the scene. Open shows the screen, as a chest shows its
+/// container's.
 /// </summary>
 public class ItemShop : ItemContainer
 {
@@ -12,6 +14,8 @@ public class ItemShop : ItemContainer
     private float m_buyValue = 1f;
     [SerializeField]
     private float m_sellValue = 0.5f;
+    [SerializeField]
+    private GameObject m_screenPrefab;
 
     public float BuyValue
     {
@@ -21,6 +25,12 @@ public class ItemShop : ItemContainer
     public float SellValue
     {
         get { return m_sellValue; }
+    }
+
+    public void Open()
+    {
+        GameObject uiObject = Instantiate(m_screenPrefab);
+        uiObject.GetComponentInChildren<UIItemShopScreen>().SetItemShop(this);
     }
 
     /// <summary>
