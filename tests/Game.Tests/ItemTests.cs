@@ -65,13 +65,13 @@ public class ItemTests : SceneTest
     }
 
     /// <summary>
-    /// The world of items: the save system, the item and skill databases, the HUD and the player, whose classes have
-    /// 100 health and energy and whose bag has 2 pages of 4 slots. Usables (5 to a stack, 10 gold): 0 health potion
+    /// The world of items: the save system, the item and skill databases (every class has the skills given), the HUD
+    /// and the player, whose classes have 100 health and energy and whose bag has 2 pages of 4 slots. Usables (5 to a stack, 10 gold): 0 health potion
     /// (+30 health, +20 energy, cooldown 1 s), 1 energy potion, 2 strength potion (+5 attack power), 3 air potion (+40),
     /// 4 gold, 5 the crypt's key, 6 the northern map, 7 fortune (double gold), 8 the ranger's tonic. Equipables:
     /// 0 fists, 1 the warrior's sword (+10 attack power, +20 health, 100 gold), 2 a crown from level 5, 3 the ranger's bow.
     /// </summary>
-    internal static PlayerController Player(params Skill[] warriorSkills)
+    internal static PlayerController Player(params Skill[] skillList)
     {
         var items = ScriptableObject.CreateInstance<ItemDatabaseAsset>();
         items.usableItems = new List<UsableItem> {
@@ -86,9 +86,9 @@ public class ItemTests : SceneTest
             Equipable(2, EquipableType.Helmet, "requiredLevel", 5), Equipable(3, EquipableType.Bow, "restrictByClass", true, "requiredClass", PlayerClassType.Ranger) };
         items.energyPotionItemID = 1;
         var skills = ScriptableObject.CreateInstance<SkillDatabaseAsset>();
-        skills.warriorSkills = new List<Skill>(warriorSkills);
-        skills.rangerSkills = new List<Skill>();
-        skills.mageSkills = new List<Skill>();
+        skills.warriorSkills = new List<Skill>(skillList);
+        skills.rangerSkills = new List<Skill>(skillList);
+        skills.mageSkills = new List<Skill>(skillList);
         Host.RegisterResource("Models/Sword", Host.Prefab("SwordModel", null));
         var bag = Host.Prefab("LootBag", go => Add<ItemContainer>(go, "m_slotsPerPage", 4).gameObject.AddComponent<BoxCollider>());
 

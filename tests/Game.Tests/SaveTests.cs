@@ -262,4 +262,35 @@ public class SaveTests : SceneTest
         File.WriteAllBytes(path, new byte[20]);
         Assert.Null(standard.Load(path));
     }
+
+    [Fact]
+    public void ThePlayersClassInventoryEquipmentSkillsAndBuffsComeBackFromASave()
+    {
+        PlayerController player = ItemTests.Player(SkillTests.Learnable(0, true, 0));
+        var classes = player.GetComponent<PlayerClassManager>();
+        classes.UnlockPlayerClass(PlayerClassType.Ranger);
+        classes.ChangeClass(PlayerClassType.Ranger);
+        player.Inventory.AddUsableItem(0, 3);
+        player.Inventory.AddGold(42);
+        player.Inventory.EquipItem(PlayerClassType.Warrior, PlayerEquipSlotType.Weapon, 1);
+        classes.Warrior.AddBuff(new PowerBuff { AttackPower = 5, CanBeSaved = true, Duration = 100f });
+        classes.Warrior.AddBuff(new PowerBuff { Armor = 3 });
+        classes.Warrior.Health = 70;
+        var state = new SaveState();
+        player.Collect(state, SavePass.Active);
+        var saveGame = new Beldavik.Saving.SaveGame { SavePath = Path.Combine(m_dir, "player.sav") };
+        Directory.CreateDirectory(m_dir);
+        Assert.True(new ProtobufDataSerializer().Save(saveGame, state));
+
+        Host.Reset();
+        player = ItemTests.Player(SkillTests.Learnable(0, false, 0));
+        classes = player.GetComponent<PlayerClassManager>();
+        // the store gives the bought class back at start
+        classes.UnlockPlayerClass(PlayerClassType.Ranger);
+        player.Restore(new ProtobufDataSerializer().Load(saveGame));
+        Assert.Equal((PlayerClassType.Ranger, 42, 3), (classes.CurrentClass.Type, player.Inventory.Gold, player.Inventory.GetNumberOfItems(ItemType.Usable, 0)));
+        Assert.Equal((1, 15, 0, 70), (classes.Warrior.GetEquippedItem(PlayerEquipSlotType.Weapon).id, classes.Warrior.Stats.AttackPower,
+            classes.Warrior.Stats.Armor, classes.Warrior.Health));
+        Assert.Equal((0, 0), (classes.Warrior.skills[0].ID, classes.Warrior.skills[0].CurrentRankIndex));
+    }
 }

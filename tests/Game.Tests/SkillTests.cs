@@ -5,6 +5,7 @@ using Beldavik.Skills;
 using Beldavik.Skills.Mage;
 using Beldavik.Skills.Ranger;
 using Beldavik.Skills.Warrior;
+using Beldavik.Saving;
 using Beldavik.Tests;
 using UnityEngine;
 using UnityEngine.Events;
@@ -685,5 +686,40 @@ public class SkillTests : SceneTest
         Host.Step();
         m_character.GainXP(10);
         Assert.Equal(410, m_character.Experience);
+    }
+
+    /// <summary>A skill whose ranks cost the prices given.</summary>
+    internal static Skill Learnable(int id, bool startUnlocked, params int[] prices)
+    {
+        var ranks = new List<Skill.Rank>();
+        foreach (int price in prices) ranks.Add(new Skill.Rank { instance = Rank<Spinner>(), price = price });
+        return Set(ScriptableObject.CreateInstance<Skill>(), "m_id", id, "m_startUnlocked", startUnlocked, "m_ranks", ranks);
+    }
+
+    [Fact]
+    public void SkillManagerEquipsAndUnequipsSlotsPerClassUnlocksRanksForGoldAndSavesTheRanks()
+    {
+        Skill smash = Learnable(0, true, 0, 40), spin = Learnable(1, false, 50);
+        ItemTests.Player(smash, spin);
+        var manager = PlayerController.GetInstance().GetComponent<SkillManager>();
+        var inventory = PlayerController.GetInstance().Inventory;
+        Skill[] slots = PlayerController.GetInstance().GetComponent<PlayerClassManager>().Warrior.skills;
+        Assert.Equal(new[] { smash, null, null, null }, slots);
+
+        Assert.Equal(-1, manager.EquipSkill(PlayerClassType.Warrior, 1));
+        Assert.False(manager.UnlockNextRank(PlayerClassType.Warrior, 1));
+        inventory.AddGold(60);
+        Assert.True(manager.UnlockNextRank(PlayerClassType.Warrior, 1));
+        Assert.Equal((10, 1), (inventory.Gold, manager.EquipSkill(PlayerClassType.Warrior, 1)));
+        Assert.False(manager.IsSkillEquipped(PlayerClassType.Ranger, 1));
+        manager.UnequipSkill(PlayerClassType.Warrior, 0);
+        Assert.Equal(new[] { spin, null, null, null }, slots);
+
+        SkillSaveData saved = manager.Save();
+        inventory.AddGold(40);
+        manager.UnlockNextRank(PlayerClassType.Warrior, 0);
+        Assert.Equal(1, smash.CurrentRankIndex);
+        manager.Load(saved);
+        Assert.Equal((0, 0), (smash.CurrentRankIndex, spin.CurrentRankIndex));
     }
 }
