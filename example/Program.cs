@@ -37,5 +37,6 @@ public static class Program
         SaveScene.Run();
         SkillScene.Run();
         QuestScene.Run();
+        ItemScene.Run();
     }
 }
