@@ -33,6 +33,15 @@ public class FlyCamera : MonoBehaviour
         m_isActive = false;
     }
 
+    private void Update()
+    {
+        if (m_isActive)
+        {
+            HandleMouseInput();
+            HandleLocomotionInput();
+        }
+    }
+
     // Input Handler Methods...
     private void HandleMouseInput()
     {

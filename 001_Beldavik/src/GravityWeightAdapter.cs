@@ -3,12 +3,12 @@ using UnityEngine;
 public class GravityWeightAdapter : MonoBehaviour
 {
     private Animator m_animator;
-    private PlayerLandMotor m_motor;
+    private HumanoidMotor m_motor;
 
     private void Start()
     {
         m_animator = GetComponent<Animator>();
-        m_motor = GetComponent<PlayerLandMotor>();
+        m_motor = GetComponent<HumanoidMotor>();
     }
 
     private void Update()

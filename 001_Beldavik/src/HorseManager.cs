@@ -6,9 +6,10 @@ using Beldavik.SceneManagement;
 
 /// <summary>
 /// Scene singleton that owns the one loaded horse. Static members use m_instance without a null
-/// check, so a manager must exist before they are called.
+/// check, so a manager must exist before they are called. It saves and restores the horse with
+/// the save system while enabled.
 /// </summary>
-public class HorseManager : MonoBehaviour
+public class HorseManager : MonoBehaviour, ISaveDataCollector
 {
 	public static bool AllowHorseSummoning { get; set; }
 
@@ -48,6 +49,31 @@ public class HorseManager : MonoBehaviour
     {
         if(m_instance == this)
             m_instance = null;
+    }
+
+    private void OnEnable()
+    {
+        SaveSystem.Register(this);
+    }
+
+    private void OnDisable()
+    {
+        SaveSystem.Unregister(this);
+    }
+
+    private void Start()
+    {
+        SaveSystem.RestoreData(this);
+    }
+
+    public void Collect(SaveState saveState, SavePass savePass)
+    {
+        SaveInternal(saveState);
+    }
+
+    public void Restore(SaveState saveState)
+    {
+        LoadInternal(saveState);
     }
 
     private HorseController SummonHorseInternal(string prefabPath)

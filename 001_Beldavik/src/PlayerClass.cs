@@ -18,6 +18,8 @@ public class PlayerClass
     private PlayerClassType m_type;
     [SerializeField]
     private CharacterStats m_stats = new CharacterStats();
+    [SerializeField]
+    private Sprite m_icon;
 
     /// <summary>
     /// The class's avatar, shown while the class is played; the models in its hands (0 the right,
@@ -26,6 +28,12 @@ public class PlayerClass
     public GameObject model;
     public List<GameObject> weaponModels = new List<GameObject>();
     public GameObject shieldModel;
+
+    /// <summary>
+    /// The class's avatar's parts, and the controller that moves and animates it.
+    /// </summary>
+    public Beldavik.Customization.AvatarPrefabSettings avatarProperties;
+    public PlayerController controller;
 
     /// <summary>
     /// The projectile a skill fires in place of the weapon's while its animation plays.
@@ -59,6 +67,11 @@ public class PlayerClass
     public PlayerClassType Type
     {
         get { return m_type; }
+    }
+
+    public Sprite Icon
+    {
+        get { return m_icon; }
     }
 
     public ICharacterStats Stats

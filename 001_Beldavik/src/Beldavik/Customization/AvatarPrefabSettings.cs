@@ -4,7 +4,7 @@ namespace Beldavik.Customization
 {
     /// <summary>
     /// Sits on the root of a generated avatar and points at its parts: the model, and the ragdoll's
-    /// root body and limbs, the weapon sockets, and the bones and default target of aiming.
+    /// root body and limbs, the weapon sockets, the bones and default target of aiming, and the mouth.
     /// </summary>
     public class AvatarPrefabSettings : MonoBehaviour
     {
@@ -16,5 +16,6 @@ namespace Beldavik.Customization
         public Transform defaultAimTarget;
         public Transform defaultAimTransform;
         public Vector3 defaultAimAxis;
+        public Transform mouthSocket;
     }
 }
