@@ -223,9 +223,9 @@ public class HorseManager : MonoBehaviour, ISaveDataCollector
     {
         // The cast throws if StaticCollider is not a BoxCollider.
         var horseCollider = (BoxCollider)horse.StaticCollider;
-        Vector3 center = horseCollider.transform.TransformPoint(horseCollider.center);
-        Vector3 halfExtents = horseCollider.bounds.extents;
         Quaternion orientation = horseCollider.transform.rotation;
+        Vector3 center = spawnPosition + orientation * horseCollider.center;
+        Vector3 halfExtents = horseCollider.size * 0.5f;
         return !Physics.CheckBox(center, halfExtents, orientation, horse.SpawnCollisionMask, QueryTriggerInteraction.Ignore);
     }
 
