@@ -34,5 +34,6 @@ public static class Program
         AIEnemyScene.Run();
         SaveScene.Run();
         SkillScene.Run();
+        HorseScene.Run();
     }
 }

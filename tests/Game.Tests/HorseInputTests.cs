@@ -384,7 +384,7 @@ public class HorseInputTests : SceneTest
     }
 
     [Fact]
-    public void TheMotorRunsJumpsAndLandsOnAPlatformThatPushesAndTheStatesTakeTheRootMotion()
+    public void TheFootIKComesOnAndTheMotorRunsAndLandsOnAPlatformThatPushesAndStatesTakeTheRootMotion()
     {
         PushCharacterController platform = null;
         Host.Load(() =>
@@ -395,7 +395,17 @@ public class HorseInputTests : SceneTest
             Host.Set(raft.AddComponent<CharacterController>(), "m_center", new Vector3(0f, 0.5f, 0f));
             Host.Set(raft.GetComponent<CharacterController>(), "m_height", 1f);
             platform = Add<PushCharacterController>(raft, "m_pushForce", 3f, "m_forceReductionSpeed", 1f);
+            Add<PlayerIKController>(m_player.gameObject, "m_enableFootIK", true);
+            m_classes.Mage.model.AddComponent<RootMotion.FinalIK.GrounderBipedIK>().enabled = false;
+            m_classes.Mage.model.AddComponent<RootMotion.FinalIK.BipedIK>().enabled = false;
         });
+        m_classes.UnlockPlayerClass(PlayerClassType.Mage);
+        m_classes.ChangeClass(PlayerClassType.Mage);
+        Assert.True(m_classes.Mage.model.GetComponent<RootMotion.FinalIK.GrounderBipedIK>().enabled);
+        Assert.False(m_classes.Mage.model.GetComponent<RootMotion.FinalIK.BipedIK>().enabled);
+        Host.Run(0.3f);
+        Assert.True(m_classes.Mage.model.GetComponent<RootMotion.FinalIK.BipedIK>().enabled);
+
         MobileInputAdapter.SetVertical(1f, 1f);
         Host.Run(1f);
         Assert.InRange(m_player.transform.position.z, 1.5f, 2.1f);
