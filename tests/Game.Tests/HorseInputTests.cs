@@ -259,14 +259,20 @@ public class HorseInputTests : SceneTest
     }
 
     [Fact]
-    public void ASummonedHorseIsNotPlacedWhereItDoesNotFit()
+    public void NoHorseComesInAShelteredSceneNorWhereItDoesNotFit()
     {
         HorsePrefab();
+        GameObject cave = null;
         Host.Load(() =>
         {
             World();
             Box(new GameObject("Boulders"), new Vector3(0f, 1f, -9f), new Vector3(5f, 2f, 5f));
+            cave = new GameObject("Cave");
+            cave.AddComponent<DisableHorseInScene>();
         });
+        Assert.Null(HorseManager.SummonHorse(HORSE));
+        UnityEngine.Object.Destroy(cave);
+        Host.Step();
         HorseController horse = HorseManager.SummonHorse(HORSE);
         Host.Run(1f);
         Assert.False(horse.IsActive);
