@@ -17,11 +17,6 @@ public partial class PlayerController
     }
 
     /// <summary>
-    /// True while the player rides a horse; mounting (the horse area) sets it.
-    /// </summary>
-    public bool IsRiding { get; private set; }
-
-    /// <summary>
     /// Interacts with the registered target, if the player can.
     /// </summary>
     public void Interact()

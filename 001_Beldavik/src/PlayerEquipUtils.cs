@@ -76,6 +76,7 @@ public static class PlayerEquipUtils
                 return true;
             case PlayerEquipSlotType.Mount:
                 playerClass.mount = item;
+                HorseManager.CacheEquippedHorse(item.mountPrefabPath);
                 return true;
         }
         return false;
