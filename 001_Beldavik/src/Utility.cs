@@ -95,4 +95,13 @@ public static class Utility
     {
         return address != null && System.Text.RegularExpressions.Regex.IsMatch(address, @"^[^@\s]+@[^@\s]+\.[^@\s]+$");
     }
+
+    /// <summary>Sets every element of the array to the value.</summary>
+    public static void Populate<T>(T[] array, T value)
+    {
+        for (int i = 0; i < array.Length; i++)
+        {
+            array[i] = value;
+        }
+    }
 }

@@ -522,6 +522,48 @@ public class AIControllerTests : SceneTest
     }
 
     [Fact]
+    public void DynamicSpawnBringsItsGroupWhenThePlayerComesKeepsTheirHealthAndClearsThePlayersEnemiesWhenItLeaves()
+    {
+        Factions();
+        var template = Host.Prefab("Wolf", go =>
+        {
+            Add<Character>(go, "m_stats", Stats(), "m_faction", Faction.Predator_Wolf);
+            Child(go, "AI", Vector3.zero).AddComponent<AIRig>();
+            Add<DisolveBodyOnCharacterDeath>(go, "m_delay", 0.5f);
+        });
+        PlayerCharacter player = null;
+        Host.Load(() =>
+        {
+            player = Player(new Vector3(0f, 0f, -30f));
+            Add<DynamicCharacterSpawn>(new GameObject("Spawn"), "m_spawnRadius", 10f, "m_despawnRadius", 15f, "m_combatRadius", 5f,
+                "m_entries", new[] { new DynamicCharacterSpawn.SpawnEntry { template = template, spawnMode = DynamicCharacterSpawn.SpawnMode.Fixed } });
+        });
+        Func<Character[]> wolves = () => Array.FindAll(UnityEngine.Object.FindObjectsOfType<Character>(), c => c.Faction == Faction.Predator_Wolf);
+        Host.Step();
+        Assert.Empty(wolves());
+
+        player.transform.position = Vector3.zero;
+        Host.Run(0.2f);
+        Character wolf = Assert.Single(wolves());
+        wolf.TakeDamage(player, 60);
+        var combat = player.GetComponent<PlayerCombatController>();
+        combat.OnRegisterEnemy(wolf);
+
+        player.transform.position = new Vector3(0f, 0f, -30f);
+        Host.Run(0.2f);
+        Assert.Empty(wolves());
+        Assert.False(combat.IsInCombat);
+
+        player.transform.position = Vector3.zero;
+        Host.Run(0.2f);
+        wolf = Assert.Single(wolves());
+        Assert.Equal(40, wolf.Health);
+        wolf.TakeDamage(player, 40);
+        Host.Run(1f);
+        Assert.Empty(wolves());
+    }
+
+    [Fact]
     public void MoveToClickSendsTheAgentWhereTheGroundIsClickedAndSelectionWakesTheAgent()
     {
         Factions();
