@@ -71,6 +71,26 @@ public class QuestTests : SceneTest
     }
 
     [Fact]
+    public void QuestRewardGoesToThePlayerAndTheQuestsTrackerEntryIsUpdated()
+    {
+        GiveQuestRewardToPlayer reward = null;
+        LoadPlayer(() =>
+        {
+            m_player.gameObject.AddComponent<PlayerCharacter>();
+            Host.Set(m_player.UI.AddComponent<QuestLogWindow>(), "m_rewards", new[] { new QuestLogWindow.QuestReward { questTitle = "Wolves", experience = 150 } });
+            reward = new GameObject("Reward").AddComponent<GiveQuestRewardToPlayer>();
+        });
+        Assert.Contains(Host.Logs, l => l.Contains("GiveQuestRewardToPlayer script is deprecated"));
+        Lua.Run("Item[\"Wolves\"] = { State = \"active\", Description = \"Slay the wolves\" }", false);
+        m_player.UI.GetComponent<QuestTracker>().UpdateTracker();
+        Lua.Run("Item[\"Wolves\"].State = \"success\"", false);
+
+        reward.GiveReward("Wolves");
+        Assert.Equal(150, m_player.Character.Experience);
+        Assert.Equal("", m_tracker.text);
+    }
+
+    [Fact]
     public void LockAndUnlockPlayerTakeAndGiveBackControlAndHUDAndTheMobileUIHidesDuringAConversation()
     {
         Sequencer sequencer = null;

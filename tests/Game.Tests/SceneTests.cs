@@ -160,19 +160,42 @@ public class SceneTests : SceneTest
     }
 
     [Fact]
-    public void ASpawnCollectionGivesTheNamedLocationsPoseAndNothingForAnUnknownName()
+    public void TheSpawnerPutsTheExistingOrANewPlayerAtTheNamedLocationOrAtItsOwnPlace()
     {
-        var collection = new GameObject("Spawns").AddComponent<SpawnCollection>();
-        var pier = new GameObject("Pier").transform;
-        pier.SetParent(collection.transform);
-        pier.position = new Vector3(4f, 0f, 9f);
-        pier.rotation = Quaternion.Euler(0f, 90f, 0f);
+        Boot();
+        SpawnCollection collection = null;
+        Transform pier = null;
+        var prefab = Host.Prefab("Player", go => go.AddComponent<PlayerController>());
+        Func<Vector3, PlayerSpawner> spawner = place =>
+        {
+            PlayerSpawner result = null;
+            Host.Load(() =>
+            {
+                result = Add<PlayerSpawner>(new GameObject("Spawner"), "m_playerPrefab", prefab, "m_spawnCollection", collection, "m_spawnLocation", "Gate");
+                result.transform.position = place;
+            });
+            return result;
+        };
+        Host.Load(() =>
+        {
+            collection = new GameObject("Spawns").AddComponent<SpawnCollection>();
+            pier = new GameObject("Pier").transform;
+            pier.SetParent(collection.transform);
+            pier.position = new Vector3(4f, 0f, 9f);
+            pier.rotation = Quaternion.Euler(0f, 90f, 0f);
+        });
 
-        collection.GetPositionAndRotation("Pier", out Vector3? position, out Quaternion? rotation);
-        Near(pier.position, position.Value);
-        Assert.Equal(pier.rotation, rotation.Value);
-        collection.GetPositionAndRotation("Nowhere", out position, out rotation);
-        Assert.False(position.HasValue || rotation.HasValue);
+        SaveSystem.TempState.Set("DesiredSpawnLocation", "Pier");
+        spawner(Vector3.zero);
+        GameObject player = PlayerController.GetGameObject();
+        Assert.Equal("Player(Clone)", player.name);
+        Near(pier.position, player.transform.position);
+        Assert.Equal(pier.rotation, player.transform.rotation);
+        Assert.False(SaveSystem.TempState.Has("DesiredSpawnLocation"));
+
+        spawner(new Vector3(-7f, 0f, 2f));
+        Assert.Same(player, PlayerController.GetGameObject());
+        Near(new Vector3(-7f, 0f, 2f), player.transform.position);
     }
 
     [Fact]
