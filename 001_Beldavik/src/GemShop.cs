@@ -54,7 +54,7 @@ public class GemShop : MonoBehaviour
                 }
 
                 // Usable items are offered regardless of level.
-                if (itemTier.items[i].itemType == InventoryItemType.Usable)
+                if (itemTier.items[i].itemType == ItemType.Usable)
                 {
                     m_items.Add(new Item(tier, i));
                 }
@@ -103,7 +103,7 @@ public class GemShop : MonoBehaviour
         }
 
         // Only usable stacks change size; equipment keeps its stack.
-        if (m_itemTiers[tier].items[index].itemType == InventoryItemType.Usable)
+        if (m_itemTiers[tier].items[index].itemType == ItemType.Usable)
         {
             m_itemTiers[tier].items[index].stackSize = stackSize;
         }
@@ -182,7 +182,7 @@ public class GemShop : MonoBehaviour
         {
             for (int i = 0; i < m_itemTiers[tier].items.Length; i++)
             {
-                if (m_itemTiers[tier].items[i].itemType == InventoryItemType.Usable &&
+                if (m_itemTiers[tier].items[i].itemType == ItemType.Usable &&
                     m_itemTiers[tier].items[i].id != -1)
                 {
                     UsableItem item = ItemDatabase.GetUsable(m_itemTiers[tier].items[i].id);

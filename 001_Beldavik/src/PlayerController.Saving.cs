@@ -6,8 +6,9 @@ using Beldavik.Saving;
 /// system while enabled, takes its state back from the session on its first frame and fills the
 /// storage at each save: position and rotation (given back only by a loaded game, an active pass,
 /// since a passive one comes from the scene left behind), level and experience, the inventory, the
-/// skills' ranks and cooldowns, and each class's health, energy, equipment, skills by slot and the
-/// buffs that can be saved, then the class played (a class still locked is not chosen).
+/// skills' ranks and cooldowns, the gem shop's stock, and each class's health, energy, equipment,
+/// skills by slot and the buffs that can be saved, then the class played (a class still locked is
+/// not chosen).
 /// </summary>
 public partial class PlayerController : ISaveDataCollector
 {
@@ -68,6 +69,10 @@ public partial class PlayerController : ISaveDataCollector
         {
             storage.skillSaveData = GetComponent<SkillManager>().Save();
         }
+        if (GemItemShop != null)
+        {
+            storage.globalItemShopSaveData = GemItemShop.Save();
+        }
         saveState.playerStorage = storage;
     }
 
@@ -89,6 +94,10 @@ public partial class PlayerController : ISaveDataCollector
             if (storage.skillSaveData != null)
             {
                 GetComponent<SkillManager>().Load(storage.skillSaveData);
+            }
+            if (GemItemShop != null)
+            {
+                GemItemShop.Load(storage.globalItemShopSaveData);
             }
             PlayerClassManager classes = GetComponent<PlayerClassManager>();
             if (storage.warriorSaveData != null)

@@ -1,6 +1,7 @@
 // Stand-in for the Android store and sign-in plugin (not rebuilt): the Google Play sign-in, with
-// the members the game's CloudSaveService calls. Connecting always signs in (on the next frame);
-// disconnecting signs out at once. Each change of state is raised through its events.
+// the members the game's CloudSaveService calls. Connecting always signs in (on the next frame),
+// unless a test's own call to FailNextSignIn made the next one fail with its code; disconnecting
+// signs out at once. Each change of state is raised through its events.
 using System;
 using UnityEngine;
 
@@ -13,7 +14,8 @@ public enum GPConnectionState
 
 public enum GP_ConnectionResultCode
 {
-    RESULT_SUCCESS
+    RESULT_SUCCESS,
+    RESULT_SIGN_IN_FAILED
 }
 
 public class GooglePlayConnectionResult
@@ -32,6 +34,7 @@ public class GooglePlayConnection : MonoBehaviour
     public static event Action<GooglePlayConnectionResult> ActionConnectionResultReceived;
 
     private static GooglePlayConnection s_instance;
+    private static GP_ConnectionResultCode? s_nextFailure;
 
     private GPConnectionState m_state = GPConnectionState.STATE_DISCONNECTED;
 
@@ -52,6 +55,13 @@ public class GooglePlayConnection : MonoBehaviour
         get { return s_instance == null ? GPConnectionState.STATE_DISCONNECTED : s_instance.m_state; }
     }
 
+    /// <summary>The test's hook, not the plugin's API: the next sign-in fails with the code (as one the
+    /// player turns down would).</summary>
+    internal static void FailNextSignIn(GP_ConnectionResultCode code)
+    {
+        s_nextFailure = code;
+    }
+
     public void Connect()
     {
         if (m_state != GPConnectionState.STATE_DISCONNECTED)
@@ -66,10 +76,12 @@ public class GooglePlayConnection : MonoBehaviour
             {
                 return;
             }
-            SetState(GPConnectionState.STATE_CONNECTED);
+            GP_ConnectionResultCode code = s_nextFailure ?? GP_ConnectionResultCode.RESULT_SUCCESS;
+            s_nextFailure = null;
+            SetState(code == GP_ConnectionResultCode.RESULT_SUCCESS ? GPConnectionState.STATE_CONNECTED : GPConnectionState.STATE_DISCONNECTED);
             if (ActionConnectionResultReceived != null)
             {
-                ActionConnectionResultReceived(new GooglePlayConnectionResult(GP_ConnectionResultCode.RESULT_SUCCESS));
+                ActionConnectionResultReceived(new GooglePlayConnectionResult(code));
             }
         });
     }

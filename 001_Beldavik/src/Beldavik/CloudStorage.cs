@@ -336,13 +336,18 @@ namespace Beldavik
                     try
                     {
                         // The "as" cast gives null for a snapshot of another type; Clear then
-                        // creates a new dictionary when needed.
+                        // creates a new dictionary.
                         m_data = m_binaryFormatter.Deserialize(stream) as Dictionary<string, object>;
                     }
                     catch
                     {
                         Clear();
                     }
+                }
+
+                if(m_data == null)
+                {
+                    Clear();
                 }
             }
 

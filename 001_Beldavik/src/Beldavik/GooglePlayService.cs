@@ -102,7 +102,11 @@ namespace Beldavik
         {
             if(CloudSave == null)
             {
+#if UNITY_EDITOR
+                CloudSave = CreateService<EditorCloudSaveService>();
+#else
                 CloudSave = CreateService<CloudSaveService>();
+#endif
             }
 
             if(Billing == null)

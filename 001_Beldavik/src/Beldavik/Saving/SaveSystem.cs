@@ -398,7 +398,11 @@ namespace Beldavik.Saving
 				m_serializer = new ProtobufDataSerializer();
 				m_dataCollectors = new List<ISaveDataCollector>();
 				
+#if UNITY_EDITOR
+				m_cloudStorage = new EditorCloudStorage( m_cloudStorageUploadInterval );
+#else
 				m_cloudStorage = new CloudStorage( m_cloudStorageUploadInterval );
+#endif
 
 				m_temporaryState = new DataStorage();
 				m_currentSession = new SaveState();

@@ -488,8 +488,9 @@ namespace Beldavik.UI
 				CloudSaveGame cloudSave = m_cloudSaveGameManager.GetSaveGame(i);
 				SaveGame localSaveGame = m_saveGameManager.GetSaveGame(cloudSave.UniqueID);
 
-				// Skip the download if a newer version of the save file already exists locally
-				if (localSaveGame != null && localSaveGame.Timestamp > cloudSave.Timestamp)
+				// Skip the internal data file, and the download if a newer version of the save file
+				// already exists locally
+				if (cloudSave.UniqueID == SaveSystem.CloudStorage.SaveID || (localSaveGame != null && localSaveGame.Timestamp > cloudSave.Timestamp))
 				{
 					continue;
 				}
