@@ -11,7 +11,7 @@ using static Program;
 public static class ItemScene
 {
     /// <summary>Gives each unset widget field of a screen component an object under it, as its prefab holds them.</summary>
-    static T Widgets<T>(T c, Transform parent) where T : Component
+    internal static T Widgets<T>(T c, Transform parent) where T : Component
     {
         c.transform.SetParent(parent, false);
         for (Type t = c.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)

@@ -38,5 +38,6 @@ public static class Program
         SkillScene.Run();
         QuestScene.Run();
         ItemScene.Run();
+        OnlineScene.Run();
     }
 }
