@@ -55,8 +55,6 @@ public class OnlineTests : SceneTest
         Assert.True(Host.RunUntil(() => GooglePlayService.IsConnected && !SaveSystem.CloudStorage.IsSyncing, 5f));
     }
 
-    static void Disconnect() { GooglePlayService.Disconnect(); }
-
     static void Wait(IAsyncTask task) { Assert.True(Host.RunUntil(() => !task.IsRunning, 5f)); }
 
     /// <summary>The test pays for the product on the store's stand-in, then buys it as the game does.</summary>
@@ -121,7 +119,7 @@ public class OnlineTests : SceneTest
         Assert.True(GooglePlayService.Billing.IsProductPurchased("mage") && connected == 2);
 
         // a failed sign-in reports its code and leaves everything disconnected
-        Disconnect();
+        GooglePlayService.Disconnect();
         GooglePlayConnection.FailNextSignIn(GP_ConnectionResultCode.RESULT_SIGN_IN_FAILED);
         GooglePlayTask task = GooglePlayService.Connect();
         Wait(task);
@@ -137,7 +135,7 @@ public class OnlineTests : SceneTest
         Connect();
         Buy("gems10");
         Assert.Equal(10, CurrencyService.Gems);
-        Disconnect();
+        GooglePlayService.Disconnect();
         Connect();
         Assert.Equal(0, CurrencyService.Gems);
 
@@ -147,13 +145,13 @@ public class OnlineTests : SceneTest
         Assert.False(File.Exists(snapshot));
         Host.Run(1.5f);
         Assert.True(File.Exists(snapshot));
-        Disconnect();
+        GooglePlayService.Disconnect();
         Assert.Equal(0, CurrencyService.Gems);
         Connect();
         Assert.True(CurrencyService.Gems == 10 && SaveSystem.CloudStorage.GetBool("Player.Ranger"));
 
         File.WriteAllBytes(snapshot, new byte[] { 1, 2, 3 });
-        Disconnect();
+        GooglePlayService.Disconnect();
         Connect();
         Assert.False(CurrencyService.Gems != 0 || SaveSystem.CloudStorage.GetBool("Player.Ranger"));
     }
@@ -194,7 +192,7 @@ public class OnlineTests : SceneTest
         Assert.True(Host.RunUntil(() => titles("m_localSaveEntryRoot") == "Bridge,Camp", 5f));
         Assert.Equal("", titles("m_cloudSaveEntryRoot"));
 
-        // an upload takes the save with its screenshot; a copy that another device wrote before is settled by the newer time
+        // an upload takes the save with its screenshot; over a copy another device wrote meanwhile, the newer one is kept
         SaveGame camp = entries("m_localSaveEntryRoot").First(e => e.SaveGame.Title == "Camp").SaveGame as SaveGame;
         act("m_localSaveEntryRoot", "Camp", sync.UploadSave);
         Assert.Equal("Camp", titles("m_cloudSaveEntryRoot"));
@@ -223,6 +221,11 @@ public class OnlineTests : SceneTest
         Assert.Equal("Bridge,Camp at dusk", titles("m_localSaveEntryRoot"));
         act("m_cloudSaveEntryRoot", "Camp", sync.DeleteCloudSave);
         Assert.False(Directory.Exists(folder) || entries("m_cloudSaveEntryRoot").Length > 0);
+
+        // a disconnect empties the lists, turns the cloud buttons off and tells it
+        GooglePlayService.Disconnect();
+        Assert.Equal("You have been disconnected from the cloud save service!", Text(box, "m_content"));
+        Assert.False(Host.Get<Button>(sync, "m_uploadAllButton").interactable || entries("m_localSaveEntryRoot").Length > 0);
     }
 
     [Fact]
