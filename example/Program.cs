@@ -39,5 +39,6 @@ public static class Program
         QuestScene.Run();
         ItemScene.Run();
         HorseScene.Run();
+        OnlineScene.Run();
     }
 }
