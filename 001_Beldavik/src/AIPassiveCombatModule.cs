@@ -53,6 +53,9 @@ public class AIPassiveCombatModule : CustomAIElement
     public void OnDead()
     {
         m_isDead = true;
+        // Leaves every fight it is in, as the other combat modules do on death.
+        foreach (CombatController combat in Object.FindObjectsOfType<CombatController>())
+            combat.OnUnregisterEnemy(AI.Body.GetComponent<Character>());
         ClearPursuer();
         AI.WorkingMemory.SetItem<bool>("isDead", true);
     }
