@@ -278,6 +278,11 @@ public static class LevelScene
         hud.AddComponent<CanvasGroup>().alpha = 0f;
         var ease = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
         Add<LTFadeIn>(hud, "time", 0.5f, "delay", 1f, "easing", ease, "playOnStart", true);
+        // The level's name shows as the HUD comes, then fades out.
+        var title = Child(hud, "Title", Vector3.zero);
+        title.AddComponent<Text>().text = "The Vale";
+        title.AddComponent<CanvasGroup>();
+        Add<LTFadeOut>(title, "time", 0.5f, "delay", 2f, "easing", ease, "playOnStart", true);
         var bars = Child(hud, "Bars", Vector3.zero);
         bars.AddComponent<RectTransform>();
         Add<LTMoveByUI>(bars, "amount", new Vector2(0f, 60f), "time", 0.5f, "delay", 1f, "easing", ease, "playOnStart", true);
@@ -362,12 +367,13 @@ public static class LevelScene
         Add<SkillDatabase>(new GameObject("Skills"), "m_databaseAsset", s_skills);
     }
 
-    /// <summary>A trigger zone relaying who walks in to the targets' methods, as the inspector wires them.</summary>
+    /// <summary>A trigger zone relaying who walks in to the targets' methods, as the inspector wires them; it floats
+    /// half a metre up, off the ground's collider.</summary>
     static RedirectTriggerEvent Zone(string name, Vector3 position, Vector3 size, params (UnityEngine.Object, string, object)[] onEnter)
     {
         var go = new GameObject(name);
         go.transform.position = position;
-        Box(go, Vector3.up, size, true);
+        Box(go, new Vector3(0f, 0.5f + size.y / 2f, 0f), size, true);
         var zone = Add<RedirectTriggerEvent>(go, "m_onTriggerEnter", new RedirectTriggerEvent.TriggerEvent(), "m_onTriggerExit", new RedirectTriggerEvent.TriggerEvent());
         foreach (var (target, method, argument) in onEnter) Host.AddPersistentListener(Host.Get<UnityEventBase>(zone, "m_onTriggerEnter"), target, method, argument);
         return zone;
@@ -491,6 +497,12 @@ public static class LevelScene
         stone.transform.position = new Vector3(0f, 0f, 128f);
         Box(stone, Vector3.up, new Vector3(8f, 2f, 4f), true);
         Add<FastTravelTrigger>(stone, "m_fastTravelPointID", 1);
+        // Its crystal floats up and down, turns and swells (part 002's tweens).
+        var crystal = Child(stone, "Crystal", new Vector3(0f, 2f, 0f));
+        var ease = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
+        Add<LTMoveBy>(crystal, "amount", new Vector3(0f, 0.5f, 0f), "time", 1f, "easing", ease, "loopCount", -1, "pingPongLoop", true, "playOnStart", true);
+        Add<LTRotateBy>(crystal, "axis", Vector3.up, "amount", 90f, "time", 4f, "easing", ease, "playOnStart", true);
+        Add<LTScaleBy>(crystal, "amount", Vector3.one, "time", 4f, "easing", ease, "playOnStart", true);
     }
 
     /// <summary>The fast travel points as the database asset lists them: the vale's waystone and the harbour's.</summary>

@@ -15,15 +15,20 @@ public static class Program
         Host.Echo = false;
         Host.ThrowExceptions = true;
         UnityEngine.Random.seed = 7;
-        // A fresh install: no saves, settings or cloud saves from an earlier run.
-        string data = Path.Combine(Path.GetTempPath(), "beldavik-example");
-        if (Directory.Exists(data)) Directory.Delete(data, true);
+        // A fresh install: no saves, settings or cloud saves from an earlier run; its folder goes at the end.
+        string data = Path.Combine(Path.GetTempPath(), "beldavik-example-" + Guid.NewGuid().ToString("N"));
         Host.SetPersistentDataPath(data);
-
-        BootScene.Register();
-        LevelScene.Register();
-        UnityEngine.SceneManagement.SceneManager.LoadScene("Boot");
-        Story.Play();
+        try
+        {
+            BootScene.Register();
+            LevelScene.Register();
+            UnityEngine.SceneManagement.SceneManager.LoadScene("Boot");
+            Story.Play();
+        }
+        finally
+        {
+            if (Directory.Exists(data)) Directory.Delete(data, true);
+        }
     }
 
     /// <summary>Prints a line of the story at the game's time.</summary>

@@ -143,6 +143,8 @@ public static class Story
         Say($"The vale has settled: controllable, HUD alpha {Player.UI.GetComponent<CanvasGroup>().alpha:0.00}, bars at y {((RectTransform)Find("Bars").transform).anchoredPosition.y:0}");
         Wait(0.6f);
         Say($"HUD faded in (alpha {Player.UI.GetComponent<CanvasGroup>().alpha:0.00}), bars slid up to y {((RectTransform)Find("Bars").transform).anchoredPosition.y:0}");
+        Wait(1f);
+        Say($"The title '{Find("Title").GetComponent<Text>().text}' has faded out (alpha {Find("Title").GetComponent<CanvasGroup>().alpha:0.00})");
     }
 
     static void Level()
@@ -305,6 +307,8 @@ public static class Story
         FastTravelPoint stone = FastTravelDatabase.GetFastTravelPointsByGroup(0).First(p => p.ID == 1);
         Walk(Forward, () => stone.IsUnlocked, 10f);
         Say($"The player touches the vale's waystone at {Position}: fast travel to it {(stone.IsUnlocked ? "unlocked" : "still locked")}");
+        Transform crystal = Find("Crystal").transform;
+        Say($"Its crystal floats at {crystal.position.y:0.00} m, turned {crystal.eulerAngles.y:0}°, scaled {crystal.localScale.x:0.00}");
     }
 
     /// <summary>Fast travel to the harbour, back to the main menu, the saved game continued, and the game quit.</summary>
