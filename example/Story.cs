@@ -331,6 +331,11 @@ public static class Story
         Say($"The save is loaded: in the {s_scene} at {Position}, level {Player.Character.Level}, XP {Player.Character.Experience}, {Player.Inventory.Gold} gold, " +
             $"helmet {Player.Inventory.GetNumberOfItems(ItemType.Equipable, 7)}, quest {QuestLog.GetQuestState("Herbs")}");
 
+        if (Object.FindObjectOfType<UIItemShopScreen>() != null)
+        {
+            Say("The player stands at the merchant's stall again: his shop opens; the player closes it");
+            Click("Close");
+        }
         Click("Pause");
         Click("Main menu");
         Until(() => s_scene == "MainMenu" && Find("Quit") != null, 10f);

@@ -15,6 +15,14 @@ public static class TimeManager
     static float s_playedStart;
     static float s_unscaledPlayedStart;
 
+    static TimeManager()
+    {
+        // A pause belongs to the menus of the scene that made it (the pause menu's and the game
+        // over menu's ways to another scene don't undo it): they go with their scene, so a scene
+        // that loads starts with the game running.
+        UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) => { if (s_pauseCount > 0) { s_pauseCount = 1; UnPause(); } };
+    }
+
     public static bool IsPaused { get { return s_pauseCount > 0; } }
 
     /// <summary>Game time in seconds, not counting the time spent paused.</summary>
