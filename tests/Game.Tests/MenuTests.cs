@@ -1,3 +1,4 @@
+using Beldavik.Customization;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -472,6 +473,7 @@ public class MenuTests : SceneTest
         PlayerClassManager classes = null;
         Image health = null, energy = null, xp = null;
         BuffIcon icon = null;
+        UIBreathMeter breath = null;
         Host.Load(() =>
         {
             var player = Player().gameObject;
@@ -492,6 +494,19 @@ public class MenuTests : SceneTest
             xp = Add<XPBar>(new GameObject("XP")).GetComponent<Image>();
             var buffIcon = new GameObject("Buff");
             icon = Add<BuffIcon>(buffIcon, "m_icon", buffIcon.AddComponent<Image>(), "m_cooldownLayer", new GameObject("Cooldown").AddComponent<Image>());
+            player.AddComponent<CharacterController>();
+            var mouth = new GameObject("Mouth").transform;
+            mouth.SetParent(player.transform, false);
+            mouth.localPosition = new Vector3(0f, 1.6f, 0f);
+            warrior.avatarProperties = Add<AvatarPrefabSettings>(new GameObject("Avatar"), "mouthSocket", mouth);
+            breath = Add<UIBreathMeter>(new GameObject("Breath"), "m_breathBar", new GameObject("Air").AddComponent<Image>());
+            Add<PlayerBreathController>(player, "m_breathMeter", breath);
+            var pool = new GameObject("Pool");
+            pool.transform.position = new Vector3(0f, 0f, 10f);
+            var water = pool.AddComponent<BoxCollider>();
+            water.size = new Vector3(4f, 4f, 4f);
+            water.isTrigger = true;
+            pool.AddComponent<WaterVolume>();
         });
         Host.Step();
         var character = PlayerController.GetInstance().Character;
@@ -516,6 +531,15 @@ public class MenuTests : SceneTest
         Host.Run(1f);
         Assert.Same(skill.Icon, Host.Get<Image>(icon, "m_icon").overrideSprite);
         Assert.Equal(0.75, Host.Get<Image>(icon, "m_cooldownLayer").fillAmount, 0.01);
+
+        classes.ChangeClass(PlayerClassType.Warrior);
+        character.transform.position = new Vector3(0f, -1f, 10f);
+        Host.Run(2f);
+        Assert.True(breath.gameObject.activeSelf);
+        Assert.Equal(0.8f, Host.Get<Image>(breath, "m_breathBar").fillAmount, 2);
+        character.transform.position = Vector3.zero;
+        Host.Run(1f);
+        Assert.False(breath.gameObject.activeSelf);
     }
 
     [Fact]
