@@ -213,7 +213,7 @@ public class SceneTests : SceneTest
     }
 
     [Fact]
-    public void TheTestMenuListsNumberedTestsQuitsAndLoadsThePressedOne()
+    public void TheTestMenuListsNumberedTestsQuitsAndLoadsThePressedOneAndEscapeGoesBackToIt()
     {
         Boot(0.1f);
         TestSelectScreen.Test[] tests = Enumerable.Range(1, 10).Select(i => new TestSelectScreen.Test { name = "T" + i, scene = i == 10 ? "Level" : "Menu" }).ToArray();
@@ -224,6 +224,11 @@ public class SceneTests : SceneTest
         Assert.True(Host.PressGUIButton("Quit") && Host.QuitRequested);
         Assert.True(Host.PressGUIButton("10-T10"));
         Assert.True(Host.RunUntil(() => SceneManager.ActiveSceneName == "Level", 2f));
+
+        Host.RegisterScene("test_select_screen", () => { });
+        Host.Load(() => new GameObject("Escape").AddComponent<Beldavik.Tests.QuitTestOnEscape>());
+        Host.PressKey(KeyCode.Escape);
+        Assert.True(Host.RunUntil(() => SceneManager.ActiveSceneName == "test_select_screen", 2f));
     }
 
     [Fact]
