@@ -9,22 +9,17 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum AvatarIKGoal { LeftFoot = 0, RightFoot = 1, LeftHand = 2, RightHand = 3 }
+    public enum AvatarIKGoal { RightHand = 3 }
 
     /// <summary>What a state machine behaviour is told about the state it is called for.</summary>
     public struct AnimatorStateInfo
     {
         internal string m_name;
-        internal string m_fullPath;
         internal float m_normalizedTime;
-        internal float m_length;
 
         /// <summary>The state's time in loops of its clip: 0 at its start, 1 at its end, past 1 once it has played on.</summary>
         public float normalizedTime { get { return m_normalizedTime; } }
 
-        public float length { get { return m_length; } }
-
-        public bool IsName(string name) { return name == m_name || name == m_fullPath; }
     }
 
     public class StateMachineBehaviour : ScriptableObject
@@ -132,14 +127,6 @@ namespace UnityEngine
         public void SetIKPositionWeight(AvatarIKGoal goal, float value) { m_ik[(int)goal].positionWeight = Mathf.Clamp01(value); }
         public void SetIKRotationWeight(AvatarIKGoal goal, float value) { m_ik[(int)goal].rotationWeight = Mathf.Clamp01(value); }
 
-        internal void GetIK(AvatarIKGoal goal, out Vector3 position, out Quaternion rotation, out float positionWeight, out float rotationWeight)
-        {
-            IKGoal g = m_ik[(int)goal];
-            position = g.position;
-            rotation = g.rotation;
-            positionWeight = g.positionWeight;
-            rotationWeight = g.rotationWeight;
-        }
 
         // The controller -------------------------------------------------------------------------
 
@@ -182,9 +169,7 @@ namespace UnityEngine
         {
             var info = new AnimatorStateInfo();
             info.m_name = state.name;
-            info.m_fullPath = state.fullPath;
             info.m_normalizedTime = NormalizedTime(state, m_time);
-            info.m_length = state.length;
             return info;
         }
 
@@ -480,7 +465,6 @@ namespace UnityEngine
         internal sealed class State
         {
             public string name;
-            public string fullPath;
             public float length;
             public bool loop;
             public Machine machine;
@@ -553,7 +537,7 @@ namespace UnityEngine
             {
                 var sc = new State
                 {
-                    name = s.name, fullPath = s.fullPath, length = s.length, loop = s.loop,
+                    name = s.name, length = s.length, loop = s.loop,
                     velocity = s.velocity, angularVelocity = s.angularVelocity,
                     machine = s.machine == m_root ? copy.m_root : copy.m_machines[s.machine.name]
                 };
@@ -637,10 +621,6 @@ namespace UnityEngine
             {
                 if (inner.parent == m) Place(inner, m);
             }
-            foreach (State s in m_states.Values)
-            {
-                if (s.machine == m) s.fullPath = m.fullPath + "." + s.name;
-            }
         }
 
         internal State AddState(string stateName, float length, bool loop, string machineName, IEnumerable<StateMachineBehaviour> behaviours)
@@ -649,7 +629,7 @@ namespace UnityEngine
             if (m_states.ContainsKey(stateName)) throw new ArgumentException("There is already a state " + stateName);
             if (m_machines.ContainsKey(stateName)) throw new ArgumentException("A state machine is already named " + stateName);
             Machine machine = machineName == null ? m_root : AddMachine(machineName, null, null);
-            var state = new State { name = stateName, length = length, loop = loop, machine = machine, fullPath = machine.fullPath + "." + stateName };
+            var state = new State { name = stateName, length = length, loop = loop, machine = machine };
             Adopt(behaviours, state.behaviours);
             m_states[stateName] = state;
             if (machine.defaultNode == null) machine.defaultNode = stateName;
@@ -663,14 +643,6 @@ namespace UnityEngine
             return s;
         }
 
-        internal void SetDefault(string node)
-        {
-            State s;
-            Machine m;
-            if (m_states.TryGetValue(node, out s)) s.machine.defaultNode = node;
-            else if (m_machines.TryGetValue(node, out m)) m.parent.defaultNode = node;
-            else throw new ArgumentException("No state or state machine " + node);
-        }
 
         internal void AddTransition(Transition t)
         {
@@ -695,22 +667,7 @@ namespace UnityEngine
 
         internal State DefaultState() { return Resolve(m_root.defaultNode); }
 
-        /// <summary>The behaviours given to a state or a state machine by name; every one when the name is null.</summary>
-        internal List<StateMachineBehaviour> Templates(string node)
-        {
-            var list = new List<StateMachineBehaviour>();
-            State s;
-            Machine m;
-            if (node == null)
-            {
-                foreach (Machine machine in m_machines.Values) list.AddRange(machine.behaviours);
-                foreach (State state in m_states.Values) list.AddRange(state.behaviours);
-            }
-            else if (m_states.TryGetValue(node, out s)) list.AddRange(s.behaviours);
-            else if (m_machines.TryGetValue(node, out m)) list.AddRange(m.behaviours);
-            else throw new ArgumentException("No state or state machine " + node);
-            return list;
-        }
+
 
         /// <summary>A hash of a state or machine path, the same on every run.</summary>
         internal static int Hash(string text)

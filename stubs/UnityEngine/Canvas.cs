@@ -47,16 +47,7 @@ namespace UnityEngine
             }
         }
 
-        public bool blocksRaycasts
-        {
-            get { return m_blocksRaycasts; }
-            set
-            {
-                if (m_blocksRaycasts == value) return;
-                m_blocksRaycasts = value;
-                Changed();
-            }
-        }
+
 
         public bool ignoreParentGroups
         {

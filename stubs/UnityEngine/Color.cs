@@ -34,21 +34,6 @@ namespace UnityEngine
         public static Color clear { get { return new Color(0f, 0f, 0f, 0f); } }
         public static Color yellow { get { return new Color(1f, 0.92156863f, 0.015686275f, 1f); } }
 
-        /// <summary>Component-wise linear interpolation, t clamped to [0, 1].</summary>
-        public static Color Lerp(Color a, Color b, float t)
-        {
-            t = Mathf.Clamp01(t);
-            return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
-        }
-
-        // Approximate equality, like the vectors'.
-        public static bool operator ==(Color lhs, Color rhs)
-        {
-            float dr = lhs.r - rhs.r, dg = lhs.g - rhs.g, db = lhs.b - rhs.b, da = lhs.a - rhs.a;
-            return dr * dr + dg * dg + db * db + da * da < 1e-10f;
-        }
-
-        public static bool operator !=(Color lhs, Color rhs) { return !(lhs == rhs); }
 
         public static implicit operator Color(Color32 c)
         {
@@ -84,16 +69,7 @@ namespace UnityEngine
             this.a = a;
         }
 
-        /// <summary>Each channel clamped to [0, 1], scaled to 0..255 and rounded.</summary>
-        public static implicit operator Color32(Color c)
-        {
-            return new Color32(ToByte(c.r), ToByte(c.g), ToByte(c.b), ToByte(c.a));
-        }
 
-        private static byte ToByte(float f)
-        {
-            return (byte)Math.Round(Mathf.Clamp01(f) * 255f, MidpointRounding.AwayFromZero);
-        }
 
         public bool Equals(Color32 other) { return r == other.r && g == other.g && b == other.b && a == other.a; }
         public override bool Equals(object obj) { return obj is Color32 && Equals((Color32)obj); }

@@ -25,32 +25,19 @@ namespace UnityEngine
             set { m_gameObject.tag = value; }
         }
 
-        public bool CompareTag(string tag) { return m_gameObject.CompareTag(tag); }
-
-        public T GetComponent<T>() { return m_gameObject.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return m_gameObject.GetComponent(type); }
-        public Component GetComponent(string type) { return m_gameObject.GetComponent(type); }
+        public T GetComponent<T>()
+ { return m_gameObject.GetComponent<T>(); }
         public T[] GetComponents<T>() { return m_gameObject.GetComponents<T>(); }
-        public Component[] GetComponents(Type type) { return m_gameObject.GetComponents(type); }
         public void GetComponents<T>(List<T> results) { m_gameObject.GetComponents(results); }
         public T GetComponentInChildren<T>() { return m_gameObject.GetComponentInChildren<T>(); }
-        public T GetComponentInChildren<T>(bool includeInactive) { return m_gameObject.GetComponentInChildren<T>(includeInactive); }
         public T[] GetComponentsInChildren<T>() { return m_gameObject.GetComponentsInChildren<T>(); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return m_gameObject.GetComponentsInChildren<T>(includeInactive); }
-        public void GetComponentsInChildren<T>(List<T> results) { m_gameObject.GetComponentsInChildren(results); }
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { m_gameObject.GetComponentsInChildren(includeInactive, results); }
         public T GetComponentInParent<T>() { return m_gameObject.GetComponentInParent<T>(); }
-        public T[] GetComponentsInParent<T>() { return m_gameObject.GetComponentsInParent<T>(); }
-        public T[] GetComponentsInParent<T>(bool includeInactive) { return m_gameObject.GetComponentsInParent<T>(includeInactive); }
 
-        public void SendMessage(string methodName) { m_gameObject.SendMessage(methodName); }
         public void SendMessage(string methodName, object value) { m_gameObject.SendMessage(methodName, value); }
         public void SendMessage(string methodName, SendMessageOptions options) { m_gameObject.SendMessage(methodName, options); }
         public void SendMessage(string methodName, object value, SendMessageOptions options) { m_gameObject.SendMessage(methodName, value, options); }
-        public void BroadcastMessage(string methodName) { m_gameObject.BroadcastMessage(methodName); }
-        public void BroadcastMessage(string methodName, object parameter) { m_gameObject.BroadcastMessage(methodName, parameter); }
         public void BroadcastMessage(string methodName, SendMessageOptions options) { m_gameObject.BroadcastMessage(methodName, options); }
-        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) { m_gameObject.BroadcastMessage(methodName, parameter, options); }
     }
 
     public class Behaviour : Component
@@ -87,26 +74,12 @@ namespace UnityEngine
             return Coroutines.Start(this, routine);
         }
 
-        public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
-
-        public Coroutine StartCoroutine(string methodName, object value)
-        {
-            object result = Engine.CallMethod(this, methodName, value);
-            return result is IEnumerator ? StartCoroutine((IEnumerator)result) : null;
-        }
-
         public void StopCoroutine(Coroutine routine) { Coroutines.Stop(routine); }
-        public void StopCoroutine(IEnumerator routine) { Coroutines.Stop(this, routine); }
         public void StopAllCoroutines() { Coroutines.StopAll(this); }
 
         public void Invoke(string methodName, float time) { Coroutines.AddInvoke(this, methodName, time, -1f); }
         public void InvokeRepeating(string methodName, float time, float repeatRate) { Coroutines.AddInvoke(this, methodName, time, repeatRate); }
-        public void CancelInvoke() { Coroutines.CancelInvoke(this, null); }
         public void CancelInvoke(string methodName) { Coroutines.CancelInvoke(this, methodName); }
-        public bool IsInvoking() { return Coroutines.IsInvoking(this, null); }
-        public bool IsInvoking(string methodName) { return Coroutines.IsInvoking(this, methodName); }
-
-        public static void print(object message) { Debug.Log(message); }
     }
 
     public class ScriptableObject : Object
@@ -117,17 +90,6 @@ namespace UnityEngine
         {
             return (ScriptableObject)Engine.CreateScriptableInstance(type, true);
         }
-
-        public static ScriptableObject CreateInstance(string className)
-        {
-            foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
-            {
-                foreach (Type t in asm.GetTypes())
-                {
-                    if (t.Name == className && typeof(ScriptableObject).IsAssignableFrom(t)) return CreateInstance(t);
-                }
-            }
-            return null;
-        }
     }
+
 }

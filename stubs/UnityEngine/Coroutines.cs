@@ -66,13 +66,6 @@ namespace UnityEngine
             s_running.Remove(co);
         }
 
-        internal static void Stop(MonoBehaviour owner, IEnumerator routine)
-        {
-            foreach (Coroutine co in s_running.ToArray())
-            {
-                if (co.m_owner == (object)owner && co.m_root == routine) Stop(co);
-            }
-        }
 
         internal static void StopAll(MonoBehaviour owner)
         {
@@ -165,10 +158,7 @@ namespace UnityEngine
             s_invokes.RemoveAll(e => ReferenceEquals(e.owner, owner) && (method == null || e.method == method));
         }
 
-        internal static bool IsInvoking(MonoBehaviour owner, string method)
-        {
-            return s_invokes.Exists(e => ReferenceEquals(e.owner, owner) && (method == null || e.method == method));
-        }
+
 
         static void TickInvokes()
         {

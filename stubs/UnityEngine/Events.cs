@@ -30,9 +30,6 @@ namespace UnityEngine.Events
         [SerializeField] internal List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
         [NonSerialized] internal readonly List<Delegate> m_Listeners = new List<Delegate>();
 
-        public int GetPersistentEventCount() { return m_PersistentCalls.Count; }
-
-        public void RemoveAllListeners() { m_Listeners.Clear(); }
 
         protected void InvokeAll(object argument, Action<Delegate> call)
         {
@@ -45,7 +42,7 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) { m_Listeners.Add(call); }
-        public void RemoveListener(UnityAction call) { m_Listeners.Remove(call); }
+
         public void Invoke() { InvokeAll(null, d => ((UnityAction)d)()); }
     }
 

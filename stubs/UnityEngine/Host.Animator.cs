@@ -42,12 +42,6 @@ namespace UnityEngine
             });
         }
 
-        /// <summary>Makes a state (or a sub-state machine) the default node of the machine it sits in; the base layer's
-        /// default is where the animator starts.</summary>
-        public static void SetDefaultState(Animator animator, string name)
-        {
-            animator.OwnController().SetDefault(name);
-        }
 
         /// <summary>Gives a state root motion, as its clip would: a velocity in the object's own space (units per
         /// second) and a turn in Euler degrees per second; both scaled by the frame's time and the animator's speed.</summary>
@@ -84,29 +78,6 @@ namespace UnityEngine
             return animator.m_state == null ? null : animator.m_state.name;
         }
 
-        /// <summary>The playing state's time in loops of its clip (0 at its start, 1 at its end).</summary>
-        public static float CurrentStateTime(Animator animator)
-        {
-            return animator.m_state == null ? 0f : animator.NormalizedTime(animator.m_state, animator.m_time);
-        }
-
-        /// <summary>This animator's own instance of a behaviour of the given type, on a state or sub-state machine by name
-        /// (any when null): the one the host gave, on the animator it was given to; a copy on a clone of it.</summary>
-        public static T GetBehaviour<T>(Animator animator, string stateOrMachine = null) where T : StateMachineBehaviour
-        {
-            if (animator.m_controller == null) return null;
-            foreach (StateMachineBehaviour b in animator.m_controller.Templates(stateOrMachine))
-            {
-                if (b is T) return (T)animator.Instance(b);
-            }
-            return null;
-        }
-
-        /// <summary>Reads an IK goal as the game last set it on the animator.</summary>
-        public static void GetIK(Animator animator, AvatarIKGoal goal, out Vector3 position, out Quaternion rotation, out float positionWeight, out float rotationWeight)
-        {
-            animator.GetIK(goal, out position, out rotation, out positionWeight, out rotationWeight);
-        }
 
         /// <summary>Raises an animation event on an object, as a clip would: every script on it with a method of that
         /// name (private ones too, with no argument or one) is called; tells whether any was.</summary>
@@ -117,10 +88,6 @@ namespace UnityEngine
             return received;
         }
 
-        /// <summary>Raises an animation event on the animator's object, as its clip would.</summary>
-        public static bool AnimationEvent(Animator animator, string function, object argument = null)
-        {
-            return AnimationEvent(animator.gameObject, function, argument);
-        }
+
     }
 }
