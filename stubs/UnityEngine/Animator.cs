@@ -19,7 +19,6 @@ namespace UnityEngine
 
         /// <summary>The state's time in loops of its clip: 0 at its start, 1 at its end, past 1 once it has played on.</summary>
         public float normalizedTime { get { return m_normalizedTime; } }
-
     }
 
     public class StateMachineBehaviour : ScriptableObject
@@ -126,7 +125,6 @@ namespace UnityEngine
         public void SetIKRotation(AvatarIKGoal goal, Quaternion goalRotation) { m_ik[(int)goal].rotation = goalRotation; }
         public void SetIKPositionWeight(AvatarIKGoal goal, float value) { m_ik[(int)goal].positionWeight = Mathf.Clamp01(value); }
         public void SetIKRotationWeight(AvatarIKGoal goal, float value) { m_ik[(int)goal].rotationWeight = Mathf.Clamp01(value); }
-
 
         // The controller -------------------------------------------------------------------------
 
@@ -643,7 +641,6 @@ namespace UnityEngine
             return s;
         }
 
-
         internal void AddTransition(Transition t)
         {
             if (t.from != null && !m_states.ContainsKey(t.from) && !m_machines.ContainsKey(t.from)) throw new ArgumentException("No state or state machine " + t.from);
@@ -666,8 +663,6 @@ namespace UnityEngine
         }
 
         internal State DefaultState() { return Resolve(m_root.defaultNode); }
-
-
 
         /// <summary>A hash of a state or machine path, the same on every run.</summary>
         internal static int Hash(string text)

@@ -77,5 +77,4 @@ namespace UnityEngine.Serialization
     {
         public FormerlySerializedAsAttribute(string oldName) { }
     }
-
 }

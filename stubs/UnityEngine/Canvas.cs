@@ -47,8 +47,6 @@ namespace UnityEngine
             }
         }
 
-
-
         public bool ignoreParentGroups
         {
             get { return m_ignoreParentGroups; }

@@ -34,7 +34,6 @@ namespace UnityEngine
         public static Color clear { get { return new Color(0f, 0f, 0f, 0f); } }
         public static Color yellow { get { return new Color(1f, 0.92156863f, 0.015686275f, 1f); } }
 
-
         public static implicit operator Color(Color32 c)
         {
             return new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
@@ -68,8 +67,6 @@ namespace UnityEngine
             this.b = b;
             this.a = a;
         }
-
-
 
         public bool Equals(Color32 other) { return r == other.r && g == other.g && b == other.b && a == other.a; }
         public override bool Equals(object obj) { return obj is Color32 && Equals((Color32)obj); }

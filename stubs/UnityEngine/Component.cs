@@ -25,8 +25,7 @@ namespace UnityEngine
             set { m_gameObject.tag = value; }
         }
 
-        public T GetComponent<T>()
- { return m_gameObject.GetComponent<T>(); }
+        public T GetComponent<T>() { return m_gameObject.GetComponent<T>(); }
         public T[] GetComponents<T>() { return m_gameObject.GetComponents<T>(); }
         public void GetComponents<T>(List<T> results) { m_gameObject.GetComponents(results); }
         public T GetComponentInChildren<T>() { return m_gameObject.GetComponentInChildren<T>(); }
@@ -91,5 +90,4 @@ namespace UnityEngine
             return (ScriptableObject)Engine.CreateScriptableInstance(type, true);
         }
     }
-
 }

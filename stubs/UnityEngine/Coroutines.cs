@@ -66,7 +66,6 @@ namespace UnityEngine
             s_running.Remove(co);
         }
 
-
         internal static void StopAll(MonoBehaviour owner)
         {
             foreach (Coroutine co in s_running.ToArray())
@@ -157,8 +156,6 @@ namespace UnityEngine
         {
             s_invokes.RemoveAll(e => ReferenceEquals(e.owner, owner) && (method == null || e.method == method));
         }
-
-
 
         static void TickInvokes()
         {

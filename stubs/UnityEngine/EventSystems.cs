@@ -23,16 +23,13 @@ namespace UnityEngine.EventSystems
         internal BaseEventData() { }
     }
 
-    /// <summary>What a pointer did: where it is on the screen, how far it moved, and through which camera it pressed.</summary>
+    /// <summary>What a pointer did: where it is on the screen, and through which camera it pressed.</summary>
     public class PointerEventData : BaseEventData
     {
         internal PointerEventData() { }
 
         /// <summary>The pointer's position in screen pixels.</summary>
         public Vector2 position { get; set; }
-
-        /// <summary>How far the pointer moved since the last event, in screen pixels.</summary>
-        public Vector2 delta { get; set; }
 
         /// <summary>The camera of the canvas the press landed on; none for an overlay canvas.</summary>
         public Camera pressEventCamera { get; internal set; }

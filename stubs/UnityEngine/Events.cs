@@ -30,7 +30,6 @@ namespace UnityEngine.Events
         [SerializeField] internal List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
         [NonSerialized] internal readonly List<Delegate> m_Listeners = new List<Delegate>();
 
-
         protected void InvokeAll(object argument, Action<Delegate> call)
         {
             foreach (PersistentCall pc in m_PersistentCalls.ToArray()) pc.Invoke(argument);
@@ -42,7 +41,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) { m_Listeners.Add(call); }
-
         public void Invoke() { InvokeAll(null, d => ((UnityAction)d)()); }
     }
 

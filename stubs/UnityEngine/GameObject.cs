@@ -121,8 +121,6 @@ namespace UnityEngine
 
         public Scene scene { get { return Engine.SceneOf(this); } }
 
-        public bool isStatic { get; set; }
-
         // Components --------------------------------------------------------------------------
 
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
@@ -165,29 +163,10 @@ namespace UnityEngine
             return null;
         }
 
-        public Component GetComponent(string type)
-        {
-            foreach (Component c in m_components)
-            {
-                if (!c.m_destroyed && c.GetType().Name == type) return c;
-            }
-            return null;
-        }
-
         public T[] GetComponents<T>()
         {
             var list = new List<T>();
             GetComponents(list);
-            return list.ToArray();
-        }
-
-        public Component[] GetComponents(Type type)
-        {
-            var list = new List<Component>();
-            foreach (Component c in m_components)
-            {
-                if (!c.m_destroyed && type.IsInstanceOfType(c)) list.Add(c);
-            }
             return list.ToArray();
         }
 
@@ -225,14 +204,6 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        public void GetComponentsInChildren<T>(List<T> results) { GetComponentsInChildren(false, results); }
-
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
-        {
-            results.Clear();
-            CollectInChildren(results, includeInactive, true);
-        }
-
         void CollectInChildren<T>(List<T> list, bool includeInactive, bool top)
         {
             if (!includeInactive && !(top ? ActiveIgnoringLife : m_activeSelf)) return;
@@ -253,19 +224,6 @@ namespace UnityEngine
             return default(T);
         }
 
-        public T[] GetComponentsInParent<T>() { return GetComponentsInParent<T>(false); }
-
-        public T[] GetComponentsInParent<T>(bool includeInactive)
-        {
-            var list = new List<T>();
-            for (Transform t = m_transform; t != null; t = t.m_parent)
-            {
-                if (!includeInactive && !t.gameObject.ActiveIgnoringLife) continue;
-                list.AddRange(t.gameObject.GetComponents<T>());
-            }
-            return list.ToArray();
-        }
-
         // Messages ----------------------------------------------------------------------------
 
         public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
@@ -281,8 +239,6 @@ namespace UnityEngine
             }
         }
 
-        public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-        public void BroadcastMessage(string methodName, object parameter) { BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver); }
         public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
 
         public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
@@ -303,16 +259,6 @@ namespace UnityEngine
                 received |= child.gameObject.Broadcast(methodName, parameter);
             }
             return received;
-        }
-
-        public void SendMessageUpwards(string methodName, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            bool received = false;
-            for (Transform t = m_transform; t != null; t = t.m_parent)
-            {
-                received |= t.gameObject.activeInHierarchy && Engine.Send(t.gameObject, methodName, null);
-            }
-            if (!received && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessageUpwards " + methodName + " has no receiver!", this);
         }
 
         // Finding -----------------------------------------------------------------------------
@@ -346,18 +292,6 @@ namespace UnityEngine
                 if (go.m_tag == tag && go.activeInHierarchy) return go;
             }
             return null;
-        }
-
-        public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            var list = new List<GameObject>();
-            foreach (GameObject go in Engine.LiveGameObjects())
-            {
-                if (go.m_tag == tag && go.activeInHierarchy) list.Add(go);
-            }
-            return list.ToArray();
         }
 
         internal override void OnEngineDestroy()

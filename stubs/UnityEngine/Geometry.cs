@@ -27,33 +27,8 @@ namespace UnityEngine
         public float width { get { return m_width; } set { m_width = value; } }
         public float height { get { return m_height; } set { m_height = value; } }
 
-        public float xMin { get { return Math.Min(m_x, m_x + m_width); } }
-        public float yMin { get { return Math.Min(m_y, m_y + m_height); } }
         public float xMax { get { return Math.Max(m_x, m_x + m_width); } }
         public float yMax { get { return Math.Max(m_y, m_y + m_height); } }
-
-        public Vector2 position
-        {
-            get { return new Vector2(m_x, m_y); }
-            set { m_x = value.x; m_y = value.y; }
-        }
-
-        public Vector2 size
-        {
-            get { return new Vector2(m_width, m_height); }
-            set { m_width = value.x; m_height = value.y; }
-        }
-
-        public Vector2 center { get { return new Vector2(m_x + m_width / 2f, m_y + m_height / 2f); } }
-
-        /// <summary>True when the point lies inside (minimum edges included, maximum edges excluded).</summary>
-        public bool Contains(Vector2 point)
-        {
-            return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
-        }
-
-        public static bool operator ==(Rect a, Rect b) { return a.Equals(b); }
-        public static bool operator !=(Rect a, Rect b) { return !a.Equals(b); }
 
         public bool Equals(Rect other)
         {
@@ -83,32 +58,8 @@ namespace UnityEngine
             m_extents = size * 0.5f;
         }
 
-        public Vector3 center { get { return m_center; } set { m_center = value; } }
-        public Vector3 size { get { return m_extents * 2f; } set { m_extents = value * 0.5f; } }
-        public Vector3 extents { get { return m_extents; } set { m_extents = value; } }
         public Vector3 min { get { return m_center - m_extents; } }
         public Vector3 max { get { return m_center + m_extents; } }
-
-        /// <summary>True when the point is inside the box or on its surface.</summary>
-        public bool Contains(Vector3 point)
-        {
-            Vector3 lo = min, hi = max;
-            return point.x >= lo.x && point.x <= hi.x && point.y >= lo.y && point.y <= hi.y
-                && point.z >= lo.z && point.z <= hi.z;
-        }
-
-        /// <summary>Grows the box to take in the point.</summary>
-        public void Encapsulate(Vector3 point)
-        {
-            Vector3 lo = min, hi = max;
-            lo = new Vector3(Math.Min(lo.x, point.x), Math.Min(lo.y, point.y), Math.Min(lo.z, point.z));
-            hi = new Vector3(Math.Max(hi.x, point.x), Math.Max(hi.y, point.y), Math.Max(hi.z, point.z));
-            m_center = (lo + hi) * 0.5f;
-            m_extents = (hi - lo) * 0.5f;
-        }
-
-        public static bool operator ==(Bounds a, Bounds b) { return a.m_center == b.m_center && a.m_extents == b.m_extents; }
-        public static bool operator !=(Bounds a, Bounds b) { return !(a == b); }
 
         public bool Equals(Bounds other) { return m_center.Equals(other.m_center) && m_extents.Equals(other.m_extents); }
         public override bool Equals(object obj) { return obj is Bounds && Equals((Bounds)obj); }
@@ -174,19 +125,7 @@ namespace UnityEngine
 
         public AnimationCurve() : this(new Keyframe[0]) { }
 
-        /// <summary>A copy of the keys, in time order; setting replaces them all.</summary>
-        public Keyframe[] keys
-        {
-            get { return (Keyframe[])m_keys.Clone(); }
-            set { m_keys = Sorted(value); }
-        }
-
         public int length { get { return m_keys.Length; } }
-
-        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            return new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
-        }
 
         public float Evaluate(float time)
         {

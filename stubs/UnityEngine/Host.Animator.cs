@@ -42,7 +42,6 @@ namespace UnityEngine
             });
         }
 
-
         /// <summary>Gives a state root motion, as its clip would: a velocity in the object's own space (units per
         /// second) and a turn in Euler degrees per second; both scaled by the frame's time and the animator's speed.</summary>
         public static void SetRootMotion(Animator animator, string state, Vector3 velocity, Vector3 angularVelocity = default(Vector3))
@@ -78,7 +77,6 @@ namespace UnityEngine
             return animator.m_state == null ? null : animator.m_state.name;
         }
 
-
         /// <summary>Raises an animation event on an object, as a clip would: every script on it with a method of that
         /// name (private ones too, with no argument or one) is called; tells whether any was.</summary>
         public static bool AnimationEvent(GameObject gameObject, string function, object argument = null)
@@ -87,7 +85,5 @@ namespace UnityEngine
             if (!received) Debug.LogError("AnimationEvent '" + function + "' on '" + gameObject.name + "' has no receiver!", gameObject);
             return received;
         }
-
-
     }
 }

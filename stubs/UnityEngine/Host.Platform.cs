@@ -1,5 +1,5 @@
 // The host's part of the engine's stand-in, for the platform, rendering, audio and web: not the
-// engine's API, but what the player's devices and the editor's assets would give. Keys and mouse
+// engine's API, but what the player's devices and the editor's assets would give. The mouse
 // for Input, the OnGUI pass and its buttons, the display's resolution, a terrain's ground height,
 // the assets the game only receives (materials, audio clips, text files), and a wait for the web
 // requests in flight.
@@ -13,20 +13,8 @@ namespace UnityEngine
     {
         // Input ---------------------------------------------------------------------------------
 
-        /// <summary>Presses the key for the next frame: GetKeyDown and GetKey hold in it, GetKeyUp in the frame after.</summary>
-        public static void PressKey(KeyCode key) { Input.Tap(key); }
-
-        /// <summary>Holds the key down from the next frame on (GetKeyDown holds in that frame only).</summary>
-        public static void HoldKey(KeyCode key) { Input.Hold(key); }
-
-        /// <summary>Lets a held key go: GetKeyUp holds in the next frame.</summary>
-        public static void ReleaseKey(KeyCode key) { Input.Release(key); }
-
         /// <summary>Moves the mouse (pixels from the bottom left) and holds or lets go its left button.</summary>
         public static void SetMouse(Vector3 position, bool button0) { Input.SetMouse(position, button0); }
-
-        /// <summary>Lets go every key and mouse button at once, with no GetKeyUp.</summary>
-        public static void ClearInput() { Input.Clear(); }
 
         // GUI -----------------------------------------------------------------------------------
 
@@ -92,9 +80,6 @@ namespace UnityEngine
         {
             return new TextAsset(name, Encoding.UTF8.GetBytes(text ?? ""));
         }
-
-        /// <summary>A text asset of that name holding the bytes.</summary>
-        public static TextAsset NewTextAsset(string name, byte[] bytes) { return new TextAsset(name, bytes); }
 
         // Web -----------------------------------------------------------------------------------
 

@@ -30,22 +30,12 @@ namespace UnityEngine
             UIPointer.Execute<IPointerDownHandler>(hit, h => h.OnPointerDown(data));
         }
 
-        /// <summary>Releases the pointer over the object at a screen position.</summary>
-        public static void PointerUp(GameObject target, Vector2 position)
-        {
-            GameObject hit = UIPointer.Target(target, position);
-            if (hit == null) return;
-            PointerEventData data = PointerEvent(position);
-            UIPointer.Execute<IPointerUpHandler>(hit, h => h.OnPointerUp(data));
-        }
-
-        /// <summary>Drags the pointer, pressed on the object, from one screen position to another: one OnDrag with the new position and the move as its delta.</summary>
+        /// <summary>Drags the pointer, pressed on the object, from one screen position to another: one OnDrag with the new position.</summary>
         public static void Drag(GameObject target, Vector2 from, Vector2 to)
         {
             GameObject hit = UIPointer.Target(target, from);
             if (hit == null) return;
             PointerEventData data = PointerEvent(to);
-            data.delta = to - from;
             UIPointer.Execute<IDragHandler>(hit, h => h.OnDrag(data));
         }
 
@@ -55,13 +45,6 @@ namespace UnityEngine
             if (field == null || !field.Usable) return;
             field.text = text;
             field.onEndEdit.Invoke(field.text);
-        }
-
-        /// <summary>Chooses an option of the dropdown, as a player would (onValueChanged when the choice changes); nothing while it can't be used.</summary>
-        public static void Choose(Dropdown dropdown, int index)
-        {
-            if (dropdown == null || !dropdown.Usable) return;
-            dropdown.value = index;
         }
 
         /// <summary>A pointer event at a screen position, as the event system makes one, for methods wired to pointer events by hand.</summary>

@@ -65,33 +65,18 @@ namespace UnityEngine
     /// <summary>Keys by name: printable ones numbered by their ASCII character, the others after 255.</summary>
     public enum KeyCode
     {
-        None = 0,
-        Backspace = 8,
-        Tab = 9,
-        Return = 13,
         Escape = 27,
         Space = 32,
-        Alpha0 = 48, Alpha1 = 49, Alpha2 = 50, Alpha3 = 51, Alpha4 = 52,
-        Alpha5 = 53, Alpha6 = 54, Alpha7 = 55, Alpha8 = 56, Alpha9 = 57,
-        BackQuote = 96,
-        A = 97, B = 98, C = 99, D = 100, E = 101, F = 102, G = 103, H = 104, I = 105, J = 106, K = 107, L = 108, M = 109,
-        N = 110, O = 111, P = 112, Q = 113, R = 114, S = 115, T = 116, U = 117, V = 118, W = 119, X = 120, Y = 121, Z = 122,
-        Delete = 127,
-        UpArrow = 256, DownArrow = 257, RightArrow = 258, LeftArrow = 259,
-        F1 = 260, F2 = 261, F3 = 262, F4 = 263, F5 = 264, F6 = 265,
-        F7 = 266, F8 = 267, F9 = 268, F10 = 269, F11 = 270, F12 = 271,
-        RightShift = 272, LeftShift = 273, RightControl = 274, LeftControl = 275, RightAlt = 276, LeftAlt = 277,
-        Mouse0 = 280, Mouse1 = 281, Mouse2 = 282, Mouse3 = 283, Mouse4 = 284, Mouse5 = 285, Mouse6 = 286,
+        F5 = 264, F6 = 265, F7 = 266, F8 = 267, F10 = 269, F11 = 270, F12 = 271,
+        Mouse0 = 280,
     }
 
     /// <summary>Keys and mouse as the host feeds them. A key pressed goes down for the next frame (GetKeyDown
-    /// holds in that frame only) and up when released (GetKeyUp holds in the frame after).</summary>
+    /// holds in that frame only).</summary>
     public static class Input
     {
         static readonly HashSet<KeyCode> s_held = new HashSet<KeyCode>();
         static readonly HashSet<KeyCode> s_down = new HashSet<KeyCode>();
-        static readonly HashSet<KeyCode> s_up = new HashSet<KeyCode>();
-        static readonly HashSet<KeyCode> s_tapped = new HashSet<KeyCode>();
         static Vector3 s_mousePosition;
 
         static Input()
@@ -101,10 +86,8 @@ namespace UnityEngine
 
         public static bool GetKey(KeyCode key) { return s_held.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return s_down.Contains(key); }
-        public static bool GetKeyUp(KeyCode key) { return s_up.Contains(key); }
 
         public static bool GetMouseButton(int button) { return GetKey(MouseKey(button)); }
-        public static bool GetMouseButtonDown(int button) { return GetKeyDown(MouseKey(button)); }
 
         /// <summary>The mouse position in pixels, from the bottom left of the window.</summary>
         public static Vector3 mousePosition { get { return s_mousePosition; } }
@@ -122,15 +105,7 @@ namespace UnityEngine
 
         internal static void Release(KeyCode key)
         {
-            s_tapped.Remove(key);
-            if (s_held.Remove(key)) s_up.Add(key);
-        }
-
-        /// <summary>Down in the next frame, released at its end.</summary>
-        internal static void Tap(KeyCode key)
-        {
-            Hold(key);
-            s_tapped.Add(key);
+            s_held.Remove(key);
         }
 
         internal static void SetMouse(Vector3 position, bool button0)
@@ -140,23 +115,9 @@ namespace UnityEngine
             else Release(KeyCode.Mouse0);
         }
 
-        internal static void Clear()
-        {
-            s_held.Clear();
-            s_down.Clear();
-            s_up.Clear();
-            s_tapped.Clear();
-        }
-
         static void EndFrame()
         {
             s_down.Clear();
-            s_up.Clear();
-            foreach (KeyCode key in s_tapped)
-            {
-                if (s_held.Remove(key)) s_up.Add(key);
-            }
-            s_tapped.Clear();
         }
     }
 
