@@ -27,12 +27,11 @@ namespace UnityEngine
         }
     }
 
-    public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
+    public enum LogType { Error = 0, Warning = 2, Log = 3, Exception = 4 }
 
     public static class Debug
     {
         public static void Log(object message) { Host.Write(LogType.Log, message); }
-        public static void Log(object message, Object context) { Host.Write(LogType.Log, message); }
         public static void LogFormat(string format, params object[] args) { Host.Write(LogType.Log, string.Format(format, args)); }
         public static void LogWarning(object message) { Host.Write(LogType.Warning, message); }
         public static void LogWarning(object message, Object context) { Host.Write(LogType.Warning, message); }
@@ -41,11 +40,6 @@ namespace UnityEngine
         public static void LogErrorFormat(Object context, string format, params object[] args) { Host.Write(LogType.Error, string.Format(format, args)); }
         public static void LogException(Exception exception) { Host.Write(LogType.Exception, exception); }
         public static void LogException(Exception exception, Object context) { Host.Write(LogType.Exception, exception); }
-
-        public static void Assert(bool condition, string message)
-        {
-            if (!condition) Host.Write(LogType.Assert, "Assertion failed: " + message);
-        }
 
         public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
     }
@@ -147,8 +141,6 @@ namespace UnityEngine
 
         public static void SetString(string key, string value) { Set(key, value ?? ""); }
 
-        public static string GetString(string key) { return GetString(key, ""); }
-
         public static string GetString(string key, string defaultValue)
         {
             string v;
@@ -172,8 +164,6 @@ namespace UnityEngine
         internal static readonly Dictionary<string, Object> s_assets = new Dictionary<string, Object>();
 
         public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
-
-        public static Object Load(string path) { return Load(path, typeof(Object)); }
 
         public static Object Load(string path, Type systemTypeInstance)
         {

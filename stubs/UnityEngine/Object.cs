@@ -53,16 +53,9 @@ namespace UnityEngine
 
         // Instantiate -------------------------------------------------------------------------
 
-        public static Object Instantiate(Object original) { return Clone(original, null, false, null, null); }
-        public static Object Instantiate(Object original, Transform parent) { return Clone(original, parent, false, null, null); }
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) { return Clone(original, parent, instantiateInWorldSpace, null, null); }
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Clone(original, null, true, position, rotation); }
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) { return Clone(original, parent, true, position, rotation); }
         public static T Instantiate<T>(T original) where T : Object { return (T)Clone(original, null, false, null, null); }
         public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Clone(original, parent, false, null, null); }
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object { return (T)Clone(original, parent, worldPositionStays, null, null); }
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Clone(original, null, true, position, rotation); }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object { return (T)Clone(original, parent, true, position, rotation); }
 
         static Object Clone(Object original, Transform parent, bool worldStays, Vector3? position, Quaternion? rotation)
         {
@@ -130,22 +123,11 @@ namespace UnityEngine
             return null;
         }
 
-        public static Object FindObjectOfType(Type type)
-        {
-            foreach (Object o in Engine.LiveObjects(type)) return o;
-            return null;
-        }
-
         public static T[] FindObjectsOfType<T>() where T : Object
         {
             var list = new List<T>();
             foreach (Object o in Engine.LiveObjects(typeof(T))) list.Add((T)o);
             return list.ToArray();
-        }
-
-        public static Object[] FindObjectsOfType(Type type)
-        {
-            return new List<Object>(Engine.LiveObjects(type)).ToArray();
         }
 
         // Called by the engine when the object goes; components and game objects override.

@@ -12,7 +12,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum QueryTriggerInteraction { UseGlobal = 0, Ignore = 1, Collide = 2 }
+    public enum QueryTriggerInteraction { UseGlobal = 0, Ignore = 1 }
 
     public enum ForceMode { Impulse = 1 }
 
@@ -65,9 +65,7 @@ namespace UnityEngine
 
         public Vector3 point { get { return m_Point; } }
         public Vector3 normal { get { return m_Normal; } }
-        public float distance { get { return m_Distance; } }
         public Collider collider { get { return m_Collider; } }
-        public Transform transform { get { return m_Collider == null ? null : m_Collider.transform; } }
     }
 
     // Colliders ----------------------------------------------------------------------------------

@@ -428,20 +428,13 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
-        internal Texture2D m_texture;
-        internal Rect m_rect;
-        internal Vector2 m_pivot;
-
         Sprite() { }
 
         /// <summary>A sprite showing the rectangle (in pixels) of the texture, around the pivot (0..1 of the rectangle).</summary>
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
-            return new Sprite { m_texture = texture, m_rect = rect, m_pivot = pivot, name = "" };
+            return new Sprite { name = "" };
         }
-
-        public Texture2D texture { get { return m_texture; } }
-        public Rect rect { get { return m_rect; } }
     }
 
     // Meshes --------------------------------------------------------------------------------------
@@ -497,8 +490,6 @@ namespace UnityEngine
         }
 
         public int subMeshCount { get { return m_subMeshes.Count; } }
-
-        public Bounds bounds { get { return m_bounds; } }
 
         public int[] GetTriangles(int submesh)
         {
@@ -571,31 +562,10 @@ namespace UnityEngine
     public class MeshFilter : Component
     {
         internal Mesh m_mesh;
-        [NonSerialized] Mesh m_instance;
 
         public Mesh sharedMesh
         {
             get { return m_mesh; }
-            set { m_mesh = value; }
-        }
-
-        /// <summary>The filter's own copy of its mesh, made on the first read.</summary>
-        public Mesh mesh
-        {
-            get
-            {
-                if (m_mesh != null && ReferenceEquals(m_mesh, m_instance)) return m_mesh;
-                var copy = new Mesh();
-                if (m_mesh != null)
-                {
-                    copy.name = m_mesh.name + " Instance";
-                    copy.m_vertices = (Vector3[])m_mesh.m_vertices.Clone();
-                    foreach (int[] sub in m_mesh.m_subMeshes) copy.m_subMeshes.Add((int[])sub.Clone());
-                    copy.m_bounds = m_mesh.m_bounds;
-                }
-                m_mesh = m_instance = copy;
-                return copy;
-            }
             set { m_mesh = value; }
         }
     }
@@ -667,12 +637,6 @@ namespace UnityEngine
             set { m_pitch = value; }
         }
 
-        public bool loop
-        {
-            get { return m_loop; }
-            set { m_loop = value; }
-        }
-
         public bool isPlaying
         {
             get
@@ -704,7 +668,7 @@ namespace UnityEngine
     /// <summary>A flat terrain at the object's height, unless the host gives it a height function.</summary>
     public class Terrain : Behaviour
     {
-        public enum MaterialType { BuiltinStandard = 0, BuiltinLegacyDiffuse = 1, BuiltinLegacySpecular = 2, Custom = 3 }
+        public enum MaterialType { BuiltinStandard = 0, Custom = 3 }
 
         internal Material m_materialTemplate;
         internal MaterialType m_materialType = MaterialType.BuiltinStandard;
@@ -763,7 +727,6 @@ namespace UnityEngine
         public static void DrawSphere(Vector3 center, float radius) { }
         public static void DrawWireSphere(Vector3 center, float radius) { }
         public static void DrawRay(Vector3 from, Vector3 direction) { }
-        public static void DrawLine(Vector3 from, Vector3 to) { }
     }
 
     public class TextAsset : Object
@@ -787,7 +750,5 @@ namespace UnityEngine
                 return Encoding.UTF8.GetString(m_bytes, start, m_bytes.Length - start);
             }
         }
-
-        public byte[] bytes { get { return (byte[])m_bytes.Clone(); } }
     }
 }

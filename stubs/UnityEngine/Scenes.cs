@@ -14,7 +14,6 @@ namespace UnityEngine
 
         public bool isDone { get { return m_done; } }
         public float progress { get { return m_progress; } }
-        public bool allowSceneActivation { get; set; } = true;
 
         internal static AsyncOperation Done() { return new AsyncOperation { m_progress = 1f, m_done = true }; }
     }
@@ -22,7 +21,7 @@ namespace UnityEngine
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single = 0, Additive = 1 }
+    public enum LoadSceneMode { Single = 0 }
 
     public struct Scene
     {
@@ -30,8 +29,6 @@ namespace UnityEngine.SceneManagement
         internal string m_name;
 
         public string name { get { return m_name; } }
-        public bool IsValid() { return m_name != null; }
-        public bool isLoaded { get { return m_name != null; } }
 
         public GameObject[] GetRootGameObjects()
         {

@@ -109,7 +109,6 @@ namespace UnityEngine
         public Matrix4x4 worldToLocalMatrix { get { return localToWorldMatrix.inverse; } }
 
         public Vector3 TransformPoint(Vector3 p) { return position + rotation * Vector3.Scale(lossyScale, p); }
-        public Vector3 TransformPoint(float x, float y, float z) { return TransformPoint(new Vector3(x, y, z)); }
 
         public Vector3 InverseTransformPoint(Vector3 p)
         {
@@ -118,9 +117,7 @@ namespace UnityEngine
         }
 
         public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-        public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
         public Vector3 TransformVector(Vector3 v) { return rotation * Vector3.Scale(lossyScale, v); }
-        public Vector3 InverseTransformVector(Vector3 v) { return Divide(Quaternion.Inverse(rotation) * v, lossyScale); }
 
         static Vector3 Divide(Vector3 v, Vector3 s)
         {
@@ -134,9 +131,6 @@ namespace UnityEngine
             position += relativeTo == Space.World ? translation : TransformDirection(translation);
         }
 
-        public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z), Space.Self); }
-        public void Translate(float x, float y, float z, Space relativeTo) { Translate(new Vector3(x, y, z), relativeTo); }
-
         public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
         {
             Quaternion q = Quaternion.Euler(eulers);
@@ -149,33 +143,12 @@ namespace UnityEngine
             Rotate(new Vector3(xAngle, yAngle, zAngle), relativeTo);
         }
 
-        public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self)
-        {
-            Quaternion q = Quaternion.AngleAxis(angle, relativeTo == Space.Self ? TransformDirection(axis) : axis);
-            rotation = q * rotation;
-        }
-
-        public void RotateAround(Vector3 point, Vector3 axis, float angle)
-        {
-            Quaternion q = Quaternion.AngleAxis(angle, axis);
-            position = point + q * (position - point);
-            rotation = q * rotation;
-        }
-
         public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
 
         public void LookAt(Vector3 worldPosition, Vector3 worldUp)
         {
             Vector3 dir = worldPosition - position;
             if (dir.sqrMagnitude > 0f) rotation = Quaternion.LookRotation(dir, worldUp);
-        }
-
-        public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
-
-        public void SetPositionAndRotation(Vector3 position, Quaternion rotation)
-        {
-            this.position = position;
-            this.rotation = rotation;
         }
 
         // Hierarchy ---------------------------------------------------------------------------
@@ -244,22 +217,6 @@ namespace UnityEngine
             m_parent.m_children.Add(this);
         }
 
-        public void SetAsFirstSibling()
-        {
-            if (m_parent == null) return;
-            m_parent.m_children.Remove(this);
-            m_parent.m_children.Insert(0, this);
-        }
-
-        public void SetSiblingIndex(int index)
-        {
-            if (m_parent == null) return;
-            m_parent.m_children.Remove(this);
-            m_parent.m_children.Insert(Mathf.Clamp(index, 0, m_parent.m_children.Count), this);
-        }
-
-        public int GetSiblingIndex() { return m_parent == null ? 0 : m_parent.m_children.IndexOf(this); }
-
         public Transform Find(string n)
         {
             Transform t = this;
@@ -276,28 +233,16 @@ namespace UnityEngine
             return t;
         }
 
-        public Transform FindChild(string n) { return Find(n); }
-
-        public void DetachChildren()
-        {
-            foreach (Transform child in m_children.ToArray()) child.SetParent(null, true);
-        }
-
         public IEnumerator GetEnumerator() { return m_children.ToArray().GetEnumerator(); }
-
-        public bool hasChanged { get; set; }
 
         void Moved()
         {
-            hasChanged = true;
             Engine.TransformMoved(this);
         }
     }
 
     public class RectTransform : Transform
     {
-        public Vector2 anchorMin = new Vector2(0.5f, 0.5f);
-        public Vector2 anchorMax = new Vector2(0.5f, 0.5f);
         public Vector2 pivot = new Vector2(0.5f, 0.5f);
         public Vector2 sizeDelta = new Vector2(100f, 100f);
 
@@ -317,13 +262,5 @@ namespace UnityEngine
         {
             get { return new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y); }
         }
-
-        public void SetSizeWithCurrentAnchors(RectTransform.Axis axis, float size)
-        {
-            if (axis == Axis.Horizontal) sizeDelta = new Vector2(size, sizeDelta.y);
-            else sizeDelta = new Vector2(sizeDelta.x, size);
-        }
-
-        public enum Axis { Horizontal = 0, Vertical = 1 }
     }
 }

@@ -258,15 +258,7 @@ namespace UnityEngine.UI
         [Serializable]
         public class OptionData
         {
-            [SerializeField] string m_text;
-
-            public OptionData(string text) { m_text = text; }
-
-            public string text
-            {
-                get { return m_text; }
-                set { m_text = value; }
-            }
+            public OptionData(string text) { }
         }
 
         [Serializable]
@@ -279,8 +271,6 @@ namespace UnityEngine.UI
         DropdownEvent m_onValueChanged = new DropdownEvent();
 
         public List<OptionData> options { get { return m_options; } }
-
-        public DropdownEvent onValueChanged { get { return m_onValueChanged; } }
 
         /// <summary>The index of the chosen option, clamped to the options (0 when there are none); a change raises onValueChanged.</summary>
         public int value

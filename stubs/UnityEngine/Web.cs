@@ -36,8 +36,6 @@ namespace UnityEngine
             Task.Run(() => Fetch(body));
         }
 
-        public bool isDone { get { return m_done; } }
-
         public override bool keepWaiting { get { return !m_done; } }
 
         /// <summary>Null on success; the status line ("404 Not Found") or the failure's message otherwise.</summary>
@@ -45,17 +43,6 @@ namespace UnityEngine
 
         /// <summary>The body received (empty until done, or when nothing came).</summary>
         public byte[] bytes { get { return m_done ? m_bytes : new byte[0]; } }
-
-        /// <summary>The body read as UTF-8 text.</summary>
-        public string text
-        {
-            get
-            {
-                byte[] b = bytes;
-                int start = b.Length >= 3 && b[0] == 0xEF && b[1] == 0xBB && b[2] == 0xBF ? 3 : 0;
-                return Encoding.UTF8.GetString(b, start, b.Length - start);
-            }
-        }
 
         /// <summary>Stops the request if it still runs.</summary>
         public void Dispose()
@@ -148,16 +135,6 @@ namespace UnityEngine
                     sb.Append(WebUtility.UrlEncode(entry.Key)).Append('=').Append(WebUtility.UrlEncode(entry.Value));
                 }
                 return Encoding.UTF8.GetBytes(sb.ToString());
-            }
-        }
-
-        public Dictionary<string, string> headers
-        {
-            get
-            {
-                var result = new Dictionary<string, string>();
-                result["Content-Type"] = "application/x-www-form-urlencoded";
-                return result;
             }
         }
     }
