@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: the Animator (its parameters, speed, root motion and IK goals), the
+// Stand-in for the Unity engine: the Animator (its parameters, speed and root motion; IK goals are taken, not kept), the
 // state machine the host's part gives it in place of the controller asset (states, sub-state
 // machines, transitions), StateMachineBehaviour with its callbacks, and AnimatorStateInfo, written
 // from the game's calls. Each frame, after Update and before LateUpdate, every enabled Animator on
@@ -14,7 +14,6 @@ namespace UnityEngine
     /// <summary>What a state machine behaviour is told about the state it is called for.</summary>
     public struct AnimatorStateInfo
     {
-        internal string m_name;
         internal float m_normalizedTime;
 
         /// <summary>The state's time in loops of its clip: 0 at its start, 1 at its end, past 1 once it has played on.</summary>
@@ -32,14 +31,6 @@ namespace UnityEngine
 
     public class Animator : Behaviour
     {
-        struct IKGoal
-        {
-            public Vector3 position;
-            public Quaternion rotation;
-            public float positionWeight;
-            public float rotationWeight;
-        }
-
         float m_speed = 1f;
         bool m_applyRootMotion;
 
@@ -53,7 +44,6 @@ namespace UnityEngine
 
         [NonSerialized] Vector3 m_deltaPosition = Vector3.zero;
         [NonSerialized] Quaternion m_deltaRotation = Quaternion.identity;
-        [NonSerialized] readonly IKGoal[] m_ik = new IKGoal[4];
 
         // The running state machine, this animator's own.
         [NonSerialized] internal AnimatorController.State m_state;
@@ -121,10 +111,10 @@ namespace UnityEngine
 
         // IK ----------------------------------------------------------------------------------
 
-        public void SetIKPosition(AvatarIKGoal goal, Vector3 goalPosition) { m_ik[(int)goal].position = goalPosition; }
-        public void SetIKRotation(AvatarIKGoal goal, Quaternion goalRotation) { m_ik[(int)goal].rotation = goalRotation; }
-        public void SetIKPositionWeight(AvatarIKGoal goal, float value) { m_ik[(int)goal].positionWeight = Mathf.Clamp01(value); }
-        public void SetIKRotationWeight(AvatarIKGoal goal, float value) { m_ik[(int)goal].rotationWeight = Mathf.Clamp01(value); }
+        public void SetIKPosition(AvatarIKGoal goal, Vector3 goalPosition) { }
+        public void SetIKRotation(AvatarIKGoal goal, Quaternion goalRotation) { }
+        public void SetIKPositionWeight(AvatarIKGoal goal, float value) { }
+        public void SetIKRotationWeight(AvatarIKGoal goal, float value) { }
 
         // The controller -------------------------------------------------------------------------
 
@@ -166,7 +156,6 @@ namespace UnityEngine
         AnimatorStateInfo Info(AnimatorController.State state)
         {
             var info = new AnimatorStateInfo();
-            info.m_name = state.name;
             info.m_normalizedTime = NormalizedTime(state, m_time);
             return info;
         }

@@ -33,7 +33,6 @@ namespace UnityEngine
         internal bool m_endOfFrame;
         internal Coroutine m_waitFor;
         internal AsyncOperation m_waitOp;
-        internal IEnumerator m_root;
     }
 
     internal static class Coroutines
@@ -52,7 +51,7 @@ namespace UnityEngine
 
         internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine)
         {
-            var co = new Coroutine { m_owner = owner, m_root = routine };
+            var co = new Coroutine { m_owner = owner };
             co.m_stack.Push(routine);
             s_running.Add(co);
             Step(co);

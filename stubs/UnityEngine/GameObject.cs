@@ -15,7 +15,6 @@ namespace UnityEngine
         internal bool m_activeSelf = true;
         internal string m_tag = "Untagged";
         internal int m_layer;
-        [NonSerialized] internal bool m_isAsset;
         [NonSerialized] internal bool m_live;
         [NonSerialized] internal bool m_dontDestroyOnLoad;
         [NonSerialized] internal int m_sceneHandle;

@@ -123,17 +123,10 @@ namespace UnityEngine
 
     // GUI -----------------------------------------------------------------------------------------
 
-    /// <summary>A layout option (a fixed width or height); kept, not applied.</summary>
+    /// <summary>A layout option (a fixed width or height); not applied.</summary>
     public sealed class GUILayoutOption
     {
-        internal readonly string m_kind;
-        internal readonly float m_value;
-
-        internal GUILayoutOption(string kind, float value)
-        {
-            m_kind = kind;
-            m_value = value;
-        }
+        internal GUILayoutOption() { }
     }
 
     public static class GUI
@@ -159,8 +152,8 @@ namespace UnityEngine
 
     public static class GUILayout
     {
-        public static GUILayoutOption Width(float width) { return new GUILayoutOption("Width", width); }
-        public static GUILayoutOption Height(float height) { return new GUILayoutOption("Height", height); }
+        public static GUILayoutOption Width(float width) { return new GUILayoutOption(); }
+        public static GUILayoutOption Height(float height) { return new GUILayoutOption(); }
 
         /// <summary>Starts a scroll view; the position is given back as it is (nobody scrolls).</summary>
         public static Vector2 BeginScrollView(Vector2 scrollPosition, params GUILayoutOption[] options) { return scrollPosition; }

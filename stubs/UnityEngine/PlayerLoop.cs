@@ -31,11 +31,7 @@ namespace UnityEngine
 
         internal static void Created(GameObject go)
         {
-            if (s_buildingAsset)
-            {
-                go.m_isAsset = true;
-                return;
-            }
+            if (s_buildingAsset) return;
             go.m_live = true;
             go.m_sceneHandle = SceneManager.ActiveHandle;
             s_gameObjects.Add(go);
@@ -49,7 +45,7 @@ namespace UnityEngine
             Collect(root, all);
             foreach (GameObject go in all)
             {
-                if (s_buildingAsset) { go.m_isAsset = true; continue; }
+                if (s_buildingAsset) continue;
                 go.m_live = true;
                 go.m_sceneHandle = SceneManager.ActiveHandle;
                 s_gameObjects.Add(go);

@@ -403,9 +403,6 @@ namespace UnityEngine
 
     public class RenderTexture : Texture
     {
-        internal int m_depth;
-        internal RenderTextureFormat m_format;
-
         /// <summary>The render texture that ReadPixels reads from; null means the screen.</summary>
         public static RenderTexture active { get; set; }
 
@@ -415,8 +412,6 @@ namespace UnityEngine
         {
             m_width = width;
             m_height = height;
-            m_depth = depth;
-            m_format = format;
             name = "";
         }
 
@@ -455,7 +450,6 @@ namespace UnityEngine
     {
         internal Vector3[] m_vertices = new Vector3[0];
         internal List<int[]> m_subMeshes = new List<int[]>();
-        internal Bounds m_bounds;
 
         public Mesh()
         {
@@ -469,7 +463,6 @@ namespace UnityEngine
             set
             {
                 m_vertices = value == null ? new Vector3[0] : (Vector3[])value.Clone();
-                RecalculateBounds();
             }
         }
 
@@ -505,24 +498,9 @@ namespace UnityEngine
         {
             m_vertices = new Vector3[0];
             m_subMeshes.Clear();
-            m_bounds = new Bounds(Vector3.zero, Vector3.zero);
         }
 
-        public void RecalculateBounds()
-        {
-            if (m_vertices.Length == 0)
-            {
-                m_bounds = new Bounds(Vector3.zero, Vector3.zero);
-                return;
-            }
-            Vector3 min = m_vertices[0], max = m_vertices[0];
-            foreach (Vector3 v in m_vertices)
-            {
-                min = new Vector3(Math.Min(min.x, v.x), Math.Min(min.y, v.y), Math.Min(min.z, v.z));
-                max = new Vector3(Math.Max(max.x, v.x), Math.Max(max.y, v.y), Math.Max(max.z, v.z));
-            }
-            m_bounds = new Bounds((min + max) * 0.5f, max - min);
-        }
+        public void RecalculateBounds() { }
 
         /// <summary>Replaces this mesh with the instances put together: each one's vertices (moved by its
         /// transform when useMatrices) and the triangles of its submesh, renumbered; one submesh for all when
@@ -555,7 +533,6 @@ namespace UnityEngine
             if (mergeSubMeshes) subMeshes.Add(merged.ToArray());
             m_vertices = vertices.ToArray();
             m_subMeshes = subMeshes;
-            RecalculateBounds();
         }
     }
 
