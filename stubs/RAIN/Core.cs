@@ -198,11 +198,6 @@ namespace RAIN.Core
     [AttributeUsage(AttributeTargets.Class)]
     public class RAINElementAttribute : Attribute
     {
-        public RAINElementAttribute(string name)
-        {
-            Name = name;
-        }
-
-        public string Name { get; private set; }
+        public RAINElementAttribute(string name) { }
     }
 }
