@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine: the event system's types, written from the game's calls. UIBehaviour
 // is the base of the UI components; the pointer handler interfaces are called with a PointerEventData
 // when the host presses, releases, clicks or drags an object (Host.Click, Host.PointerDown,
-// Host.PointerUp, Host.Drag), as the event system would for a player's pointer: the pointer lands on
+// Host.Drag), as the event system would for a player's pointer: the pointer lands on
 // the object, or on the nearest parent it reaches (see UIPointer), and each event goes to the nearest
 // object from there up that has an active handler for it.
 using System;

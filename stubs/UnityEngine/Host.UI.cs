@@ -1,5 +1,5 @@
 // The host's part of the engine's stand-in, for the UI: not the engine's API, but what a player's
-// pointer and keyboard would do through the event system (clicks, presses, drags, typing, choosing).
+// pointer and keyboard would do through the event system (clicks, presses, drags, typing).
 // Where the pointer lands and which handlers hear it is the event system's routing, in EventSystems.cs.
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine: the platform, written from the game's calls. Screen (the window's
-// size and the display's resolution), Input (keys and mouse fed by the host: see Host.Platform.cs),
+// size and the display's resolution), Input (the mouse fed by the host: see Host.Platform.cs),
 // KeyCode, and the immediate-mode GUI (GUI, GUILayout), which draws nothing but records the buttons
 // drawn and answers the one the host presses. OnGUI is run by the host, not by the frames.
 using System;
@@ -71,8 +71,8 @@ namespace UnityEngine
         Mouse0 = 280,
     }
 
-    /// <summary>Keys and mouse as the host feeds them. A key pressed goes down for the next frame (GetKeyDown
-    /// holds in that frame only).</summary>
+    /// <summary>Keys and mouse as the host feeds them (it feeds the mouse's position and left button). A key pressed
+    /// goes down for the next frame (GetKeyDown holds in that frame only).</summary>
     public static class Input
     {
         static readonly HashSet<KeyCode> s_held = new HashSet<KeyCode>();

@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine: the UI components (UnityEngine.UI), written from the game's calls.
 // Nothing is drawn and nothing is laid out: the widgets keep the values written to them, clamp them
 // as the engine does, and raise their events when a value changes or when the host clicks them
-// (Host.Click, Host.Type, Host.Choose). A widget is usable while it is interactable and the canvas
+// (Host.Click, Host.Type). A widget is usable while it is interactable and the canvas
 // groups over it allow interaction. RectOffset, which the layout groups hold, is here too.
 using System;
 using System.Collections.Generic;
