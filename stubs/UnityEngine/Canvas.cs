@@ -47,17 +47,6 @@ namespace UnityEngine
             }
         }
 
-        public bool blocksRaycasts
-        {
-            get { return m_blocksRaycasts; }
-            set
-            {
-                if (m_blocksRaycasts == value) return;
-                m_blocksRaycasts = value;
-                Changed();
-            }
-        }
-
         public bool ignoreParentGroups
         {
             get { return m_ignoreParentGroups; }

@@ -33,7 +33,6 @@ namespace UnityEngine
         internal bool m_endOfFrame;
         internal Coroutine m_waitFor;
         internal AsyncOperation m_waitOp;
-        internal IEnumerator m_root;
     }
 
     internal static class Coroutines
@@ -52,7 +51,7 @@ namespace UnityEngine
 
         internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine)
         {
-            var co = new Coroutine { m_owner = owner, m_root = routine };
+            var co = new Coroutine { m_owner = owner };
             co.m_stack.Push(routine);
             s_running.Add(co);
             Step(co);
@@ -64,14 +63,6 @@ namespace UnityEngine
             if (co == null) return;
             co.m_done = true;
             s_running.Remove(co);
-        }
-
-        internal static void Stop(MonoBehaviour owner, IEnumerator routine)
-        {
-            foreach (Coroutine co in s_running.ToArray())
-            {
-                if (co.m_owner == (object)owner && co.m_root == routine) Stop(co);
-            }
         }
 
         internal static void StopAll(MonoBehaviour owner)
@@ -163,11 +154,6 @@ namespace UnityEngine
         internal static void CancelInvoke(MonoBehaviour owner, string method)
         {
             s_invokes.RemoveAll(e => ReferenceEquals(e.owner, owner) && (method == null || e.method == method));
-        }
-
-        internal static bool IsInvoking(MonoBehaviour owner, string method)
-        {
-            return s_invokes.Exists(e => ReferenceEquals(e.owner, owner) && (method == null || e.method == method));
         }
 
         static void TickInvokes()

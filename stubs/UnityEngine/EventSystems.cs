@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine: the event system's types, written from the game's calls. UIBehaviour
 // is the base of the UI components; the pointer handler interfaces are called with a PointerEventData
 // when the host presses, releases, clicks or drags an object (Host.Click, Host.PointerDown,
-// Host.PointerUp, Host.Drag), as the event system would for a player's pointer: the pointer lands on
+// Host.Drag), as the event system would for a player's pointer: the pointer lands on
 // the object, or on the nearest parent it reaches (see UIPointer), and each event goes to the nearest
 // object from there up that has an active handler for it.
 using System;
@@ -23,16 +23,13 @@ namespace UnityEngine.EventSystems
         internal BaseEventData() { }
     }
 
-    /// <summary>What a pointer did: where it is on the screen, how far it moved, and through which camera it pressed.</summary>
+    /// <summary>What a pointer did: where it is on the screen, and through which camera it pressed.</summary>
     public class PointerEventData : BaseEventData
     {
         internal PointerEventData() { }
 
         /// <summary>The pointer's position in screen pixels.</summary>
         public Vector2 position { get; set; }
-
-        /// <summary>How far the pointer moved since the last event, in screen pixels.</summary>
-        public Vector2 delta { get; set; }
 
         /// <summary>The camera of the canvas the press landed on; none for an overlay canvas.</summary>
         public Camera pressEventCamera { get; internal set; }

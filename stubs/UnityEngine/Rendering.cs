@@ -403,9 +403,6 @@ namespace UnityEngine
 
     public class RenderTexture : Texture
     {
-        internal int m_depth;
-        internal RenderTextureFormat m_format;
-
         /// <summary>The render texture that ReadPixels reads from; null means the screen.</summary>
         public static RenderTexture active { get; set; }
 
@@ -415,8 +412,6 @@ namespace UnityEngine
         {
             m_width = width;
             m_height = height;
-            m_depth = depth;
-            m_format = format;
             name = "";
         }
 
@@ -428,20 +423,13 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
-        internal Texture2D m_texture;
-        internal Rect m_rect;
-        internal Vector2 m_pivot;
-
         Sprite() { }
 
         /// <summary>A sprite showing the rectangle (in pixels) of the texture, around the pivot (0..1 of the rectangle).</summary>
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
-            return new Sprite { m_texture = texture, m_rect = rect, m_pivot = pivot, name = "" };
+            return new Sprite { name = "" };
         }
-
-        public Texture2D texture { get { return m_texture; } }
-        public Rect rect { get { return m_rect; } }
     }
 
     // Meshes --------------------------------------------------------------------------------------
@@ -462,7 +450,6 @@ namespace UnityEngine
     {
         internal Vector3[] m_vertices = new Vector3[0];
         internal List<int[]> m_subMeshes = new List<int[]>();
-        internal Bounds m_bounds;
 
         public Mesh()
         {
@@ -476,7 +463,6 @@ namespace UnityEngine
             set
             {
                 m_vertices = value == null ? new Vector3[0] : (Vector3[])value.Clone();
-                RecalculateBounds();
             }
         }
 
@@ -498,8 +484,6 @@ namespace UnityEngine
 
         public int subMeshCount { get { return m_subMeshes.Count; } }
 
-        public Bounds bounds { get { return m_bounds; } }
-
         public int[] GetTriangles(int submesh)
         {
             if (submesh < 0 || submesh >= m_subMeshes.Count)
@@ -514,24 +498,9 @@ namespace UnityEngine
         {
             m_vertices = new Vector3[0];
             m_subMeshes.Clear();
-            m_bounds = new Bounds(Vector3.zero, Vector3.zero);
         }
 
-        public void RecalculateBounds()
-        {
-            if (m_vertices.Length == 0)
-            {
-                m_bounds = new Bounds(Vector3.zero, Vector3.zero);
-                return;
-            }
-            Vector3 min = m_vertices[0], max = m_vertices[0];
-            foreach (Vector3 v in m_vertices)
-            {
-                min = new Vector3(Math.Min(min.x, v.x), Math.Min(min.y, v.y), Math.Min(min.z, v.z));
-                max = new Vector3(Math.Max(max.x, v.x), Math.Max(max.y, v.y), Math.Max(max.z, v.z));
-            }
-            m_bounds = new Bounds((min + max) * 0.5f, max - min);
-        }
+        public void RecalculateBounds() { }
 
         /// <summary>Replaces this mesh with the instances put together: each one's vertices (moved by its
         /// transform when useMatrices) and the triangles of its submesh, renumbered; one submesh for all when
@@ -564,38 +533,16 @@ namespace UnityEngine
             if (mergeSubMeshes) subMeshes.Add(merged.ToArray());
             m_vertices = vertices.ToArray();
             m_subMeshes = subMeshes;
-            RecalculateBounds();
         }
     }
 
     public class MeshFilter : Component
     {
         internal Mesh m_mesh;
-        [NonSerialized] Mesh m_instance;
 
         public Mesh sharedMesh
         {
             get { return m_mesh; }
-            set { m_mesh = value; }
-        }
-
-        /// <summary>The filter's own copy of its mesh, made on the first read.</summary>
-        public Mesh mesh
-        {
-            get
-            {
-                if (m_mesh != null && ReferenceEquals(m_mesh, m_instance)) return m_mesh;
-                var copy = new Mesh();
-                if (m_mesh != null)
-                {
-                    copy.name = m_mesh.name + " Instance";
-                    copy.m_vertices = (Vector3[])m_mesh.m_vertices.Clone();
-                    foreach (int[] sub in m_mesh.m_subMeshes) copy.m_subMeshes.Add((int[])sub.Clone());
-                    copy.m_bounds = m_mesh.m_bounds;
-                }
-                m_mesh = m_instance = copy;
-                return copy;
-            }
             set { m_mesh = value; }
         }
     }
@@ -667,12 +614,6 @@ namespace UnityEngine
             set { m_pitch = value; }
         }
 
-        public bool loop
-        {
-            get { return m_loop; }
-            set { m_loop = value; }
-        }
-
         public bool isPlaying
         {
             get
@@ -704,7 +645,7 @@ namespace UnityEngine
     /// <summary>A flat terrain at the object's height, unless the host gives it a height function.</summary>
     public class Terrain : Behaviour
     {
-        public enum MaterialType { BuiltinStandard = 0, BuiltinLegacyDiffuse = 1, BuiltinLegacySpecular = 2, Custom = 3 }
+        public enum MaterialType { BuiltinStandard = 0, Custom = 3 }
 
         internal Material m_materialTemplate;
         internal MaterialType m_materialType = MaterialType.BuiltinStandard;
@@ -763,7 +704,6 @@ namespace UnityEngine
         public static void DrawSphere(Vector3 center, float radius) { }
         public static void DrawWireSphere(Vector3 center, float radius) { }
         public static void DrawRay(Vector3 from, Vector3 direction) { }
-        public static void DrawLine(Vector3 from, Vector3 to) { }
     }
 
     public class TextAsset : Object
@@ -787,7 +727,5 @@ namespace UnityEngine
                 return Encoding.UTF8.GetString(m_bytes, start, m_bytes.Length - start);
             }
         }
-
-        public byte[] bytes { get { return (byte[])m_bytes.Clone(); } }
     }
 }

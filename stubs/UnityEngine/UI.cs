@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine: the UI components (UnityEngine.UI), written from the game's calls.
 // Nothing is drawn and nothing is laid out: the widgets keep the values written to them, clamp them
 // as the engine does, and raise their events when a value changes or when the host clicks them
-// (Host.Click, Host.Type, Host.Choose). A widget is usable while it is interactable and the canvas
+// (Host.Click, Host.Type). A widget is usable while it is interactable and the canvas
 // groups over it allow interaction. RectOffset, which the layout groups hold, is here too.
 using System;
 using System.Collections.Generic;
@@ -258,15 +258,7 @@ namespace UnityEngine.UI
         [Serializable]
         public class OptionData
         {
-            [SerializeField] string m_text;
-
-            public OptionData(string text) { m_text = text; }
-
-            public string text
-            {
-                get { return m_text; }
-                set { m_text = value; }
-            }
+            public OptionData(string text) { }
         }
 
         [Serializable]
@@ -279,8 +271,6 @@ namespace UnityEngine.UI
         DropdownEvent m_onValueChanged = new DropdownEvent();
 
         public List<OptionData> options { get { return m_options; } }
-
-        public DropdownEvent onValueChanged { get { return m_onValueChanged; } }
 
         /// <summary>The index of the chosen option, clamped to the options (0 when there are none); a change raises onValueChanged.</summary>
         public int value
