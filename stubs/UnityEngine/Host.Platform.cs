@@ -1,5 +1,5 @@
 // The host's part of the engine's stand-in, for the platform, rendering, audio and web: not the
-// engine's API, but what the player's devices and the editor's assets would give. The mouse
+// engine's API, but what the player's devices and the editor's assets would give. Keys and mouse
 // for Input, the OnGUI pass and its buttons, the display's resolution, a terrain's ground height,
 // the assets the game only receives (materials, audio clips, text files), and a wait for the web
 // requests in flight.
@@ -12,6 +12,9 @@ namespace UnityEngine
     public static partial class Host
     {
         // Input ---------------------------------------------------------------------------------
+
+        /// <summary>Presses the key for the next frame: GetKeyDown and GetKey hold in it.</summary>
+        public static void PressKey(KeyCode key) { Input.Tap(key); }
 
         /// <summary>Moves the mouse (pixels from the bottom left) and holds or lets go its left button.</summary>
         public static void SetMouse(Vector3 position, bool button0) { Input.SetMouse(position, button0); }

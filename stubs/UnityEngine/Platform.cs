@@ -77,6 +77,7 @@ namespace UnityEngine
     {
         static readonly HashSet<KeyCode> s_held = new HashSet<KeyCode>();
         static readonly HashSet<KeyCode> s_down = new HashSet<KeyCode>();
+        static readonly HashSet<KeyCode> s_tapped = new HashSet<KeyCode>();
         static Vector3 s_mousePosition;
 
         static Input()
@@ -108,6 +109,13 @@ namespace UnityEngine
             s_held.Remove(key);
         }
 
+        /// <summary>Down in the next frame, released at its end.</summary>
+        internal static void Tap(KeyCode key)
+        {
+            Hold(key);
+            s_tapped.Add(key);
+        }
+
         internal static void SetMouse(Vector3 position, bool button0)
         {
             s_mousePosition = position;
@@ -118,6 +126,8 @@ namespace UnityEngine
         static void EndFrame()
         {
             s_down.Clear();
+            foreach (KeyCode key in s_tapped) s_held.Remove(key);
+            s_tapped.Clear();
         }
     }
 

@@ -3,18 +3,13 @@ using Xunit;
 
 public class BulletCameraTests : SceneTest
 {
-    // The bullet and the hit character as the kit's interfaces show them to the presets.
+    // The bullet as the kit's interface shows it to the presets; the hit character carries the kit's target component.
     class Bullet : MonoBehaviour, AS_IBullet { }
-
-    class Hiter : MonoBehaviour, AS_IBulletHiter
-    {
-        public GameObject head;
-        public GameObject FollowTarget { get { return head; } }
-    }
 
     AS_ActionCamera m_camera;
     Bullet m_bullet;
-    Hiter m_target;
+    AS_BulletHiter m_target;
+    GameObject m_head;
     readonly Vector3 m_point = new Vector3(0f, 0f, 20f);
 
     /// <summary>A scene with the action camera holding one preset, a bullet at the origin flying along z, and a target.</summary>
@@ -25,9 +20,10 @@ public class BulletCameraTests : SceneTest
             m_camera = new GameObject("ActionCamera").AddComponent<AS_ActionCamera>();
             Host.Set(m_camera, "m_actionPresets", new AS_ActionPreset[] { ScriptableObject.CreateInstance<T>() });
             m_bullet = new GameObject("bullet").AddComponent<Bullet>();
-            m_target = new GameObject("target").AddComponent<Hiter>();
-            m_target.head = new GameObject("head");
-            m_target.head.transform.position = m_point + Vector3.up;
+            m_target = new GameObject("target").AddComponent<AS_BulletHiter>();
+            m_head = new GameObject("head");
+            m_head.transform.position = m_point + Vector3.up;
+            Host.Set(m_target, "m_followTarget", m_head);
         });
         return AS_ActionCamera.GetInstance().GetRandomActionPreset();
     }
@@ -98,7 +94,7 @@ public class BulletCameraTests : SceneTest
 
         preset.TargetDetected(m_bullet, m_target, m_point);
         Assert.Equal(0.08f, Time.timeScale);
-        m_target.head.transform.position += Vector3.right;
+        m_head.transform.position += Vector3.right;
         Fly(8f);
         Near(m_point + new Vector3(3f, 0f, 2f), m_camera.transform.position);
         LooksAt(m_bullet.transform.position);
