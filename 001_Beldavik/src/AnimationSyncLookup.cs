@@ -5,7 +5,7 @@ using UnityEngine;
 /// Pairs an opponent's attack clips with the reaction (a hit or a block ID) that plays in step
 /// with each of them.
 /// </summary>
-[CreateAssetMenu(menuName = "Brightforge Studio/Animation Sync Lookup")]
+[CreateAssetMenu(menuName = "Animation Sync Lookup")]
 public class AnimationSyncLookup : ScriptableObject
 {
     [Serializable]

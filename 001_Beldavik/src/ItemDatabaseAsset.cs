@@ -4,7 +4,7 @@ using System.Collections.Generic;
 /// <summary>
 /// Data asset that holds every item definition, and the ids of the items the game names itself.
 /// </summary>
-[CreateAssetMenu(menuName = "Brightforge Studio/Item Database")]
+[CreateAssetMenu(menuName = "Item Database")]
 public class ItemDatabaseAsset : ScriptableObject
 {
     public List<UsableItem> usableItems;

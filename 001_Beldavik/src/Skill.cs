@@ -8,7 +8,7 @@ using UnityEngine;
 /// after a use and the animator trigger that starts its animation. A skill that does not start
 /// unlocked has no rank (-1) until its first rank is unlocked.
 /// </summary>
-[CreateAssetMenu(menuName = "Brightforge Studio/Skill")]
+[CreateAssetMenu(menuName = "Skill")]
 public class Skill : ScriptableObject
 {
     [Serializable]
