@@ -27,13 +27,6 @@ public class AIControllerTests : SceneTest
 
     static Expression E(string text) { return new Expression(text); }
 
-    static T Add<T>(GameObject go, params object[] fields) where T : Component
-    {
-        var c = go.AddComponent<T>();
-        for (int i = 0; i < fields.Length; i += 2) Host.Set(c, (string)fields[i], fields[i + 1]);
-        return c;
-    }
-
     static GameObject Child(GameObject parent, string name, Vector3 local)
     {
         var go = new GameObject(name);

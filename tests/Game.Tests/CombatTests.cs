@@ -27,13 +27,6 @@ public class CombatTests : SceneTest
         public override void Remove(CharacterStats stats) { stats.AttackPower -= 5; }
     }
 
-    static T Add<T>(GameObject go, params object[] fields) where T : Component
-    {
-        var c = go.AddComponent<T>();
-        for (int i = 0; i < fields.Length; i += 2) Host.Set(c, (string)fields[i], fields[i + 1]);
-        return c;
-    }
-
     /// <summary>A stat block as the inspector holds it: 100 health, 10 physical damage, the given fields.</summary>
     static CharacterStats Stats(params object[] fields)
     {
@@ -69,17 +62,6 @@ public class CombatTests : SceneTest
         set("m_allianceMasks", Faction.Player, Faction.Companion);
         set("m_neutralityMasks", Faction.Player, Faction.TownNPC);
         return (FactionSettings)Host.RegisterResource(RPGUtils.FACTION_SETTINGS_PATH, settings);
-    }
-
-    static GameObject Box(string name, Vector3 position, Vector3 size, Transform parent = null)
-    {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent, false);
-        go.transform.position = position;
-        var box = go.AddComponent<BoxCollider>();
-        box.size = size;
-        box.isTrigger = true;
-        return go;
     }
 
     /// <summary>A character with a hitbox around its body, facing the way given.</summary>

@@ -24,13 +24,6 @@ public class EngineTests : SceneTest
         return asset;
     }
 
-    static T Add<T>(GameObject go, params object[] fields) where T : Component
-    {
-        var c = go.AddComponent<T>();
-        for (int i = 0; i < fields.Length; i += 2) Host.Set(c, (string)fields[i], fields[i + 1]);
-        return c;
-    }
-
     [Fact]
     public void StateScriptsSetResetFireToggleAndSendAsStatesAreEnteredUpdatedAndLeft()
     {

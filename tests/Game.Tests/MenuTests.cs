@@ -38,13 +38,6 @@ public class MenuTests : SceneTest
         if (Directory.Exists(m_dir)) Directory.Delete(m_dir, true);
     }
 
-    static T Add<T>(GameObject go, params object[] fields) where T : Component
-    {
-        var c = go.AddComponent<T>();
-        for (int i = 0; i < fields.Length; i += 2) Host.Set(c, (string)fields[i], fields[i + 1]);
-        return c;
-    }
-
     /// <summary>The boot objects (the save system; the scene manager with its loader), then the scene "Menus": a
     /// menu stack starting at `start` and the states `build` adds, with a player when asked. The scene is built
     /// again whenever it is loaded again.</summary>

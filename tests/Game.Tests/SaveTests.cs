@@ -36,13 +36,6 @@ public class SaveTests : SceneTest
         public void Load(ComponentStorage data) { locked = ((LockedDoorSaveData)data).isLocked; }
     }
 
-    static T Add<T>(GameObject go, params object[] fields) where T : Component
-    {
-        var c = go.AddComponent<T>();
-        for (int i = 0; i < fields.Length; i += 2) Host.Set(c, (string)fields[i], fields[i + 1]);
-        return c;
-    }
-
     GameObject m_bag;
 
     /// <summary>The boot scene's save system and scene manager (with its loader and loading screen), then the

@@ -17,6 +17,26 @@ public abstract class SceneTest : IDisposable
 
     public virtual void Dispose() { Host.Reset(); }
 
+    /// <summary>Adds a component with its serialized fields set by name, as a scene file would hold it.</summary>
+    protected static T Add<T>(GameObject go, params object[] fields) where T : Component
+    {
+        var c = go.AddComponent<T>();
+        for (int i = 0; i < fields.Length; i += 2) Host.Set(c, (string)fields[i], fields[i + 1]);
+        return c;
+    }
+
+    /// <summary>A trigger box of the given size at a world position, under the parent if one is given.</summary>
+    protected static GameObject Box(string name, Vector3 position, Vector3 size, Transform parent = null)
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent, false);
+        go.transform.position = position;
+        var box = go.AddComponent<BoxCollider>();
+        box.size = size;
+        box.isTrigger = true;
+        return go;
+    }
+
     /// <summary>Counts the times a serialized UnityEvent of the component is raised.</summary>
     protected static Func<int> Count(object component, string eventField)
     {

@@ -30,13 +30,6 @@ public class SceneTests : SceneTest
         if (Directory.Exists(m_dir)) Directory.Delete(m_dir, true);
     }
 
-    static T Add<T>(GameObject go, params object[] fields) where T : Component
-    {
-        var c = go.AddComponent<T>();
-        for (int i = 0; i < fields.Length; i += 2) Host.Set(c, (string)fields[i], fields[i + 1]);
-        return c;
-    }
-
     class Leaving : MonoBehaviour
     {
         public int notices;

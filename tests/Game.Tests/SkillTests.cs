@@ -80,17 +80,6 @@ public class SkillTests : SceneTest
         Host.RegisterResource(RPGUtils.FACTION_SETTINGS_PATH, settings);
     }
 
-    static GameObject Box(string name, Vector3 position, Vector3 size, Transform parent = null)
-    {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent, false);
-        go.transform.position = position;
-        var box = go.AddComponent<BoxCollider>();
-        box.size = size;
-        box.isTrigger = true;
-        return go;
-    }
-
     /// <summary>A visual effect's prefab; its particles may carry a trigger volume with a helper.</summary>
     static GameObject Effect(string name, float duration = 0.5f, Action<GameObject> particles = null)
     {
