@@ -74,11 +74,13 @@ namespace RAIN.BehaviorTrees
 
 namespace RAIN.BehaviorTrees
 {
-    /// <summary>The tree's sequencer: runs its children in order, each to its end, and fails at the first that
-    /// fails; SUCCESS once all have succeeded. A running child is resumed on the next tick.</summary>
-    public class SequencerNode : RAINDecision
+    /// <summary>Runs its children in order, each to its end, going on while they end with the result given and
+    /// stopping at the first that ends otherwise. A running child is resumed on the next tick.</summary>
+    public abstract class OrderedNode : RAINDecision
     {
         [NonSerialized] private int m_current;
+
+        protected abstract ActionResult GoOnWhen { get; }
 
         public override void Start(AI ai)
         {
@@ -90,10 +92,16 @@ namespace RAIN.BehaviorTrees
             for (; m_current < _children.Count; m_current++)
             {
                 ActionResult result = _children[m_current].Run(ai);
-                if (result != ActionResult.SUCCESS) return result;
+                if (result != GoOnWhen) return result;
             }
-            return ActionResult.SUCCESS;
+            return GoOnWhen;
         }
+    }
+
+    /// <summary>The tree's sequencer: fails at the first child that fails; SUCCESS once all have succeeded.</summary>
+    public class SequencerNode : OrderedNode
+    {
+        protected override ActionResult GoOnWhen { get { return ActionResult.SUCCESS; } }
     }
 
     /// <summary>The tree's constraint: when its Constraint (a memory variable or a literal) is true as it begins, it
@@ -116,26 +124,10 @@ namespace RAIN.BehaviorTrees
         }
     }
 
-    /// <summary>The tree's selector: runs its children in order until one succeeds; FAILURE when none does. A
-    /// running child is resumed on the next tick.</summary>
-    public class SelectorNode : RAINDecision
+    /// <summary>The tree's selector: runs its children until one succeeds; FAILURE when none does.</summary>
+    public class SelectorNode : OrderedNode
     {
-        [NonSerialized] private int m_current;
-
-        public override void Start(AI ai)
-        {
-            m_current = 0;
-        }
-
-        public override ActionResult Execute(AI ai)
-        {
-            for (; m_current < _children.Count; m_current++)
-            {
-                ActionResult result = _children[m_current].Run(ai);
-                if (result != ActionResult.FAILURE) return result;
-            }
-            return ActionResult.FAILURE;
-        }
+        protected override ActionResult GoOnWhen { get { return ActionResult.FAILURE; } }
     }
 }
 
