@@ -395,6 +395,80 @@ public class AIControllerTests : SceneTest
         Assert.Equal(3, dragon.GetComponent<Animator>().GetInteger("AttackID"));
     }
 
+    // Job 40
+    [Fact]
+    public void DragonBitesSwipesBreathesAndThrowsFireballsAtItsOpponentAndItsHitsAndDeathReachItsAnimations()
+    {
+        Factions();
+        var fireball = Host.Prefab("Fireball", go =>
+        {
+            go.AddComponent<SphereCollider>().isTrigger = true;
+            var pooled = Add<PooledProjectile>(go, "m_lifespan", 5f);
+            Add<ArrowController>(go, "m_direction", Vector3.forward, "m_speed", 10f);
+            Host.AddPersistentListener(Host.Get<UnityEngine.Events.UnityEvent>(go.AddComponent<DragonFireballStatus>(), "m_onCollided"), pooled, "Expire");
+        });
+        string[] clips = { "Bite", "Tail", "FireBreath", "Fireball" };
+        Character dragon = null, guard = null;
+        AI ai = null;
+        SwordStatus sword = null;
+        Host.Load(() =>
+        {
+            // The guard stands 3 m away, 50 degrees to the dragon's right: in reach of its jaws and its tail.
+            guard = Body("Guard", Faction.Guard, new Vector3(2.298f, 0f, 1.928f), "m_staggerChance", 100);
+            sword = Box(guard.gameObject, "Sword", Vector3.up, new Vector3(0.2f, 0.2f, 0.2f)).AddComponent<SwordStatus>();
+            dragon = Body("Dragon", Faction.Predator_Dragon, Vector3.zero);
+            Expression wait = E("0.1");
+            ai = Npc(dragon, new SequencerNode().With(
+                new DragonBiteAttack { AnimationID = E("1"), MinHitRange = E("1"), MaxHitRange = E("5"), TransitionLength = wait },
+                new DragonTailAttack { RightSideAnimationID = E("2"), LeftSideAnimationID = E("0"), MinHitRange = E("1"), MaxHitRange = E("5"), TransitionLength = wait },
+                new DragonFireBreathAttack { AnimationID = E("3"), TransitionLength = wait }, new DragonFireballAttack { AnimationID = E("4"), TransitionLength = wait }),
+                new DragonCombatModule(), new DragonAnimationModule());
+            var attacks = new List<UnarmedAttackStatus>();
+            foreach (string id in new[] { "Bite", "Tail" })
+                attacks.Add(Add<UnarmedAttackTrigger>(Box(dragon.gameObject, id, guard.transform.position + Vector3.up, Vector3.one), "m_id", id));
+            var flames = Box(dragon.gameObject, "Flames", guard.transform.position + Vector3.up, Vector3.one).AddComponent<DragonFireBreathAttackTrigger>();
+            attacks.Add(Add<DragonFireBreath>(Child(dragon.gameObject, "Breath", Vector3.zero), "m_id", "FireBreath",
+                "m_fireEffect", flames.gameObject.AddComponent<ParticleSystem>(), "m_unarmedAttackTriggers", new List<UnarmedAttackStatus> { flames }));
+            Add<UnarmedAttackController>(dragon.gameObject, "m_unarmedAttackTriggers", attacks);
+            Add<CombatProjectile>(Child(dragon.gameObject, "Mouth", new Vector3(0f, 1f, 1.5f)), "m_projectileTemplate", fireball);
+            Add<DragonController>(dragon.gameObject, "m_fireBreathDamage", 30, "m_fireballDamage", 20);
+
+            // The dragon's animator as its controller asset holds it: a clip for each attack ID with its events.
+            Animator a = dragon.GetComponent<Animator>();
+            Host.AddState(a, "Idle", 1f, true);
+            for (int i = 0; i < clips.Length; i++)
+            {
+                int id = i + 1;
+                Host.AddState(a, clips[i], 0.5f, false, null, Toggle("IsAttacking"));
+                Host.AddTransition(a, "Idle", clips[i], trigger: "Attack", condition: x => x.GetInteger("AttackID") == id);
+                Host.AddTransition(a, clips[i], "Idle", onExit: true);
+                Host.AddAnimationEvent(a, clips[i], 0.2f, id < 4 ? "OnMeleeAttackBegin" : "OnFireProjectile", id < 4 ? clips[i] : null);
+                if (id < 4) Host.AddAnimationEvent(a, clips[i], 0.8f, "OnMeleeAttackEnd");
+            }
+        });
+        var taken = new List<int>();
+        guard.DamageTaken += (attacker, amount) => taken.Add(amount);
+
+        // Bite and tail hit for the dragon's 10, the breath and the fireball for the fire it holds.
+        Assert.True(Host.RunUntil(() => taken.Count == 4, 10f));
+        Assert.Equal(new[] { 10, 10, 30, 20 }, taken);
+        Assert.Same(guard.gameObject, ai.WorkingMemory.GetItem<GameObject>("opponent"));
+
+        // Between attacks, the sleeping dragon struck by the guard wakes and staggers; its death clears the hit.
+        ai.IsActive = false;
+        Animator animator = dragon.GetComponent<Animator>();
+        Assert.True(Host.RunUntil(() => Host.CurrentState(animator) == "Idle", 2f));
+        animator.SetBool("IsSleeping", true);
+        sword.SetAttacker(guard);
+        sword.OnEnableCollision();
+        sword.transform.position = dragon.transform.position + Vector3.up;
+        Host.Step();
+        Assert.True(animator.GetBool("WakeUp"));
+        Assert.True(animator.GetBool("Hit"));
+        dragon.TakeDamage(guard, 500);
+        Assert.False(animator.GetBool("Hit"));
+    }
+
     [Fact]
     public void CompanionFollowsThePlayerAndTheSquadRelaysCallsAndElectsANewLeader()
     {

@@ -239,14 +239,21 @@ public class CombatTests : SceneTest
         Host.Load(() =>
         {
             dragon = Fighter<Character>("Dragon", Faction.Predator_Dragon, Vector3.zero, 0f, Stats());
-            fireballs = Add<CombatProjectile>(dragon.gameObject, "m_projectileTemplate", fireball);
+            var mouth = new GameObject("Mouth");
+            mouth.transform.SetParent(dragon.transform, false);
+            mouth.transform.localPosition = new Vector3(0f, 1f, 1.5f);
+            fireballs = Add<CombatProjectile>(mouth, "m_projectileTemplate", fireball);
+            Add<DragonFireBreath>(mouth, "m_unarmedAttackTriggers", new List<UnarmedAttackStatus>());
+            new GameObject("AI").AddComponent<RAIN.Core.AIRig>().transform.SetParent(dragon.transform, false);
+            Add<DragonController>(dragon.gameObject, "m_fireballDamage", 40);
             bullets = Add<CombatProjectile>(new GameObject("Rifle"), "m_projectileTemplate", bullet);
             dummy = Fighter<Character>("Dummy", Faction.Bandit, new Vector3(0f, 0f, 6f), 180f, Stats("m_fireResistance", 50));
         });
 
-        PooledProjectile ball = fireballs.Spawn();
-        ball.GetComponent<DragonFireballStatus>().SetDamage(40);
-        fireballs.Fire(ball, dragon, new Vector3(0f, 1f, 1.5f), null, new Vector3(0f, 1f, 6f));
+        // Job 23: the fireball clip's event throws one at the opponent the dragon's AI holds.
+        dragon.GetComponentInChildren<RAIN.Core.AIRig>().AI.WorkingMemory.SetItem("opponent", dummy.gameObject);
+        Host.AnimationEvent(dragon.gameObject, "OnFireProjectile");
+        PooledProjectile ball = UnityEngine.Object.FindObjectOfType<DragonFireballStatus>().GetComponent<PooledProjectile>();
         Assert.True(Host.RunUntil(() => !fireballs.AnyActiveInstances, 2f));
         Assert.Equal(80, dummy.Health);
         Assert.False(ball.gameObject.activeSelf);
@@ -282,6 +289,7 @@ public class CombatTests : SceneTest
                 "m_unarmedAttackTriggers", new List<UnarmedAttackStatus> { volume });
             breath.transform.SetParent(dragon.transform, false);
             Add<UnarmedAttackController>(dragon.gameObject, "m_unarmedAttackTriggers", new List<UnarmedAttackStatus> { breath });
+            Add<DragonController>(dragon.gameObject, "m_fireBreathDamage", 30);
         });
         Host.Step();
 
@@ -292,7 +300,7 @@ public class CombatTests : SceneTest
         Host.AnimationEvent(wolf.gameObject, "OnMeleeAttackEnd");
         Assert.Equal(92, player.Health);
 
-        breath.SetDamage(30);
+        // Job 24: the breath burns for the damage the dragon's controller holds.
         Host.AnimationEvent(dragon.gameObject, "OnMeleeAttackBegin", "FireBreath");
         Assert.True(fire.isPlaying);
         Host.Run(0.5f);
