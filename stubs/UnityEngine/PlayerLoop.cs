@@ -310,6 +310,7 @@ namespace UnityEngine
 
         internal static void RunStarts()
         {
+            bool started = false;
             foreach (GameObject go in s_gameObjects.ToArray())
             {
                 if (go.m_destroyed || !go.activeInHierarchy) continue;
@@ -318,11 +319,13 @@ namespace UnityEngine
                     MonoBehaviour b = c as MonoBehaviour;
                     if (b == null || b.m_started || !b.m_awoken || !b.m_enabled || b.m_destroyed) continue;
                     if (!go.activeInHierarchy) break;
-                    b.m_started = true;
+                    b.m_started = started = true;
                     object result = Call(b, "Start");
                     if (result is IEnumerator && !b.m_destroyed && go.activeInHierarchy) b.StartCoroutine((IEnumerator)result);
                 }
             }
+            // Behaviours that a Start created start in the same pass, before the frame's physics.
+            if (started) RunStarts();
         }
 
         static void ForEachBehaviour(string message)

@@ -296,6 +296,7 @@ public class HorseInputTests : SceneTest
         UnityEngine.SceneManagement.SceneManager.LoadScene("Meadow");
         Host.Step();
         HorseController horse = Summon();
+        horse.RootTransform.position = new Vector3(1.5f, 0f, 0f);
         Vector3 place = horse.RootTransform.position;
         SaveSystem.PreserveData();
 
@@ -307,6 +308,10 @@ public class HorseInputTests : SceneTest
         horse = HorseManager.LoadedHorse;
         Assert.True(horse.IsActive && horse.State == HorseState.Idle);
         Near(place, horse.RootTransform.position);
+        // Job 77: the restored horse beside the player prompts Mount, and the player mounts it.
+        Assert.True(m_prompt.activeSelf);
+        horse.GetComponent<HorseInteractionStarter>().Interact();
+        Assert.True(m_player.IsRiding);
         System.IO.Directory.Delete(dir, true);
     }
 
