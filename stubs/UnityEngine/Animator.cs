@@ -37,10 +37,10 @@ namespace UnityEngine
         // The controller is an asset: clones of this animator share it, as they would share the asset.
         internal AnimatorController m_controller;
 
-        // Parameters; a trigger is a bool that a transition clears when it takes it.
-        [NonSerialized] readonly Dictionary<string, bool> m_bools = new Dictionary<string, bool>();
-        [NonSerialized] readonly Dictionary<string, float> m_floats = new Dictionary<string, float>();
-        [NonSerialized] readonly Dictionary<string, int> m_ints = new Dictionary<string, int>();
+        // Parameters; a trigger is a bool that a transition clears when it takes it. A clone starts with its original's.
+        Dictionary<string, bool> m_bools = new Dictionary<string, bool>();
+        Dictionary<string, float> m_floats = new Dictionary<string, float>();
+        Dictionary<string, int> m_ints = new Dictionary<string, int>();
 
         [NonSerialized] Vector3 m_deltaPosition = Vector3.zero;
         [NonSerialized] Quaternion m_deltaRotation = Quaternion.identity;

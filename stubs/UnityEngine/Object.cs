@@ -290,6 +290,13 @@ namespace UnityEngine
                 foreach (object item in src) dst.Add(CloneValue(item, map, depth + 1));
                 return dst;
             }
+            if (value is IDictionary)
+            {
+                IDictionary src = (IDictionary)value, dst = (IDictionary)Activator.CreateInstance(type);
+                map[value] = dst;
+                foreach (DictionaryEntry entry in src) dst.Add(CloneValue(entry.Key, map, depth + 1), CloneValue(entry.Value, map, depth + 1));
+                return dst;
+            }
             if (!type.IsSerializable && type.Assembly != typeof(Object).Assembly) return value;
             if (type.IsValueType && IsPlain(type)) return value;
             object copy = type.IsValueType ? Activator.CreateInstance(type) : Engine.NewPlain(type);

@@ -130,8 +130,8 @@ public class HorseInputTests : SceneTest
     /// <summary>The world: the mobile input configuration, the camera behind the player, the HUD, the horse manager,
     /// the ground (or none), and the humanoid player with its three classes, whose animator (its gravity weight 1) runs
     /// forward while the stick leans forward, plays attacks whose clip opens the right hand's sword and a climb that
-    /// moves the player itself.</summary>
-    void World(bool ground = true)
+    /// moves the player itself; built in the scene, or as its prefab that a spawner brings 2 m above the ground.</summary>
+    void World(bool ground = true, bool spawned = false)
     {
         Add<InputManager>(new GameObject("Input"), "inputConfigurations", new List<InputConfiguration> { new InputConfiguration { name = "Mobile",
             axes = new List<AxisConfiguration> { Axis("Horizontal", InputType.RemoteAxis), Axis("Vertical", InputType.RemoteAxis),
@@ -147,30 +147,39 @@ public class HorseInputTests : SceneTest
         Add<HorseManager>(new GameObject("Horses"), "m_spawnDistance", 3f, "m_respawnDistance", 20f, "m_spawnRadius", 1f);
         if (ground) Box(new GameObject("Ground") { layer = 8 }, Vector3.down, new Vector3(200f, 2f, 200f));
 
-        var player = new GameObject("Player") { tag = "Player" };
-        Host.Set(player.AddComponent<CharacterController>(), "m_center", Vector3.up);
-        m_animator = player.AddComponent<Animator>();
-        m_animator.SetFloat("GravityWeight", 1f);
-        Host.AddState(m_animator, "Stand", 1f, true);
-        Host.AddState(m_animator, "Run", 1f, true);
-        Host.SetRootMotion(m_animator, "Run", new Vector3(0f, 0f, 2f));
-        Host.AddTransition(m_animator, "Stand", "Run", condition: x => x.GetFloat("MoveVertical") > 0.5f);
-        Host.AddTransition(m_animator, "Run", "Stand", condition: x => x.GetFloat("MoveVertical") <= 0.5f);
-        Host.AddState(m_animator, "Attack", 0.5f);
-        Host.AddAnimationEvent(m_animator, "Attack", 0.2f, "OnEnableSwordCollision", 1);
-        Host.AddAnimationEvent(m_animator, "Attack", 0.6f, "OnDisableSwordCollision", 1);
-        Host.AddTransition(m_animator, null, "Attack", trigger: "Attack");
-        Host.AddTransition(m_animator, "Attack", "Stand", onExit: true);
-        Host.AddState(m_animator, "Climb", 1f, false, null, ScriptableObject.CreateInstance<ToggleRootMotionOnState>());
-        Host.SetRootMotion(m_animator, "Climb", new Vector3(0f, 0f, 2f));
-        Host.AddTransition(m_animator, null, "Climb", trigger: "Climb");
-        Host.AddTransition(m_animator, "Climb", "Stand", onExit: true);
-        Add<HumanoidMotor>(player, "m_gravity", 20f, "m_jumpHeight", 1f, "m_terminalVelocity", 50f);
-        player.AddComponent<GravityWeightAdapter>();
-        m_player = Add<PlayerHumanoidController>(player, "m_ui", hud);
-        m_classes = Add<PlayerClassManager>(player, "m_warrior", Class(PlayerClassType.Warrior, player),
-            "m_ranger", Class(PlayerClassType.Ranger, player), "m_mage", Class(PlayerClassType.Mage, player));
-        Add<PlayerCharacter>(player, "m_faction", Faction.Player);
+        Action<GameObject> build = player =>
+        {
+            player.tag = "Player";
+            Host.Set(player.AddComponent<CharacterController>(), "m_center", Vector3.up);
+            m_animator = player.AddComponent<Animator>();
+            m_animator.SetFloat("GravityWeight", 1f);
+            Host.AddState(m_animator, "Stand", 1f, true);
+            Host.AddState(m_animator, "Run", 1f, true);
+            Host.SetRootMotion(m_animator, "Run", new Vector3(0f, 0f, 2f));
+            Host.AddTransition(m_animator, "Stand", "Run", condition: x => x.GetFloat("MoveVertical") > 0.5f);
+            Host.AddTransition(m_animator, "Run", "Stand", condition: x => x.GetFloat("MoveVertical") <= 0.5f);
+            Host.AddState(m_animator, "Attack", 0.5f);
+            Host.AddAnimationEvent(m_animator, "Attack", 0.2f, "OnEnableSwordCollision", 1);
+            Host.AddAnimationEvent(m_animator, "Attack", 0.6f, "OnDisableSwordCollision", 1);
+            Host.AddTransition(m_animator, null, "Attack", trigger: "Attack");
+            Host.AddTransition(m_animator, "Attack", "Stand", onExit: true);
+            Host.AddState(m_animator, "Climb", 1f, false, null, ScriptableObject.CreateInstance<ToggleRootMotionOnState>());
+            Host.SetRootMotion(m_animator, "Climb", new Vector3(0f, 0f, 2f));
+            Host.AddTransition(m_animator, null, "Climb", trigger: "Climb");
+            Host.AddTransition(m_animator, "Climb", "Stand", onExit: true);
+            Add<HumanoidMotor>(player, "m_gravity", 20f, "m_jumpHeight", 1f, "m_terminalVelocity", 50f);
+            player.AddComponent<GravityWeightAdapter>();
+            m_player = Add<PlayerHumanoidController>(player, "m_ui", hud);
+            m_classes = Add<PlayerClassManager>(player, "m_warrior", Class(PlayerClassType.Warrior, player),
+                "m_ranger", Class(PlayerClassType.Ranger, player), "m_mage", Class(PlayerClassType.Mage, player));
+            Add<PlayerCharacter>(player, "m_faction", Faction.Player);
+        };
+        if (!spawned) build(new GameObject("Player"));
+        else
+        {
+            new GameObject("Saves").AddComponent<SaveSystem>();
+            Add<PlayerSpawner>(new GameObject("Spawner"), "m_playerPrefab", Host.Prefab("Player", build)).transform.position = 2f * Vector3.up;
+        }
     }
 
     HorseController Summon()
@@ -397,6 +406,20 @@ public class HorseInputTests : SceneTest
         icon.GetComponent<AvatarButton>().CyclePlayerClass();
         Assert.Equal(PlayerClassType.Mage, m_classes.CurrentClass.Type);
         Assert.Same(m_classes.Mage.Icon, icon.overrideSprite);
+    }
+
+    // Job 80
+    [Fact]
+    public void ThePlayerSpawnedFromItsPrefabFallsToTheGroundAndJumpsAndLandsByTheJumpButton()
+    {
+        Host.Load(() => World(spawned: true));
+        m_player = (PlayerHumanoidController)PlayerController.GetInstance();
+        var motor = m_player.GetComponent<HumanoidMotor>();
+        Assert.Equal(2f, m_player.transform.position.y, 3);
+        Assert.True(Host.RunUntil(() => motor.IsGrounded && m_player.transform.position.y < 0.01f, 2f));
+        new GameObject("Jump").AddComponent<JumpButton>().Jump();
+        Assert.True(Host.RunUntil(() => m_player.transform.position.y > 0.5f, 1f));
+        Assert.True(Host.RunUntil(() => motor.IsGrounded && m_player.transform.position.y < 0.01f, 2f));
     }
 
     [Fact]
