@@ -1,15 +1,17 @@
 // Replacement for World Streamer's WorldMover, written from the game's calls: a floating origin.
-// When the tracked player gets further than moveDistance from the origin (on the ground plane), every
-// root object of the scene is moved back by the player's offset, and currentMove adds up the moves,
-// so that a position less currentMove is where it lies in the unmoved world (the map markers use that).
+// When the tracked player gets further than moveDistance from the origin (on the ground plane), the
+// player and the streamed world that the scene hands it are moved back by the player's offset, and
+// currentMove adds up the moves, so that a position less currentMove is where it lies in the unmoved
+// world (the map markers use that). Whatever it is not handed stays where it was put.
 using UnityEngine;
-using UnityEngine.SceneManagement;
 
 public class WorldMover : MonoBehaviour
 {
 	public Transform player;
 	public float moveDistance = 1000f;
 	public Vector3 currentMove;
+	/// <summary>The roots of the streamed world, as the scene lists them.</summary>
+	public Transform[] streamedWorld = new Transform[0];
 
 	/// <summary>The scene's mover; null where the world is not streamed.</summary>
 	public static WorldMover GetInstance()
@@ -30,9 +32,10 @@ public class WorldMover : MonoBehaviour
 			return;
 		}
 
-		foreach (GameObject root in SceneManager.GetActiveScene().GetRootGameObjects())
+		player.position -= offset;
+		foreach (Transform root in streamedWorld)
 		{
-			root.transform.position -= offset;
+			root.position -= offset;
 		}
 		currentMove -= offset;
 	}

@@ -194,15 +194,22 @@ public class SceneTests : SceneTest
     [Fact]
     public void AStreamedScenesMarkerGivesThePlayersPlaceOnItsMapLessTheWorldMove()
     {
+        Transform player = null, terrain = null;
         Host.Load(() =>
         {
             Add<StreamingMapMarker>(new GameObject("Marker"), "m_positionOnLocalMap", new Vector2(100f, 40f), "m_pixelsPerMeter", 2f)
                 .transform.position = new Vector3(10f, 0f, 10f);
-            new GameObject("Player").AddComponent<PlayerController>().transform.position = new Vector3(30f, 5f, 20f);
-            new GameObject("Streamer").AddComponent<WorldMover>().currentMove = new Vector3(5f, 0f, 5f);
+            player = new GameObject("Player").AddComponent<PlayerController>().transform;
+            terrain = new GameObject("Terrain").transform;
+            Add<WorldMover>(new GameObject("Streamer"), "player", player, "moveDistance", 50f, "streamedWorld", new[] { terrain });
         });
 
-        Assert.Equal(new Vector2(130f, -30f), MapSceneMarker.FindMarker().LocalPlayerPosition);
+        // Job 61: the player walks 60 m out; the mover shifts it and the world back, and the marker still reads it there.
+        player.position = new Vector3(60f, 5f, 20f);
+        Host.Step();
+        Near(new Vector3(0f, 5f, 0f), player.position);
+        Near(new Vector3(-60f, 0f, -20f), terrain.position);
+        Assert.Equal(new Vector2(200f, -20f), MapSceneMarker.FindMarker().LocalPlayerPosition);
     }
 
     [Fact]
