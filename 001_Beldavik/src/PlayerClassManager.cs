@@ -1,11 +1,13 @@
 using System;
 using UnityEngine;
+using Beldavik.Saving;
 
 /// <summary>
 /// Holds the player's three classes and the one being played, the warrior at the start. The
 /// player's stats, health, energy, equipment, skills and buffs are those of the current class.
 /// The warrior is always there; the ranger and the mage are locked until they are unlocked (they
-/// are bought), and a locked class can't be chosen.
+/// are bought), and a locked class can't be chosen. A class bought before this player existed is
+/// taken from the cloud flags the store writes, and a saved player's unlocks come back with it.
 /// </summary>
 public class PlayerClassManager : MonoBehaviour
 {
@@ -54,6 +56,14 @@ public class PlayerClassManager : MonoBehaviour
                 playerClass.model.SetActive(playerClass == CurrentClass);
             }
         }
+
+        foreach (PlayerClassType classType in new[] { PlayerClassType.Ranger, PlayerClassType.Mage })
+        {
+            if (SaveSystem.CloudStorage != null && SaveSystem.CloudStorage.GetBool(string.Format("Player.{0}", classType)))
+            {
+                UnlockPlayerClass(classType);
+            }
+        }
     }
 
     public PlayerClass GetPlayerClass(PlayerClassType classType)
@@ -97,6 +107,26 @@ public class PlayerClassManager : MonoBehaviour
         else if (classType == PlayerClassType.Mage)
         {
             m_isMageClassUnlocked = true;
+        }
+    }
+
+    public PlayerClassManagerSaveData Save()
+    {
+        return new PlayerClassManagerSaveData { isRangerClassUnlocked = m_isRangerClassUnlocked, isMageClassUnlocked = m_isMageClassUnlocked };
+    }
+
+    /// <summary>
+    /// A class unlocked in the save is unlocked again; one locked there stays as it is now.
+    /// </summary>
+    public void Load(PlayerClassManagerSaveData data)
+    {
+        if (data.isRangerClassUnlocked)
+        {
+            UnlockPlayerClass(PlayerClassType.Ranger);
+        }
+        if (data.isMageClassUnlocked)
+        {
+            UnlockPlayerClass(PlayerClassType.Mage);
         }
     }
 

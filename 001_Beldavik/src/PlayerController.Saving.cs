@@ -7,8 +7,8 @@ using Beldavik.Saving;
 /// storage at each save: position and rotation (given back only by a loaded game, an active pass,
 /// since a passive one comes from the scene left behind), level and experience, the inventory, the
 /// skills' ranks and cooldowns, the gem shop's stock, and each class's health, energy, equipment,
-/// skills by slot and the buffs that can be saved, then the class played (a class still locked is
-/// not chosen).
+/// skills by slot and the buffs that can be saved, then the classes unlocked and the class played
+/// (a class still locked is not chosen).
 /// </summary>
 public partial class PlayerController : ISaveDataCollector
 {
@@ -60,6 +60,7 @@ public partial class PlayerController : ISaveDataCollector
             storage.warriorSaveData = SaveClass(classes.Warrior);
             storage.rangerSaveData = SaveClass(classes.Ranger);
             storage.mageSaveData = SaveClass(classes.Mage);
+            storage.playerClassManagerSaveData = classes.Save();
         }
         if (Inventory != null)
         {
@@ -105,6 +106,10 @@ public partial class PlayerController : ISaveDataCollector
                 RestoreClass(classes.Warrior, storage.warriorSaveData);
                 RestoreClass(classes.Ranger, storage.rangerSaveData);
                 RestoreClass(classes.Mage, storage.mageSaveData);
+                if (storage.playerClassManagerSaveData != null)
+                {
+                    classes.Load(storage.playerClassManagerSaveData);
+                }
                 classes.ChangeClass(storage.startClass);
             }
 

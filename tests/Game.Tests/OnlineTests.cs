@@ -258,6 +258,19 @@ public class OnlineTests : SceneTest
         Assert.False(Owned("ranger") || Owned("mage"));
     }
 
+    // Job 35
+    [Fact]
+    public void AClassBoughtWhileNoPlayerExistsIsPlayableOnTheNextLevelsPlayerAndOneNeverBoughtStaysLocked()
+    {
+        Services();
+        Connect();
+        Buy("ranger");
+        PlayerClassManager classes = null;
+        Host.Load(() => classes = new GameObject("Player").AddComponent<PlayerClassManager>());
+        Assert.True(classes.ChangeClass(PlayerClassType.Ranger));
+        Assert.False(classes.ChangeClass(PlayerClassType.Mage));
+    }
+
     [Fact]
     public void TheGemShopOffersItsTierWithinTheLevelWindowAndSellsForGoldOrGemsAndGemsTurnIntoGold()
     {

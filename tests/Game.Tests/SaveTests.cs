@@ -275,11 +275,18 @@ public class SaveTests : SceneTest
         Directory.CreateDirectory(m_dir);
         Assert.True(new ProtobufDataSerializer().Save(saveGame, state));
 
+        // an older save, without the unlocks, leaves the ranger locked
+        SaveState older = new ProtobufDataSerializer().Load(saveGame);
+        older.playerStorage.playerClassManagerSaveData = null;
+        Host.Reset();
+        player = ItemTests.Player(SkillTests.Learnable(0, false, 0));
+        player.Restore(older);
+        Assert.Equal(PlayerClassType.Warrior, player.GetComponent<PlayerClassManager>().CurrentClass.Type);
+
+        // Job 54: the save gives back the bought class it was playing
         Host.Reset();
         player = ItemTests.Player(SkillTests.Learnable(0, false, 0));
         classes = player.GetComponent<PlayerClassManager>();
-        // the store gives the bought class back at start
-        classes.UnlockPlayerClass(PlayerClassType.Ranger);
         player.Restore(new ProtobufDataSerializer().Load(saveGame));
         Assert.Equal((PlayerClassType.Ranger, 42, 3), (classes.CurrentClass.Type, player.Inventory.Gold, player.Inventory.GetNumberOfItems(ItemType.Usable, 0)));
         Assert.Equal((1, 15, 0, 70), (classes.Warrior.GetEquippedItem(PlayerEquipSlotType.Weapon).id, classes.Warrior.Stats.AttackPower,
