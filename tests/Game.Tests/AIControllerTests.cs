@@ -400,13 +400,7 @@ public class AIControllerTests : SceneTest
     public void DragonBitesSwipesBreathesAndThrowsFireballsAtItsOpponentAndItsHitsAndDeathReachItsAnimations()
     {
         Factions();
-        var fireball = Host.Prefab("Fireball", go =>
-        {
-            go.AddComponent<SphereCollider>().isTrigger = true;
-            var pooled = Add<PooledProjectile>(go, "m_lifespan", 5f);
-            Add<ArrowController>(go, "m_direction", Vector3.forward, "m_speed", 10f);
-            Host.AddPersistentListener(Host.Get<UnityEngine.Events.UnityEvent>(go.AddComponent<DragonFireballStatus>(), "m_onCollided"), pooled, "Expire");
-        });
+        var fireball = CombatTests.Fireball();
         string[] clips = { "Bite", "Tail", "FireBreath", "Fireball" };
         Character dragon = null, guard = null;
         AI ai = null;

@@ -113,6 +113,19 @@ public class CombatTests : SceneTest
         Host.Step();
     }
 
+    /// <summary>The dragon's fireball as its prefab holds it: a pooled projectile flying forward that goes back to its
+    /// pool when it hits.</summary>
+    internal static GameObject Fireball()
+    {
+        return Host.Prefab("Fireball", go =>
+        {
+            go.AddComponent<SphereCollider>().isTrigger = true;
+            var pooled = Add<PooledProjectile>(go, "m_lifespan", 5f);
+            Add<ArrowController>(go, "m_direction", Vector3.forward, "m_speed", 10f);
+            Host.AddPersistentListener(Host.Get<UnityEvent>(go.AddComponent<DragonFireballStatus>(), "m_onCollided"), pooled, "Expire");
+        });
+    }
+
     static bool AnyPlaying() { return Array.Exists(UnityEngine.Object.FindObjectsOfType<ParticleSystem>(), p => p.isPlaying); }
 
     [Fact]
@@ -222,13 +235,7 @@ public class CombatTests : SceneTest
     public void CombatProjectileFiresPooledFireballsThatBurnWhomTheyHitAndReturnAndBulletsThatFindTheirTarget()
     {
         Factions();
-        var fireball = Host.Prefab("Fireball", go =>
-        {
-            go.AddComponent<SphereCollider>().isTrigger = true;
-            var pooled = Add<PooledProjectile>(go, "m_lifespan", 5f);
-            Add<ArrowController>(go, "m_direction", Vector3.forward, "m_speed", 10f);
-            Host.AddPersistentListener(Host.Get<UnityEvent>(go.AddComponent<DragonFireballStatus>(), "m_onCollided"), pooled, "Expire");
-        });
+        var fireball = Fireball();
         var bullet = Host.Prefab("Bullet", go =>
         {
             go.AddComponent<PooledProjectile>();
