@@ -25,20 +25,9 @@ namespace UnityEngine.SceneManagement
 
     public struct Scene
     {
-        internal int m_handle;
         internal string m_name;
 
         public string name { get { return m_name; } }
-
-        public GameObject[] GetRootGameObjects()
-        {
-            var list = new List<GameObject>();
-            foreach (GameObject go in Engine.LiveGameObjects())
-            {
-                if (go.transform.parent == null && go.scene.m_handle == m_handle) list.Add(go);
-            }
-            return list.ToArray();
-        }
     }
 
     public static class SceneManager
@@ -62,11 +51,11 @@ namespace UnityEngine.SceneManagement
 
         internal static Scene SceneFor(int handle)
         {
-            if (handle == -1) return new Scene { m_handle = -1, m_name = "DontDestroyOnLoad" };
-            return new Scene { m_handle = handle, m_name = handle == s_handle ? s_activeName : "" };
+            if (handle == -1) return new Scene { m_name = "DontDestroyOnLoad" };
+            return new Scene { m_name = handle == s_handle ? s_activeName : "" };
         }
 
-        public static Scene GetActiveScene() { return new Scene { m_handle = s_handle, m_name = s_activeName }; }
+        public static Scene GetActiveScene() { return new Scene { m_name = s_activeName }; }
 
         public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
 
