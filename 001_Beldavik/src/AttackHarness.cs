@@ -148,7 +148,7 @@ public class AttackHarness : MonoBehaviour
 
         // With a slot held, the N-1 steps visit every other slot once, starting clockwise of it.
         // The held slot is not vacated here.
-        for(int i = 0; i < m_flankingSlots.NumberOfSlots - 1; ++i)
+        for(int i = 0; i < m_flankingSlots.NumberOfSlots - (current >= 0 ? 1 : 0); ++i)
         {
             int index = (next + i) % m_flankingSlots.NumberOfSlots;
             Vector3 guardPosition = GetFlankingSlotPosition(index);
@@ -184,7 +184,7 @@ public class AttackHarness : MonoBehaviour
         // This moves one step back and wraps. For example, with 8 slots, slot 0 gives 7.
         int next = current >= 0 ? (current + (m_flankingSlots.NumberOfSlots - 1)) % m_flankingSlots.NumberOfSlots : 0;
 
-        for (int i = 0; i < m_flankingSlots.NumberOfSlots - 1; ++i)
+        for (int i = 0; i < m_flankingSlots.NumberOfSlots - (current >= 0 ? 1 : 0); ++i)
         {
             // This reduces to (next - i) mod N. For example, with 8 slots starting from slot 3,
             // the order is 2, 1, 0, 7, 6, 5, 4.
