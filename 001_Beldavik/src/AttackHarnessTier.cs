@@ -99,7 +99,8 @@ public class AttackHarnessTier
     /// </summary>
     public bool IsFull()
     {
-        return (m_value & FULL) == FULL;
+        int mask = m_numberOfSlots >= MAX_SLOTS ? FULL : (1 << m_numberOfSlots) - 1;
+        return (m_value & mask) == mask;
     }
 
     /// <summary>
