@@ -296,6 +296,11 @@ namespace Beldavik
         {
             GooglePlaySavedGamesManager.ActionGameSaveResult -= HandleGameSaveResult;
             m_isUploadingData = false;
+
+            if(!result.IsSucceeded)
+            {
+                m_isDirty = true;
+            }
         }
 
         private void LoadSnapshot()
