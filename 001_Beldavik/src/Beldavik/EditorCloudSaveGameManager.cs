@@ -138,6 +138,8 @@ namespace Beldavik
                         File.Delete(path);
                     }
 
+                    m_saveGames.Remove(saveGame);
+
                     return CreateDummyTask(true);
                 }
                 catch(Exception e)
@@ -149,7 +151,7 @@ namespace Beldavik
                 }
             }
 
-            // Only the file is deleted; the entry stays in the list until the next Load.
+            // The file and its list entry are both removed above.
             return CreateDummyTask(false);
         }
 
