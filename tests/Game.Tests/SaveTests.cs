@@ -292,5 +292,7 @@ public class SaveTests : SceneTest
         Assert.Equal((1, 15, 0, 70), (classes.Warrior.GetEquippedItem(PlayerEquipSlotType.Weapon).id, classes.Warrior.Stats.AttackPower,
             classes.Warrior.Stats.Armor, classes.Warrior.Health));
         Assert.Equal((0, 0), (classes.Warrior.skills[0].ID, classes.Warrior.skills[0].CurrentRankIndex));
+        // the health potion, item 0, stays in its slot
+        Assert.Equal(0, classes.Warrior.primaryUsable.id);
     }
 }

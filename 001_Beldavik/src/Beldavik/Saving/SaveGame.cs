@@ -71,80 +71,80 @@ namespace Beldavik.Saving
         /// Every stat and gear slot defaults to -1, which marks "not set" as distinct from a real
         /// zero or a slot index of zero.
         /// </summary>
-        [ProtoBuf.ProtoMember(1)]
+        [ProtoBuf.ProtoMember(1, IsRequired = true)]
         public int strength = -1;
 
-        [ProtoBuf.ProtoMember(2)]
+        [ProtoBuf.ProtoMember(2, IsRequired = true)]
         public int magic = -1;
 
-        [ProtoBuf.ProtoMember(3)]
+        [ProtoBuf.ProtoMember(3, IsRequired = true)]
         public int dexterity = -1;
 
-        [ProtoBuf.ProtoMember(4)]
+        [ProtoBuf.ProtoMember(4, IsRequired = true)]
         public int defence = -1;
 
-        [ProtoBuf.ProtoMember(5)]
+        [ProtoBuf.ProtoMember(5, IsRequired = true)]
         public int vitality = -1;
 
-        [ProtoBuf.ProtoMember(6)]
+        [ProtoBuf.ProtoMember(6, IsRequired = true)]
         public int recovery = -1;
 
-        [ProtoBuf.ProtoMember(7)]
+        [ProtoBuf.ProtoMember(7, IsRequired = true)]
         public int health = -1;
 
-        [ProtoBuf.ProtoMember(8)]
+        [ProtoBuf.ProtoMember(8, IsRequired = true)]
         public int energy = -1;
 
-        [ProtoBuf.ProtoMember(9)]
+        [ProtoBuf.ProtoMember(9, IsRequired = true)]
         public int attributePoints = -1;
 
         /// <summary>
         /// Gear fields hold an int per slot; -1 marks an empty or unrecorded slot rather than the
         /// first entry.
         /// </summary>
-        [ProtoBuf.ProtoMember(10)]
+        [ProtoBuf.ProtoMember(10, IsRequired = true)]
         public int weapon = -1;
 
-        [ProtoBuf.ProtoMember(11)]
+        [ProtoBuf.ProtoMember(11, IsRequired = true)]
         public int quickSwapWeapon = -1;
 
-        [ProtoBuf.ProtoMember(12)]
+        [ProtoBuf.ProtoMember(12, IsRequired = true)]
         public int torso = -1;
 
-        [ProtoBuf.ProtoMember(13)]
+        [ProtoBuf.ProtoMember(13, IsRequired = true)]
         public int helmet = -1;
 
-        [ProtoBuf.ProtoMember(14)]
+        [ProtoBuf.ProtoMember(14, IsRequired = true)]
         public int trousers = -1;
 
-        [ProtoBuf.ProtoMember(15)]
+        [ProtoBuf.ProtoMember(15, IsRequired = true)]
         public int boots = -1;
 
-        [ProtoBuf.ProtoMember(16)]
+        [ProtoBuf.ProtoMember(16, IsRequired = true)]
         public int gloves = -1;
 
-        [ProtoBuf.ProtoMember(17)]
+        [ProtoBuf.ProtoMember(17, IsRequired = true)]
         public int shoulders = -1;
 
-        [ProtoBuf.ProtoMember(18)]
+        [ProtoBuf.ProtoMember(18, IsRequired = true)]
         public int shield = -1;
 
-        [ProtoBuf.ProtoMember(19)]
+        [ProtoBuf.ProtoMember(19, IsRequired = true)]
         public int quiver = -1;
 
-        [ProtoBuf.ProtoMember(20)]
+        [ProtoBuf.ProtoMember(20, IsRequired = true)]
         public int necklace = -1;
 
-        [ProtoBuf.ProtoMember(21)]
+        [ProtoBuf.ProtoMember(21, IsRequired = true)]
         public int ring = -1;
 
-        [ProtoBuf.ProtoMember(22)]
+        [ProtoBuf.ProtoMember(22, IsRequired = true)]
         public int primaryUsable = -1;
 
-        [ProtoBuf.ProtoMember(23)]
+        [ProtoBuf.ProtoMember(23, IsRequired = true)]
         public int secondaryUsable = -1;
 
-        [ProtoBuf.ProtoMember(24)]
+        [ProtoBuf.ProtoMember(24, IsRequired = true)]
         public int mount = -1;
 
         /// <summary>
