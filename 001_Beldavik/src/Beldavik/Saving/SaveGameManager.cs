@@ -399,9 +399,14 @@ namespace Beldavik.Saving
                     if (count > maxSavesAllowed)
                     {
                         // Steps the index back so the element that shifts into the freed slot is
-                        // not skipped. If a delete fails, nothing is removed but i still moves
-                        // back, so the same entry is checked again and counted a second time.
-                        DeleteSaveGame(i--);
+                        // not skipped. If a delete fails, nothing is removed and i moves on
+                        // to the next entry.
+                        int countBefore = m_saveGames.Count;
+                        DeleteSaveGame(i);
+                        if (m_saveGames.Count < countBefore)
+                        {
+                            --i;
+                        }
                     }
                 }
             }
