@@ -65,7 +65,9 @@ public class SaveTests : SceneTest
             var crate = Add<GameObjectSerializer>(new GameObject("Crate"), "m_id", "crate");
             crate.gameObject.AddComponent<Lever>();
             var barrel = Add<GameObjectSerializer>(new GameObject("Barrel"), "m_id", "barrel");
-            Add<SceneDataCollector>(new GameObject("Collector"), "m_id", "World", "m_serializers", new List<GameObjectSerializer> { crate, barrel });
+            // the scene's own resources come first; the bag is only among the global ones
+            Add<SceneDataCollector>(new GameObject("Collector"), "m_id", "World", "m_serializers", new List<GameObjectSerializer> { crate, barrel },
+                "m_localResources", ScriptableObject.CreateInstance<ResourceCollection>());
             Add<PlayerCharacter>(new GameObject("Player"), "m_stats", new CharacterStats()).gameObject.AddComponent<PlayerController>();
             var snapshot = new GameObject("Snapshot");
             Add<SaveSnapshotCamera>(snapshot, "m_camera", snapshot.AddComponent<Camera>(), "m_screenshotWidth", 64, "m_screenshotHeight", 36);

@@ -235,6 +235,10 @@ namespace Beldavik.Saving
 			if ( resources != null )
 			{
 				GameObject prefab = resources.GetResource<GameObject>( resourceID );
+				if ( prefab == null && resources != SaveSystem.GlobalResources && SaveSystem.GlobalResources != null )
+				{
+					prefab = SaveSystem.GlobalResources.GetResource<GameObject>( resourceID );
+				}
 				if ( prefab != null )
 				{
 					return InstantiateRuntimeObject( prefab );
