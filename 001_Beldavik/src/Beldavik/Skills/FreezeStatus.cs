@@ -72,8 +72,8 @@ namespace Beldavik.Skills
             {
                 if (m_aimIK != null)
                 {
-                    // The aim weight is faded toward 0 but never restored on removal, so
-                    // m_originalAimWeight stays unused.
+                    // The aim weight is faded toward 0 and restored to m_originalAimWeight on
+                    // removal.
                     m_aimIK.solver.IKPositionWeight = Mathf.MoveTowards(m_aimIK.solver.IKPositionWeight, 0.0f, AIM_IK_SMOOTH * TimeManager.deltaTime);
                 }
 
@@ -119,6 +119,11 @@ namespace Beldavik.Skills
                 m_creatureHeadIK.IsActive = false;
             }
 
+            if (m_aimIK != null)
+            {
+                m_originalAimWeight = m_aimIK.solver.IKPositionWeight;
+            }
+
             ApplyIceMaterial(iceMaterial);
 
             m_duration = duration;
@@ -148,6 +153,11 @@ namespace Beldavik.Skills
                 if (m_creatureHeadIK != null)
                 {
                     m_creatureHeadIK.IsActive = m_wasCreatureHeadIKActive;
+                }
+
+                if (m_aimIK != null)
+                {
+                    m_aimIK.solver.IKPositionWeight = m_originalAimWeight;
                 }
 
                 RestoreOldMaterials();
