@@ -42,9 +42,8 @@ namespace Beldavik.Skills.Mage
             }
 
             // The reported impact point is half the collider radius below its centre. Collided is
-            // invoked without a null check, so a subscriber must be attached before the collider
-            // is enabled.
-            Collided.Invoke( this, character, m_collider.transform.position - Vector3.up * (m_collider.radius * 0.5f) );
+            // only invoked while a subscriber is attached.
+            Collided?.Invoke( this, character, m_collider.transform.position - Vector3.up * (m_collider.radius * 0.5f) );
             m_onCollided.Invoke();
         }
 
