@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace Beldavik.Skills.Mage
@@ -54,13 +55,14 @@ namespace Beldavik.Skills.Mage
 			// Only colliders on the mask layers are found. Each one is expected to carry a
 			// CharacterHitbox.
 			Collider[] colliders = Physics.OverlapSphere( m_playerCharacter.transform.position, m_areaOfEffect, m_areaOfEffectMask.value );
+			HashSet<Character> hitCharacters = new HashSet<Character>();
 			foreach( Collider collider in colliders )
 			{
 				CharacterHitbox hitbox = collider.GetComponent<CharacterHitbox>();
 				Character enemyCharacter = hitbox.Character;
-				// One character with several hitboxes in range is damaged and knocked down once
-				// for each hitbox.
-				if( enemyCharacter != null )
+				// One character with several hitboxes in range is damaged and knocked down only
+				// once.
+				if( enemyCharacter != null && hitCharacters.Add( enemyCharacter ) )
 				{
 					if( RPGUtils.IsAllowedToDoDamage( m_playerCharacter, enemyCharacter ) )
 					{
