@@ -127,9 +127,9 @@ namespace Beldavik.Skills.Mage
 			Vector3 position = m_playerCombatController.CurrentTarget != null ? m_playerCombatController.CurrentTarget.transform.position : m_playerCharacter.transform.position;
 			while( TimeManager.time < endTime )
 			{
-				// Both components lie between 0 and 1, so meteors only land on the +X/+Z side of
-				// the centre, within a quarter circle of radius m_meteorSpawnRadius.
-				Vector3 offset = new Vector3( Random.value, 0.0f, Random.value );
+				// Both components lie between -1 and 1, so meteors land on every side of the
+				// centre, within a circle of radius m_meteorSpawnRadius.
+				Vector3 offset = new Vector3( Random.Range( -1.0f, 1.0f ), 0.0f, Random.Range( -1.0f, 1.0f ) );
 				// Both values can be 0, and a zero vector is left as it is, so the meteor falls
 				// straight onto the centre.
 				if( offset != Vector3.zero )
