@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 namespace Beldavik.Skills.Ranger
 {
@@ -217,6 +218,8 @@ namespace Beldavik.Skills.Ranger
                 // Check If hit other enemies, asking for all colliders.
                 Collider[] colliders = Physics.OverlapSphere(hit.point, m_areaOfEffect, m_areaOfEffectMask.value);
 
+                HashSet<Character> damagedCharacters = new HashSet<Character>();
+
                 //loop through every collider hit
                 foreach (Collider col in colliders)
                 {
@@ -228,8 +231,8 @@ namespace Beldavik.Skills.Ranger
                     }
                     Character anyCharacterHit = hitbox.Character;
                     // The directly hit character is skipped here since it was already damaged
-                    // above; others with several hitboxes in range can be hit more than once.
-                    if (anyCharacterHit == null || anyCharacterHit == otherCharacter || !RPGUtils.IsAllowedToDoDamage(m_playerCharacter, anyCharacterHit))
+                    // above; others with several hitboxes in range are hit only once.
+                    if (anyCharacterHit == null || anyCharacterHit == otherCharacter || !RPGUtils.IsAllowedToDoDamage(m_playerCharacter, anyCharacterHit) || !damagedCharacters.Add(anyCharacterHit))
                     {
                         continue;
                     }
