@@ -92,9 +92,8 @@ namespace Beldavik.Skills.Ranger
                 rainOfArrows.m_fallbackStunEffectPrefab = m_fallbackStunEffectPrefab;
             }
 
-            // Returns false even after copying the fields, unlike the other skills' CopyTo, which
-            // return true on success.
-            return false;
+            // Returns true when the fields were copied, like the other skills' CopyTo.
+            return rainOfArrows != null;
         }
 
         private IEnumerator SpawnArrows()
