@@ -393,7 +393,7 @@ public static class LevelScene
         var quest = Add<RunLuaCode>(hunter, "m_luaCode", "Item[\"Herbs\"] = { State = \"active\", Description = \"Gather 2 healing herbs for the hunter\" }",
             "m_condition", new Condition { luaConditions = new[] { "Item[\"Herbs\"] == nil" } });
         var herbs = Add<IncrementQuestVariable>(hunter, "variableName", "herbsGathered", "increment", 1, "maxValue", 2,
-            "alertMessageOnMax", "The hunter's herbs are gathered", "luaCodeOnMax", "Item[\"Herbs\"].State = \"success\"");
+            "alertMessageOnMax", "The hunter's herbs are gathered", "runLua", true, "luaCodeOnMax", "Item[\"Herbs\"].State = \"success\"");
         Zone("Camp", new Vector3(0f, 0f, 7f), new Vector3(6f, 2f, 2f), (quest, "RunLua", null), (sequencer, "PlaySequence", "MAChangePlaylist(Camp)"));
         for (int i = 0; i < 2; i++)
         {

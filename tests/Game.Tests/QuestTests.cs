@@ -38,6 +38,7 @@ public class QuestTests : SceneTest
         var count = giver.AddComponent<IncrementQuestVariable>();
         count.variableName = "wolves";
         count.increment = 2;
+        count.runLua = true;
         count.maxValue = 3;
         count.alertMessageOnMax = "The wolves are slain";
         count.luaCodeOnMax = "Item[\"Wolves\"].State = \"success\"";

@@ -46,7 +46,7 @@ namespace Beldavik.Tests
           {
             DialogueManager.ShowAlert(alertMessageOnMin);
           }
-          if (!string.IsNullOrEmpty(luaCodeOnMin))
+          if (runLua && !string.IsNullOrEmpty(luaCodeOnMin))
           {
             Lua.Run(luaCodeOnMin, debugLua);
           }
@@ -57,7 +57,7 @@ namespace Beldavik.Tests
           {
             DialogueManager.ShowAlert(alertMessageOnMax);
           }
-          if (!string.IsNullOrEmpty(luaCodeOnMax))
+          if (runLua && !string.IsNullOrEmpty(luaCodeOnMax))
           {
             Lua.Run(luaCodeOnMax, debugLua);
           }
