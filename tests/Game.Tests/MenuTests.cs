@@ -191,6 +191,7 @@ public class MenuTests : SceneTest
         {
             home = Menu<UIExtrasMenu>("Home", MenuStackFlags.HideAndDontUpdate);
             options = Menu<UIExtrasMenu>("Options", MenuStackFlags.HideAndDontUpdate);
+            Menu<UIExtrasMenu>("Popup", MenuStackFlags.DrawOnly);
             box = Dialog();
             loading = LoadingBox();
         });
@@ -208,6 +209,10 @@ public class MenuTests : SceneTest
         Assert.False(answer.IsRunning || answer.Value || box.IsOpen);
         Assert.True(Focused(options));
         answer = box.Open("Saved.", UIDialogBox.ButtonLayout.OK);
+        // a popup drawn over the dialog, once closed, leaves the options beneath the dialog without focus
+        m_stack.PushState("Popup");
+        m_stack.PopState();
+        Assert.False(Focused(options));
         Click(box, "m_okButton");
         Assert.True(answer.Value);
 

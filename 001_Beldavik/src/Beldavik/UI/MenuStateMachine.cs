@@ -45,14 +45,10 @@ namespace Beldavik.UI {
             if (state != null) {
                 switch (state.StackFlags) {
                     case MenuStackFlags.DrawOnly:
-                        // Walks down from the top, removing focus and stopping after the first
-                        // non-DrawOnly state. For example, with [Main(Blocked), Popup(DrawOnly)],
-                        // both lose focus.
-                        for (int i = m_stateStack.Count - 1; i >= 0; i--) {
-                            m_stateStack[i].OnFocusExit();
-                            if (m_stateStack[i].StackFlags != MenuStackFlags.DrawOnly) {
-                                break;
-                            }
+                        // Removes focus from the top only: the states below a DrawOnly top lost
+                        // it when that top was pushed, and those below any other state keep it.
+                        if (m_stateStack.Count > 0) {
+                            m_stateStack[m_stateStack.Count - 1].OnFocusExit();
                         }
                         break;
 
@@ -102,11 +98,8 @@ namespace Beldavik.UI {
 
                 switch (state.StackFlags) {
                     case MenuStackFlags.DrawOnly:
-                        for (int i = m_stateStack.Count - 1; i >= 0; i--) {
-                            m_stateStack[i].OnFocusEnter();
-                            if (m_stateStack[i].StackFlags != MenuStackFlags.DrawOnly) {
-                                break;
-                            }
+                        if (m_stateStack.Count > 0) {
+                            m_stateStack[m_stateStack.Count - 1].OnFocusEnter();
                         }
                         break;
 
