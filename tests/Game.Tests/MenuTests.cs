@@ -567,8 +567,8 @@ public class MenuTests : SceneTest
         Assert.Equal(1f, image.color.a);
         Host.Run(0.5f);
         Assert.Equal(0f, image.color.a);
-        Assert.Same(slides[2], Host.Get<Image>(intro, "m_secondaryImage").sprite);
-        Assert.Same(slides[1], image.sprite);
+        Assert.Same(slides[1], Host.Get<Image>(intro, "m_secondaryImage").sprite);
+        Assert.Same(slides[2], image.sprite);
 
         m_stack.PushState("UICreditsMenu");
         ScrollRect view = Host.Get<ScrollRect>(credits, "m_scrollView");

@@ -44,8 +44,6 @@ namespace Beldavik.UI
         {
             /*fade in to the current image*/
             LeanTween.alpha(m_image.rectTransform, 1, fadeDuration).setOnComplete(ShowNextImage);
-            // Picks the image shown after the fade; wrapping to zero happens in ChangeFirstImage.
-            currentImage = nextImage + 1;
         }
 
         private void ShowNextImage()
@@ -69,6 +67,8 @@ namespace Beldavik.UI
         private void ChangeFirstImage()
         {
             /*restore image transparency to avoid transparent image placeholder*/
+            // Picks the image after the one now beneath, which fades in over it next.
+            currentImage = nextImage + 1;
             if (currentImage > m_images.Count - 1) currentImage = 0;
             m_image.sprite = m_images[currentImage];
         }
