@@ -31,10 +31,10 @@ namespace Beldavik.UI {
 
         private void Awake() {
             m_image = GetComponent<Image>();
-            // Starts as selected until OnModeChanged sets the real sprite; taps are ignored until
-            // OnCanvasGroupChanged first runs.
+            // Starts as selected until OnModeChanged sets the real sprite; whether taps are allowed
+            // is computed here and again whenever OnCanvasGroupChanged runs.
             m_image.overrideSprite = m_selected;
-            m_groupAllowInteraction = false;
+            OnCanvasGroupChanged();
         }
 
         public void OnModeChanged(ItemContainerMode mode) {
