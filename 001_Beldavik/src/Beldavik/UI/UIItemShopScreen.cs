@@ -535,7 +535,9 @@ namespace Beldavik.UI
 
                 for (int j = maxEquipableSlotCount; j < m_inventory.MaxSlotsPerPage; j++)
                 {
-                    if (m_inventory.GetSlotID(ItemType.Equipable, i, j) != -1)
+                    int itemID = m_inventory.GetSlotID(ItemType.Equipable, i, j);
+
+                    if (itemID != -1 && itemID != ItemDatabase.FistsItemID)
                     {
                         itemType = ItemType.Equipable;
                         pageIndex = i;
