@@ -20,7 +20,7 @@ namespace Beldavik.UI
         private List<CanvasGroup> m_canvasGroupCache = null;
         private Image m_image = null;
         /// <summary>
-        /// Starts false, so clicks are ignored until OnCanvasGroupChanged runs. Unity sends that
+        /// Computed in Awake and refreshed by OnCanvasGroupChanged. Unity sends that
         /// message when a parent CanvasGroup changes.
         /// </summary>
         private bool m_groupAllowInteraction = false;
@@ -39,7 +39,7 @@ namespace Beldavik.UI
             m_image = GetComponent<Image>();
             // Every tab starts with its selected sprite until the screen reports the current mode.
             m_image.overrideSprite = m_selected;
-            m_groupAllowInteraction = false;
+            OnCanvasGroupChanged();
         }
 
         // PUBLIC METHODS
