@@ -173,7 +173,7 @@ namespace Beldavik.UI
                 m_timePlayedLabel.transform.parent.gameObject.SetActive(true);
 
                 // Display time played with proper format.
-                m_timePlayedLabel.text = string.Format("Time Played: {0}:{1}:{2}", time.Hours, time.Minutes, time.Seconds);
+                m_timePlayedLabel.text = string.Format("Time Played: {0}:{1}:{2}", (int)time.TotalHours, time.Minutes, time.Seconds);
 
                 // Load snapshot.
                 LoadSaveSnapshot(saveGame);
