@@ -92,7 +92,7 @@ public class DynamicCharacterSpawn : MonoBehaviour, ISavableComponent
 			{
 				// Regeneration works on the 0..1 fraction, not on whole points, and is clamped to
 				// 1; it is turned back into points on the next spawn.
-				m_entries[i].normalizedHealth = Mathf.Clamp01(m_entries[i].normalizedHealth + m_entries[i].healthRegenRate * TimeManager.deltaTime);
+				m_entries[i].normalizedHealth = Mathf.Clamp01(m_entries[i].normalizedHealth + m_entries[i].healthRegenRate * TimeManager.deltaTime / (float)m_entries[i].maxHealth);
 			}
 		}
 	}
