@@ -719,7 +719,7 @@ public class HorseController : MonoBehaviour {
 	}
 
 	public HorseSwimmingSaveData GetSwimmingSaveData() {
-		if (m_state == HorseState.Swimming) {
+		if (m_state == HorseState.Swimming && m_waterVolume != null) {
 			var waterUniqueIdComponent = m_waterVolume.GetComponent<UniqueID>();
 
 			if (waterUniqueIdComponent != null) {
