@@ -80,9 +80,14 @@ public class HorseSwimmingStarter : MonoBehaviour
 
     public void OnWaterVolumeExit(WaterVolume volume)
     {
-        // Only leaving the tracked volume clears it. The deep-water flag is not reset here.
+        // Only leaving the tracked volume clears it. The deep-water flag is reset here too.
         if(m_waterVolume == volume)
         {
+            if (m_isInDeepWater)
+            {
+                m_isInDeepWater = false;
+                m_horseController.OnDeepWaterExit(volume);
+            }
             m_waterVolume = null;
             m_horseController.SetGallopEnabled(true);
             m_horseController.gameObject.SendMessage("OnHorseExitWater", SendMessageOptions.DontRequireReceiver);
