@@ -611,7 +611,7 @@ public class Inventory : MonoBehaviour {
                 id = playerClass.secondaryUsable.id;
                 break;
             case PlayerEquipSlotType.Mount:
-                id = playerClass.mount.id;
+                id = playerClass.mount != null ? playerClass.mount.id : EMPTY_ID;
                 break;
             default:
                 id = EMPTY_ID;
@@ -712,6 +712,9 @@ public class Inventory : MonoBehaviour {
         // Equip and store the old equipped item stats if there was any equipped
         EquipableItem equippedItem = playerClass.GetEquippedItem(equipSlot);
         int equippedItemID = equippedItem != null ? equippedItem.id : EMPTY_ID;
+        if (equippedItemID != EMPTY_ID && equippedItemID != ItemDatabase.FistsItemID && !HasEnoughSpaceForEquipableItems(equippedItemID, 1)) {
+            return false;
+        }
         PlayerEquipUtils.EquipItem(playerClass, equipSlot, item);
 
         // In case we actually had equipped an item, we must add that item to the inventory
@@ -822,7 +825,9 @@ public class Inventory : MonoBehaviour {
             return;
         }
 
-        AddEquipableItem(cachedEquipItem.id);
+        if (!AddEquipableItem(cachedEquipItem.id) && cachedEquipItem.id != ItemDatabase.FistsItemID) {
+            return;
+        }
 
         // Is a weapon
         if (cachedEquipItem.IsWeapon) {
@@ -906,7 +911,7 @@ public class Inventory : MonoBehaviour {
         if (itemType == ItemType.Usable) {
             UsableItem item = ItemDatabase.GetUsable(m_usableItemPages[pageIndex][slotIndex].id);
             // If it can't be destroyed just break out from the method
-            if (!item.CanBeDestroyed) {
+            if (item != null && !item.CanBeDestroyed) {
                 return;
             }
         }
