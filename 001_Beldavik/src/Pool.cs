@@ -177,11 +177,12 @@ public class Pool<T> : IDisposable where T : MonoBehaviour, IPoolable<T>
 	/// <param name="action">Action.</param>
 	public void ForEachActiveObject(Action<T> action)
 	{
-		// If the action makes an object expire, it is removed from the list during the loop and
-		// the next item is skipped.
-		for (int i = 0; i < m_activeObjects.Count; ++i)
+		// Walks a copy of the list, so an object that expires during the action does not cause
+		// the next item to be skipped.
+		T[] activeObjects = m_activeObjects.ToArray();
+		for (int i = 0; i < activeObjects.Length; ++i)
 		{
-			action.Invoke(m_activeObjects[i]);
+			action.Invoke(activeObjects[i]);
 		}
 	}
 
