@@ -523,7 +523,7 @@ public class SimpleFenceBuilder : MonoBehaviour
 							// pick random number
 							fenceToUse = UnityEngine.Random.Range(0, sfb.miscellany.Length);
 						}
-						while (sfb.miscellany[fenceToUse] == null || sfb.miscellany[fenceToUse].numberLeft == 0);
+						while (sfb.miscellany[fenceToUse].fenceObject == null || sfb.miscellany[fenceToUse].numberLeft == 0);
 
 						CreateAndPositionFence(sfb.miscellany[fenceToUse], true);
 						sfb.miscellany[fenceToUse].numberLeft -= 1;
@@ -593,7 +593,8 @@ public class SimpleFenceBuilder : MonoBehaviour
 
 					fence++;
 
-					reachedMinimumLength = fenceLength >= fenceMustBeAtLeastThisLong ? true : false;
+					int stockLeft = CalculateRemaining(sfb.goodFences) + CalculateRemaining(sfb.brokenFences) + (gatesEvery != 0 ? CalculateRemaining(sfb.miscellany) : 0);
+					reachedMinimumLength = fenceLength >= fenceMustBeAtLeastThisLong || stockLeft == 0 ? true : false;
 				}
 				while (fence < noOfFences && haveMinimumFenceLength == false);
 			}
@@ -759,7 +760,10 @@ public class SimpleFenceBuilder : MonoBehaviour
 		}
 
 		// keep track of rotation so far (persistent rotation across fences)
-		fenceRotation += cumulativeRotation;
+		if (rotationType == _rotationType.Random && keepInGeneralDirection == true)
+		{
+			fenceRotation += cumulativeRotation;
+		}
 
 		// if we need to rotate a bit once a certain fence length has been reached
 		if (applyTurn == true && turnsAtSetTimes == true)
@@ -935,7 +939,10 @@ public class SimpleFenceBuilder : MonoBehaviour
 
 			// Example: turns after 10 then 5 give a first turn at length 10 and the next at 15,
 			// since each afterLength is added to the length reached so far.
-			fenceTurnLength = fenceLength + FenceTurns[fenceTurnIndex].afterLength;
+			if (fenceTurnIndex < FenceTurns.Length)
+			{
+				fenceTurnLength = fenceLength + FenceTurns[fenceTurnIndex].afterLength;
+			}
 		}
 		/** End **/
 
@@ -1019,7 +1026,10 @@ public class SimpleFenceBuilder : MonoBehaviour
 
 			applyTurn = true;
 
-			fenceTurnLength = fenceLength + FenceTurns[fenceTurnIndex].afterLength;
+			if (fenceTurnIndex < FenceTurns.Length)
+			{
+				fenceTurnLength = fenceLength + FenceTurns[fenceTurnIndex].afterLength;
+			}
 		}
 		/** End **/
 
@@ -1055,7 +1065,7 @@ public class SimpleFenceBuilder : MonoBehaviour
 		case SimpleFenceBuilderAssets._primaryAxis.xAxis:
 			// Vector3.left times -length points along +X, matching the -90 degree turn given to
 			// x-axis prefabs.
-			vector = obj.transform.TransformVector(Vector3.left + new Vector3(padding, 0f, 0f)) * -length;
+			vector = obj.transform.TransformVector(Vector3.left - new Vector3(padding, 0f, 0f)) * -length;
 			break;
 		}
 
