@@ -70,6 +70,9 @@ public class SkillDatabase : MonoBehaviour
 
     private void OnDestroy()
     {
+        if (m_instance != this)
+            return;
+
         m_warriorSkillCache.Clear();
         m_rangerSkillCache.Clear();
         m_mageSkillCache.Clear();
