@@ -58,7 +58,14 @@ public class TerrainSectorMaterialEnforcer : MonoBehaviour
 		if (m_materialInstance != null)
 		{
 			// Only the copy made here is destroyed, never the shared template asset.
-			Object.Destroy(m_materialInstance);
+			if (Application.isPlaying)
+			{
+				Object.Destroy(m_materialInstance);
+			}
+			else
+			{
+				Object.DestroyImmediate(m_materialInstance);
+			}
 		}
 
 		if (m_terrain != null)
