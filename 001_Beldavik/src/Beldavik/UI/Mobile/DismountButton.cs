@@ -32,6 +32,16 @@ namespace Beldavik.UI.Mobile
             }
         }
 
+        void OnDestroy()
+        {
+            PlayerController player = PlayerController.GetInstance();
+            if (player != null)
+            {
+                player.HorseMounted -= HandleHorseMounted;
+                player.HorseDismounted -= HandleHorseDismounted;
+            }
+        }
+
         private void HandleHorseMounted()
         {
             HorseController horse = HorseManager.LoadedHorse;
