@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections;
+using System.Collections.Generic;
 using Beldavik.Skills.Mage;
 namespace Beldavik.Skills.Mage
 {
@@ -159,6 +160,7 @@ namespace Beldavik.Skills.Mage
                 // Re-queried on each tick, so enemies entering or leaving the radius are picked up
                 // or dropped.
                 Collider[] colliders = Physics.OverlapSphere(stormPosition, m_areaOfEffect, m_areaOfEffectMask.value);
+                HashSet<Character> damagedCharacters = new HashSet<Character>();
                 //loop through every collider hit
                 foreach (Collider col in colliders)
                 {
@@ -171,13 +173,13 @@ namespace Beldavik.Skills.Mage
                     Character enemyCharacter = hitbox.Character;
                     // Characters that the player may not damage, including the player, are
                     // skipped.
-                    if (enemyCharacter == null || !RPGUtils.IsAllowedToDoDamage(m_playerCharacter, enemyCharacter))
+                    if (enemyCharacter == null || !RPGUtils.IsAllowedToDoDamage(m_playerCharacter, enemyCharacter) || !damagedCharacters.Add(enemyCharacter))
                     {
                         continue;
                     }
 
                     // A character with several hitboxes in the sphere is damaged and rolled for
-                    // freeze once per hitbox on the same tick.
+                    // freeze only once on the same tick.
                     DoDamageToCharacter(enemyCharacter);
                     ApplyFreezingEffect(enemyCharacter);
 
