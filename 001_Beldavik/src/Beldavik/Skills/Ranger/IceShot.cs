@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace Beldavik.Skills.Ranger
@@ -152,13 +153,14 @@ namespace Beldavik.Skills.Ranger
 
                 // Area of effect
                 Collider[] colliders = Physics.OverlapSphere(enemyCharacter.transform.position, m_areaOfEffect, m_areaOfEffectMask.value);
+                HashSet<Character> rolledCharacters = new HashSet<Character>();
                 foreach (Collider collider in colliders)
                 {
                     CharacterHitbox characterHitbox = collider.GetComponent<CharacterHitbox>();
                     // Assumes every collider on the mask carries a CharacterHitbox; a collider
                     // without one would throw here.
                     Character character = characterHitbox.Character;
-                    if (character != null)
+                    if (character != null && rolledCharacters.Add(character))
                     {
                         // Enemy freeze
                         if (RPGUtils.IsAllowedToDoDamage(m_playerCharacter, character))
