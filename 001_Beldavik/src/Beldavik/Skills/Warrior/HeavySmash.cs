@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace Beldavik.Skills.Warrior
@@ -110,10 +111,11 @@ namespace Beldavik.Skills.Warrior
          PlayerController player = PlayerController.GetInstance();
          // Despite the method name this is a full sphere around the player, not a cone in front.
          Collider[] hI = Physics.OverlapSphere(player.transform.position, m_stunRadius, m_enemyMask.value);
+         HashSet<Character> rolledCharacters = new HashSet<Character>();
          for (int i = 0; i < hI.Length; ++i) {
             CharacterHitbox hitbox = hI[i].GetComponent<CharacterHitbox>();
             Character enemyCharacter = hitbox.Character;
-            if (enemyCharacter != null && RPGUtils.IsAllowedToDoDamage(m_playerCharacter, enemyCharacter)) {
+            if (enemyCharacter != null && RPGUtils.IsAllowedToDoDamage(m_playerCharacter, enemyCharacter) && rolledCharacters.Add(enemyCharacter)) {
                StunEnemy(enemyCharacter);
             }
          }
