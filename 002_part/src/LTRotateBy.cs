@@ -70,7 +70,7 @@ public class LTRotateBy : MonoBehaviour
         amount = 0f;
         time = 0f;
         delay = 0f;
-        easing = new AnimationCurve(new Keyframe(0f,1f), new Keyframe(0f,1f));
+        easing = new AnimationCurve(new Keyframe(0f,0f), new Keyframe(1f,1f));
         playOnStart = false;
         loopCount = 0;
         pingPongLoop = false;
