@@ -132,10 +132,10 @@ namespace Beldavik.UI {
                 var gameSaveInfo = entry.SaveGame as SaveGame;
                 var timeSpan = TimeSpan.FromSeconds(gameSaveInfo.TimePlayed);
                 m_timePlayedLabel.transform.parent.gameObject.SetActive(true);
-                // Hours show only the part under 24, and nothing is zero-padded, so 90061 seconds
-                // shows as "1:1:1".
+                // Hours count whole days too, and nothing is zero-padded, so 90061 seconds shows
+                // as "25:1:1".
                 m_timePlayedLabel.text = string.Format("Time Played: {0}:{1}:{2}",
-                    timeSpan.Hours, timeSpan.Minutes, timeSpan.Seconds);
+                    (int)timeSpan.TotalHours, timeSpan.Minutes, timeSpan.Seconds);
                 LoadSaveSnapshot(gameSaveInfo);
             }
             else {
