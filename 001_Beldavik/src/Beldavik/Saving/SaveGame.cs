@@ -1,391 +1,249 @@
+using System;
 using UnityEngine;
 
 namespace Beldavik.Saving
 {
-    /// <summary>
-    /// LootItemSaveData (loot_item_save_data)
-    /// </summary>
-    [System.Serializable]
-    [ProtoBuf.ProtoContract]
-    public class LootItemSaveData : ComponentStorage
-    {
-        /// <summary>
-        /// A variable to store if the pap has been looted
-        /// </summary>
-        [ProtoBuf.ProtoMember(1)]
-        public bool hasBeenLooted;
-    }
 
     /// <summary>
-    /// PickupLootSaveData (pickup_loot_save_data)
+    /// Represents a save game file that exists on disk. Contains metadata
+    /// about the save that must be readable without having to deserialize
+    /// the entire save game file.
     /// </summary>
-    [System.Serializable]
+    [Serializable]
     [ProtoBuf.ProtoContract]
-    public class PickupLootSaveData : ComponentStorage
+    public class SaveGame : IComparable, ISaveGame
     {
         /// <summary>
-        /// A variable to store if the pap has been looted
+        /// Save game file version number. Can be used to write a migration
+        /// script if a future version of the serializable classes in a save
+        /// file are incompatible with an older version.
         /// </summary>
-        [ProtoBuf.ProtoMember(1)]
-        public bool hasBeenLooted;
-    }
+        public const int VERSION = 1;
 
-    /// <summary>
-    /// PickupPlantSaveData (pickup_plant_save_data)
-    /// </summary>
-    [System.Serializable]
-    [ProtoBuf.ProtoContract]
-    public class PickupPlantSaveData : ComponentStorage
-    {
-        /// <summary>
-        /// Tag numbers are the wire identity of each field, so they must never be renumbered or
-        /// reused once saves exist; renaming the field is harmless.
-        /// </summary>
-        [ProtoBuf.ProtoMember(1)]
-        public bool isHarvested = false;
-
-        [ProtoBuf.ProtoMember(2)]
-        public float harvestTime = 0;
-    }
-
-    [System.Serializable]
-    [ProtoBuf.ProtoContract]
-    public class PlayerClassManagerSaveData
-    {
-        /// <summary>
-        /// Both flags default to false, so a save written before a class could be unlocked loads
-        /// with that class still locked.
-        /// </summary>
-        [ProtoBuf.ProtoMember(1)]
-        public bool isRangerClassUnlocked;
-
-        [ProtoBuf.ProtoMember(2)]
-        public bool isMageClassUnlocked;
-    }
-
-    [System.Serializable]
-    [ProtoBuf.ProtoContract]
-    public class PlayerClassSaveData
-    {
-        /// <summary>
-        /// Every stat and gear slot defaults to -1, which marks "not set" as distinct from a real
-        /// zero or a slot index of zero.
+           /// <summary>
+        /// The type of save game.
         /// </summary>
         [ProtoBuf.ProtoMember(1, IsRequired = true)]
-        public int strength = -1;
-
-        [ProtoBuf.ProtoMember(2, IsRequired = true)]
-        public int magic = -1;
-
-        [ProtoBuf.ProtoMember(3, IsRequired = true)]
-        public int dexterity = -1;
-
-        [ProtoBuf.ProtoMember(4, IsRequired = true)]
-        public int defence = -1;
-
-        [ProtoBuf.ProtoMember(5, IsRequired = true)]
-        public int vitality = -1;
-
-        [ProtoBuf.ProtoMember(6, IsRequired = true)]
-        public int recovery = -1;
-
-        [ProtoBuf.ProtoMember(7, IsRequired = true)]
-        public int health = -1;
-
-        [ProtoBuf.ProtoMember(8, IsRequired = true)]
-        public int energy = -1;
-
-        [ProtoBuf.ProtoMember(9, IsRequired = true)]
-        public int attributePoints = -1;
+        private SaveGameType	m_type;
 
         /// <summary>
-        /// Gear fields hold an int per slot; -1 marks an empty or unrecorded slot rather than the
-        /// first entry.
+        /// Name of the scene that was loaded when this save happened. Used
+        /// to quickly create a placeholder scene when the player begins to
+        /// load the game, and determine if the player needs to load a new
+        /// level if the SaveState doesn't reference the current scene.
         /// </summary>
-        [ProtoBuf.ProtoMember(10, IsRequired = true)]
-        public int weapon = -1;
-
-        [ProtoBuf.ProtoMember(11, IsRequired = true)]
-        public int quickSwapWeapon = -1;
-
-        [ProtoBuf.ProtoMember(12, IsRequired = true)]
-        public int torso = -1;
-
-        [ProtoBuf.ProtoMember(13, IsRequired = true)]
-        public int helmet = -1;
-
-        [ProtoBuf.ProtoMember(14, IsRequired = true)]
-        public int trousers = -1;
-
-        [ProtoBuf.ProtoMember(15, IsRequired = true)]
-        public int boots = -1;
-
-        [ProtoBuf.ProtoMember(16, IsRequired = true)]
-        public int gloves = -1;
-
-        [ProtoBuf.ProtoMember(17, IsRequired = true)]
-        public int shoulders = -1;
-
-        [ProtoBuf.ProtoMember(18, IsRequired = true)]
-        public int shield = -1;
-
-        [ProtoBuf.ProtoMember(19, IsRequired = true)]
-        public int quiver = -1;
-
-        [ProtoBuf.ProtoMember(20, IsRequired = true)]
-        public int necklace = -1;
-
-        [ProtoBuf.ProtoMember(21, IsRequired = true)]
-        public int ring = -1;
-
-        [ProtoBuf.ProtoMember(22, IsRequired = true)]
-        public int primaryUsable = -1;
-
-        [ProtoBuf.ProtoMember(23, IsRequired = true)]
-        public int secondaryUsable = -1;
-
-        [ProtoBuf.ProtoMember(24, IsRequired = true)]
-        public int mount = -1;
-
-        /// <summary>
-        /// Stays null rather than empty when nothing was stored, so readers must check for null
-        /// before indexing.
+        [ProtoBuf.ProtoMember(2)]
+        private string			m_sceneName;
+		
+		/// <summary>
+        /// Title given to this save game.
         /// </summary>
-        [ProtoBuf.ProtoMember(25)]
-        public int[] skills = null;
-
-        [ProtoBuf.ProtoMember(26)]
-        public Buff[] buffs = null;
-
-        /// <summary>
-        /// The constructor repeats the field initializers, so both places must be changed together
-        /// or a new default will be overwritten.
-        /// </summary>
-        public PlayerClassSaveData()
-        {
-            // Logs on every construction, including each time protobuf-net builds one while
-            // deserializing.
-            Debug.Log("Save data const");
-            strength = -1;
-            magic = -1;
-
-            dexterity = -1;
-            defence = -1;
-
-            vitality = -1;
-            recovery = -1;
-
-            health = -1;
-            energy = -1;
-            attributePoints = -1;
-
-            weapon = -1;
-            quickSwapWeapon = -1;
-            torso = -1;
-            helmet = -1;
-            trousers = -1;
-            boots = -1;
-            gloves = -1;
-            shoulders = -1;
-            shield = -1;
-
-            quiver = -1;
-            necklace = -1;
-            ring = -1;
-
-            primaryUsable = -1;
-            secondaryUsable = -1;
-
-            mount = -1;
-            skills = null;
-            buffs = null;
-        }
-    }
-
-    [System.Serializable]
-    [ProtoBuf.ProtoContract]
-    public class PlayerStorage
-    {
-        /// <summary>
-        /// IsRequired makes the class field get written even when it holds the enum's default
-        /// value.
-        /// </summary>
-        [ProtoBuf.ProtoMember(1, IsRequired = true)]
-        public PlayerClassType startClass;
-
-        [ProtoBuf.ProtoMember(2, IsRequired = true)]
-        public SavePass savePass;
-    
         [ProtoBuf.ProtoMember(3)]
-        public Vector3 position;
+        private string			m_title;
 
+        /// <summary>
+        /// Is the scene being saved inside a streaming scene?
+        /// </summary>
         [ProtoBuf.ProtoMember(4)]
-        public Quaternion rotation;
-
+        private bool			m_streamingScene;
+		
+		/// <summary>
+        /// Timestamp of when the save game was created.
+        /// </summary>
         [ProtoBuf.ProtoMember(5)]
-        public int level;
+        private DateTime		m_timestamp;
 
+        /// <summary>
+        /// Amount of real time played in minutes for the character that was saved.
+        /// </summary>
         [ProtoBuf.ProtoMember(6)]
-        public int experience;
+        public float			m_timePlayed;
 
+        /// <summary>
+        /// A unique ID to reference this save game by.
+        /// </summary>
         [ProtoBuf.ProtoMember(7)]
-        public PlayerClassSaveData warriorSaveData;
+        private string			m_uniqueID;
 
+        /// <summary>
+        /// Version of this save game.
+        /// </summary>
         [ProtoBuf.ProtoMember(8)]
-        public PlayerClassSaveData rangerSaveData;
-
-        [ProtoBuf.ProtoMember(9)]
-        public PlayerClassSaveData mageSaveData;
-
-        [ProtoBuf.ProtoMember(10)]
-        public InventorySaveData inventorySaveData;
-
-        [ProtoBuf.ProtoMember(11)]
-        public SimpleRpgCameraSaveData mainCameraSaveData;
-
-        [ProtoBuf.ProtoMember(12)]
-        public SkillSaveData skillSaveData;
-
-        [ProtoBuf.ProtoMember(13)]
-        public bool isInCombatStance;
-
-        [ProtoBuf.ProtoMember(14)]
-        public bool isRiding;
-
-        [ProtoBuf.ProtoMember(15)]
-        public WorldMoverSaveData worldMoverSaveData;
-
-        [ProtoBuf.ProtoMember(16)]
-        public GlobalItemShopSaveData globalItemShopSaveData;
-
-        [ProtoBuf.ProtoMember(17)]
-        public PlayerClassManagerSaveData playerClassManagerSaveData;
+        private int				m_version;
 
         /// <summary>
-        /// Tag 18 is skipped here; a new field must not take 18 if older saves may still carry data
-        /// under it.
+        /// File path to the save game file.
         /// </summary>
-        [ProtoBuf.ProtoMember(19)]
-        public PlayerSwimmingSaveData swimSaveData;
-    }
+        [NonSerialized]
+        private string			m_savePath;
 
-    [System.Serializable]
-    [ProtoBuf.ProtoContract]
-    public class PlayerSwimmingSaveData
-    {
         /// <summary>
-        /// Stored as a string ID rather than a reference so the water volume can be found again
-        /// after the scene is rebuilt.
+        /// File path to the screenshot taken when this save game was created.
         /// </summary>
-        [ProtoBuf.ProtoMember(1)]
-        public string waterVolumeID;
+        [NonSerialized]
+        private string			m_screenshotPath;
 
-        [ProtoBuf.ProtoMember(2)]
-        public float desiredDepth;
+		/// <summary>
+        /// Initializes a new instance of the <see cref="SaveGame"/> class.
+        /// </summary>
+        public SaveGame()
+		{
+			// Defaults match a fresh manual save; Create sets the title, type, ID and paths
+			// afterward.
+			m_type				= SaveGameType.ManualSave;
+			m_sceneName			= null;
+			m_title				= null;
+			m_savePath			= null;
+            m_screenshotPath	= null;
+			m_streamingScene	= false;
+			// Takes local time, so ordering by timestamp can shift when the machine's clock or
+			// time zone changes between saves.
+			m_timestamp			= DateTime.Now;
+			m_timePlayed        = 0;
+			m_uniqueID			= null;
+			// Set to the current VERSION on construction; a deserialized save then has it
+			// overwritten with the stored value, which is what lets old files be told apart.
+			m_version			= VERSION;
+		}
 
-        [ProtoBuf.ProtoMember(3)]
-        public float airSupply;
-    }
-
-    [System.Serializable]
-    [ProtoBuf.ProtoContract]
-    public class RuntimeObjectSaveData
-    {
-        [ProtoBuf.ProtoMember(1)]
-        public string resourceID;
-
-        [ProtoBuf.ProtoMember(2)]
-        public RuntimeStorage storage;
-    }
-
-    [System.Serializable]
-    [ProtoBuf.ProtoContract]
-    public class SimpleRpgCameraSaveData
-    {
-        [ProtoBuf.ProtoMember(1)]
-        public Vector3 position;
-
-        [ProtoBuf.ProtoMember(2)]
-        public Quaternion rotation;
-
-        [ProtoBuf.ProtoMember(3)]
-        public float wantedDistance;
-
-        [ProtoBuf.ProtoMember(4)]
-        public int currentPreset;
-
-        [ProtoBuf.ProtoMember(5)]
-        public Vector2 inputRotation;
-
-        [ProtoBuf.ProtoMember(6)]
-        public Vector2 targetOffset;
-
-        [ProtoBuf.ProtoMember(7)]
-        public SavePass savePass;
-    }
-
-    /// <summary>
-    /// SkillSaveData
-    /// </summary>
-    [System.Serializable]
-    [ProtoBuf.ProtoContract]
-    public class SkillSaveData
-    {
         /// <summary>
-        /// Ranks and cooldowns are kept per class in parallel arrays, so the rank and cooldown
-        /// arrays of one class are expected to share an index layout.
+        /// Saved type of this save game.
         /// </summary>
-        [ProtoBuf.ProtoMember(1)]
-        public int[] warriorSkillRanks = null;
+        public SaveGameType Type
+		{
+			get { return m_type; }
+			set { m_type = value; }
+		}
 
-        [ProtoBuf.ProtoMember(2)]
-        public int[] rangerSkillRanks = null;
-
-        [ProtoBuf.ProtoMember(3)]
-        public int[] mageSkillRanks = null;
-
-        [ProtoBuf.ProtoMember(4)]
-        public float[] warriorSkillCooldowns = null;
-
-        [ProtoBuf.ProtoMember(5)]
-        public float[] rangerSkillCooldowns = null;
-
-        [ProtoBuf.ProtoMember(6)]
-        public float[] mageSkillCooldowns = null;
-    }
-
-    [System.Serializable]
-    [ProtoBuf.ProtoContract]
-    public class TransformSaveData : ComponentStorage
-    {
-        [ProtoBuf.ProtoMember(1)]
-        public Vector3 localPosition;
-
-        [ProtoBuf.ProtoMember(2)]
-        public Vector3 localScale;
-
-        [ProtoBuf.ProtoMember(3)]
-        public Quaternion localRotation;
-    }
-
-    [System.Serializable]
-    [ProtoBuf.ProtoContract]
-    public class WorldMoverSaveData
-    {
         /// <summary>
-        /// Tile coordinates are kept as floats although they name tiles, so whatever reads them
-        /// must round or truncate them.
+        /// The name of the scene at the time of saving.
         /// </summary>
-        [ProtoBuf.ProtoMember(1)]
-        public float xCurrentTile;
+        public string SceneName
+		{
+			get { return m_sceneName; }
+			set { m_sceneName = value; }
+		}
 
-        [ProtoBuf.ProtoMember(2)]
-        public float yCurrentTile;
+		/// <summary>
+        /// The title of this save game.
+        /// </summary>
+        public string Title
+		{
+			get { return m_title; }
+			set { m_title = value; }
+		}
 
-        [ProtoBuf.ProtoMember(3)]
-        public float zCurrentTile;
+		/// <summary>
+        /// Unique ID that identifies this save game.
+        /// </summary>
+        public string UniqueID
+		{
+			get { return m_uniqueID; }
+			set { m_uniqueID = value; }
+		}
+		
+		/// <summary>
+        /// Path to the save game file on disk.
+        /// </summary>
+        public string SavePath
+		{
+			get { return m_savePath; }
+			set { m_savePath = value; }
+		}
 
-        [ProtoBuf.ProtoMember(4)]
-        public Vector3 currentMove;
+        /// <summary>
+        /// Path to the screenshot taken when the save game was created.
+        /// </summary>
+        public string ScreenshotPath
+		{
+			get { return m_screenshotPath; }
+			set { m_screenshotPath = value; }
+		}
+
+		/// <summary>
+        /// Is the scene being saved inside a streaming scene
+        /// </summary>
+        public bool StreamingScene
+		{
+			get { return m_streamingScene; }
+			set { m_streamingScene = value; }
+		}
+		
+		/// <summary>
+        /// The timestamp of when this save game was created.
+        /// </summary>
+        public DateTime Timestamp
+		{
+			get { return m_timestamp; }
+			set { m_timestamp = value; }
+		}
+
+        /// <summary>
+        /// The amount of time played in game minutes
+        /// </summary>
+        public float TimePlayed
+        {
+            get { return m_timePlayed; }
+            set { m_timePlayed = value; }
+        }
+
+        /// <summary>
+        /// Version number of this save game.
+        /// </summary>
+        public int Version
+		{
+			get { return m_version; }
+			set { m_version = value; }
+		}
+
+        /// <summary>
+        /// Orders saves by timestamp, oldest first. A non-SaveGame or null argument compares as
+        /// equal rather than throwing.
+        /// </summary>
+        public int CompareTo( object obj )
+		{
+            if (obj is SaveGame)
+            {
+                return m_timestamp.CompareTo(((SaveGame)obj).m_timestamp);
+            }
+			return 0;
+        }
+
+        /// <summary>
+        /// Creates a new save game.
+        /// </summary>
+        /// <param name="saveGameType">The type of save game.</param>
+        /// <returns>A save game or null if one could not be created.</returns>
+        public static SaveGame Create(CharacterProfile profile, SaveGameType saveGameType = SaveGameType.ManualSave)
+        {
+            // The enum name becomes the title, so an autosave made this way is titled after its
+            // type.
+            return Create(profile, saveGameType.ToString(), saveGameType);
+        }
+        
+        /// <summary>
+        /// Creates a new save game.
+        /// </summary>
+        /// <param name="profile">The character profile to attach the save game to.</param>
+        /// <param name="title">The title to give the save game.</param>
+        /// <param name="saveGameType">The type of save game.</param>
+        /// <returns>A save game or null if one could not be created.</returns>
+        public static SaveGame Create(CharacterProfile profile, string title, SaveGameType saveGameType = SaveGameType.ManualSave)
+        {
+            // A null profile yields null, since the save path depends on the profile folder.
+            if (profile != null)
+            {
+                SaveGame saveGame = new SaveGame();
+                saveGame.Title = title;
+                saveGame.Type = saveGameType;
+                saveGame.UniqueID = SaveSystemUtils.GetUniqueID();
+                saveGame.SavePath = SaveSystemUtils.GetSavePath(profile, saveGame.Type, saveGame.UniqueID);
+                // The screenshot sits next to the save file, differing only by a png extension, so
+                // deleting or moving one should treat both together.
+                saveGame.ScreenshotPath = SaveSystemUtils.ChangeExtension(saveGame.SavePath, "png");
+                return saveGame;
+            }
+            return null;
+        }
     }
 }
