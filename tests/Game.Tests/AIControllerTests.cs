@@ -395,7 +395,6 @@ public class AIControllerTests : SceneTest
         Assert.Equal(3, dragon.GetComponent<Animator>().GetInteger("AttackID"));
     }
 
-    // Job 40
     [Fact]
     public void DragonBitesSwipesBreathesAndThrowsFireballsAtItsOpponentAndItsHitsAndDeathReachItsAnimations()
     {

@@ -85,7 +85,6 @@ public class AITests : SceneTest
         });
     }
 
-    // Job 16
     [Fact]
     public void FailAndSucceedRunTheirChildrenInOrderAndInvertTurnsTheResult()
     {
@@ -120,7 +119,6 @@ public class AITests : SceneTest
         Assert.Equal(Result.SUCCESS, empty.Last);
     }
 
-    // Job 17
     [Fact]
     public void SwordAttackFiresTheTriggerFacesItsTargetAndRunsWhileTheAnimatorAttacks()
     {
@@ -181,7 +179,6 @@ public class AITests : SceneTest
         Assert.Equal(Result.SUCCESS, wait.Last);
     }
 
-    // Job 18
     [Fact]
     public void DestinationsArePointsOnANavigationGraphAwayFromTheOpponent()
     {
@@ -222,7 +219,6 @@ public class AITests : SceneTest
         Near(new Vector3(0f, 0f, 5f), ai.WorkingMemory.GetItem<Vector3>("knockTo"));
     }
 
-    // Job 19
     [Fact]
     public void RandomTimerWaitsWithinItsRangeAndSendMessageReachesTheBody()
     {
@@ -243,7 +239,6 @@ public class AITests : SceneTest
         Assert.Equal(1, receiver.alarms);
     }
 
-    // Job 20
     [Fact]
     public void DragonBitesAnOpponentInFrontAndInRangeAndRunsUntilTheAttackEnds()
     {

@@ -257,7 +257,7 @@ public class CombatTests : SceneTest
             dummy = Fighter<Character>("Dummy", Faction.Bandit, new Vector3(0f, 0f, 6f), 180f, Stats("m_fireResistance", 50));
         });
 
-        // Job 23: the fireball clip's event throws one at the opponent the dragon's AI holds.
+        // the fireball clip's event throws one at the opponent the dragon's AI holds.
         dragon.GetComponentInChildren<RAIN.Core.AIRig>().AI.WorkingMemory.SetItem("opponent", dummy.gameObject);
         Host.AnimationEvent(dragon.gameObject, "OnFireProjectile");
         PooledProjectile ball = UnityEngine.Object.FindObjectOfType<DragonFireballStatus>().GetComponent<PooledProjectile>();
@@ -307,7 +307,7 @@ public class CombatTests : SceneTest
         Host.AnimationEvent(wolf.gameObject, "OnMeleeAttackEnd");
         Assert.Equal(92, player.Health);
 
-        // Job 24: the breath burns for the damage the dragon's controller holds.
+        // the breath burns for the damage the dragon's controller holds.
         Host.AnimationEvent(dragon.gameObject, "OnMeleeAttackBegin", "FireBreath");
         Assert.True(fire.isPlaying);
         Host.Run(0.5f);

@@ -317,7 +317,7 @@ public class HorseInputTests : SceneTest
         horse = HorseManager.LoadedHorse;
         Assert.True(horse.IsActive && horse.State == HorseState.Idle);
         Near(place, horse.RootTransform.position);
-        // Job 77: the restored horse beside the player prompts Mount, and the player mounts it.
+        // the restored horse beside the player prompts Mount, and the player mounts it.
         Assert.True(m_prompt.activeSelf);
         horse.GetComponent<HorseInteractionStarter>().Interact();
         Assert.True(m_player.IsRiding);
@@ -408,7 +408,6 @@ public class HorseInputTests : SceneTest
         Assert.Same(m_classes.Mage.Icon, icon.overrideSprite);
     }
 
-    // Job 80
     [Fact]
     public void ThePlayerSpawnedFromItsPrefabFallsToTheGroundAndJumpsAndLandsByTheJumpButton()
     {

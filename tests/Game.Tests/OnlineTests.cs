@@ -258,7 +258,6 @@ public class OnlineTests : SceneTest
         Assert.False(Owned("ranger") || Owned("mage"));
     }
 
-    // Job 35
     [Fact]
     public void AClassBoughtWhileNoPlayerExistsIsPlayableOnTheNextLevelsPlayerAndOneNeverBoughtStaysLocked()
     {

@@ -285,7 +285,7 @@ public class SaveTests : SceneTest
         player.Restore(older);
         Assert.Equal(PlayerClassType.Warrior, player.GetComponent<PlayerClassManager>().CurrentClass.Type);
 
-        // Job 54: the save gives back the bought class it was playing
+        // the save gives back the bought class it was playing
         Host.Reset();
         player = ItemTests.Player(SkillTests.Learnable(0, false, 0));
         classes = player.GetComponent<PlayerClassManager>();

@@ -204,7 +204,7 @@ public class SceneTests : SceneTest
             Add<WorldMover>(new GameObject("Streamer"), "player", player, "moveDistance", 50f, "streamedWorld", new[] { terrain });
         });
 
-        // Job 61: the player walks 60 m out; the mover shifts it and the world back, and the marker still reads it there.
+        // the player walks 60 m out; the mover shifts it and the world back, and the marker still reads it there.
         player.position = new Vector3(60f, 5f, 20f);
         Host.Step();
         Near(new Vector3(0f, 5f, 0f), player.position);
