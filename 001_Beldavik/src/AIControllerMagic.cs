@@ -87,11 +87,11 @@ public class AIControllerMagic : AIController
 		// animation events never stack projectiles.
 		if(m_weapon != null && m_weapon.isPassive && m_projectileInstance == null && m_weaponProjectile != null)
 		{
-			var springNode = this.FindWeaponSocket(m_weapon.secondaryHandSocket.name);
+			var handSocket = this.FindWeaponSocket(m_weapon.secondaryHandSocket.name);
 			m_projectileInstance = m_weaponProjectile.Spawn();
 			// Passing false keeps local values, so the secondary hand offsets below are applied
 			// relative to the socket.
-			m_projectileInstance.transform.SetParent(springNode, false);
+			m_projectileInstance.transform.SetParent(handSocket, false);
 			m_projectileInstance.transform.localPosition = m_weapon.secondaryHandSocket.positionOffset;
 			m_projectileInstance.transform.localRotation = Quaternion.Euler(m_weapon.secondaryHandSocket.rotationOffset);
 		}

@@ -111,13 +111,13 @@ public class DragonFireBreathAttackTrigger : UnarmedAttackStatus
         // Both rolls are 0 to 99. With StaggerChance 30 and StaggerResistance 40, a stagger needs
         // the first roll under 30 and the second over 40.
         int rawStaggerRoll = Random.Range(0, 100);
-        int rawCritRoll = Random.Range(0, 100);
+        int staggerResistRoll = Random.Range(0, 100);
 
         attackHitInfo.attacker = m_attacker;
         attackHitInfo.position = transform.position;
         attackHitInfo.rotation = Quaternion.identity;
         attackHitInfo.canStagger = rawStaggerRoll < m_attacker.Stats.StaggerChance;
-        attackHitInfo.canStagger = attackHitInfo.canStagger && rawCritRoll > defender.Stats.StaggerResistance;
+        attackHitInfo.canStagger = attackHitInfo.canStagger && staggerResistRoll > defender.Stats.StaggerResistance;
         attackHitInfo.canBeBlocked = false;
         attackHitInfo.direction = Utility.FindAttackDirection(m_attacker.transform, defender.transform);
 

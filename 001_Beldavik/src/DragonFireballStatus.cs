@@ -140,13 +140,13 @@ public class DragonFireballStatus : MonoBehaviour, IAttackStatus
         // Rolls are 0 to 99; a stagger needs the first under the attacker's StaggerChance and the
         // second above the defender's StaggerResistance.
         int rawStaggerRoll = Random.Range(0, 100);
-        int rawCritRoll = Random.Range(0, 100);
+        int staggerResistRoll = Random.Range(0, 100);
 
         attackHitInfo.attacker = m_attacker;
         attackHitInfo.position = transform.position;
         attackHitInfo.rotation = Quaternion.identity;
         attackHitInfo.canStagger = rawStaggerRoll < m_attacker.Stats.StaggerChance;
-        attackHitInfo.canStagger = attackHitInfo.canStagger && rawCritRoll > defender.Stats.StaggerResistance;
+        attackHitInfo.canStagger = attackHitInfo.canStagger && staggerResistRoll > defender.Stats.StaggerResistance;
         attackHitInfo.canBeBlocked = false;
         attackHitInfo.direction = Utility.FindAttackDirection(m_attacker.transform, defender.transform);
 

@@ -23,9 +23,9 @@ public class DropXP : MonoBehaviour
             if (attacker.tag == "Player" || attacker.tag == "Companion")
             {
                 var player = PlayerController.GetInstance();
-                var levelXP = player.GetComponent<ILevelingCharacter>();
+                var levelingCharacter = player.GetComponent<ILevelingCharacter>();
 
-                levelXP.GainXP(m_amount);
+                levelingCharacter.GainXP(m_amount);
             }
         }
     }

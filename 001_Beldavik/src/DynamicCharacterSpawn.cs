@@ -401,16 +401,16 @@ public class DynamicCharacterSpawn : MonoBehaviour, ISavableComponent
 	#region ISavableComponent implementation
 	public ComponentStorage Save(SavePass savePass)
 	{
-		var styleStorage = new DynamicCharacterSpawnSaveData();
+		var saveData = new DynamicCharacterSpawnSaveData();
 		
-		styleStorage.savePass = savePass;
-		styleStorage.health = new int[m_entries.Length];
-		styleStorage.cooldown = new float[m_entries.Length];
-		styleStorage.normalizedHealth = new float[m_entries.Length];
-		styleStorage.position = new Vector3[m_entries.Length];
-		styleStorage.rotation = new Quaternion[m_entries.Length];
-		styleStorage.isSpawned = new bool[m_entries.Length];
-		styleStorage.isPositionSaved = new bool[m_entries.Length];
+		saveData.savePass = savePass;
+		saveData.health = new int[m_entries.Length];
+		saveData.cooldown = new float[m_entries.Length];
+		saveData.normalizedHealth = new float[m_entries.Length];
+		saveData.position = new Vector3[m_entries.Length];
+		saveData.rotation = new Quaternion[m_entries.Length];
+		saveData.isSpawned = new bool[m_entries.Length];
+		saveData.isPositionSaved = new bool[m_entries.Length];
 		
 		for (int i = 0; i < m_entries.Length; ++i)
 		{
@@ -418,51 +418,51 @@ public class DynamicCharacterSpawn : MonoBehaviour, ISavableComponent
 			{
 				// Live characters store their current health and pose and are marked spawned, so
 				// Load re-creates them where they stood.
-				styleStorage.health[i] = m_characters[i].Health;
-				styleStorage.normalizedHealth[i] = (float)m_characters[i].Health / (float)m_entries[i].maxHealth;
+				saveData.health[i] = m_characters[i].Health;
+				saveData.normalizedHealth[i] = (float)m_characters[i].Health / (float)m_entries[i].maxHealth;
 				
 				// SAVE THE POSITION OF EVERY CHARACTER
-				styleStorage.position[i] = m_characters[i].transform.position;
-				styleStorage.rotation[i] = m_characters[i].transform.rotation;
-				styleStorage.isSpawned[i] = true;
-				styleStorage.isPositionSaved[i] = true;
+				saveData.position[i] = m_characters[i].transform.position;
+				saveData.rotation[i] = m_characters[i].transform.rotation;
+				saveData.isSpawned[i] = true;
+				saveData.isPositionSaved[i] = true;
 			}
 			else
 			{
-				styleStorage.health[i] = m_entries[i].health;
-				styleStorage.normalizedHealth[i] = m_entries[i].normalizedHealth;
-				styleStorage.isSpawned[i] = false;
-				styleStorage.isPositionSaved[i] = m_entries[i].isPositionSaved;
+				saveData.health[i] = m_entries[i].health;
+				saveData.normalizedHealth[i] = m_entries[i].normalizedHealth;
+				saveData.isSpawned[i] = false;
+				saveData.isPositionSaved[i] = m_entries[i].isPositionSaved;
 				
 				if (m_entries[i].isPositionSaved)
 				{
-					styleStorage.position[i] = m_entries[i].position;
-					styleStorage.rotation[i] = m_entries[i].rotation;
+					saveData.position[i] = m_entries[i].position;
+					saveData.rotation[i] = m_entries[i].rotation;
 				}
 			}
 			
-			styleStorage.cooldown[i] = m_entries[i].cooldown;
+			saveData.cooldown[i] = m_entries[i].cooldown;
 		}
 
-		return styleStorage;
+		return saveData;
 	}
 	
 	public void Load (ComponentStorage storage)
 	{
 		// Arrays shorter than m_entries fill the remaining entries with defaults: full health, no
 		// cooldown and no saved pose.
-		var styleStorage = storage as DynamicCharacterSpawnSaveData;
+		var saveData = storage as DynamicCharacterSpawnSaveData;
 		
 		for (int i = 0; i < m_entries.Length; ++i)
 		{
-			m_entries[i].health = ((i < styleStorage.health.Length)) ? styleStorage.health[i] : m_entries[i].maxHealth;
-			m_entries[i].cooldown = ((i < styleStorage.cooldown.Length)) ? styleStorage.cooldown[i] : 0.0f;
-			m_entries[i].normalizedHealth = ((i < styleStorage.normalizedHealth.Length)) ? styleStorage.normalizedHealth[i] : ((float)m_entries[i].health / (float)m_entries[i].maxHealth);
-			m_entries[i].position = ((i < styleStorage.position.Length)) ? styleStorage.position[i] : Vector3.zero;
-			m_entries[i].rotation = ((i < styleStorage.rotation.Length)) ? styleStorage.rotation[i] : Quaternion.identity;
-			m_entries[i].isPositionSaved = ((i < styleStorage.isPositionSaved.Length)) ? styleStorage.isPositionSaved[i] : false;
+			m_entries[i].health = ((i < saveData.health.Length)) ? saveData.health[i] : m_entries[i].maxHealth;
+			m_entries[i].cooldown = ((i < saveData.cooldown.Length)) ? saveData.cooldown[i] : 0.0f;
+			m_entries[i].normalizedHealth = ((i < saveData.normalizedHealth.Length)) ? saveData.normalizedHealth[i] : ((float)m_entries[i].health / (float)m_entries[i].maxHealth);
+			m_entries[i].position = ((i < saveData.position.Length)) ? saveData.position[i] : Vector3.zero;
+			m_entries[i].rotation = ((i < saveData.rotation.Length)) ? saveData.rotation[i] : Quaternion.identity;
+			m_entries[i].isPositionSaved = ((i < saveData.isPositionSaved.Length)) ? saveData.isPositionSaved[i] : false;
 
-			if (i < styleStorage.isSpawned.Length && (styleStorage.isSpawned[i]))
+			if (i < saveData.isSpawned.Length && (saveData.isSpawned[i]))
 				m_characters[i] = SpawnCharacter(m_entries[i]);
 		}
 	}

@@ -149,14 +149,14 @@ public class HorseManager : MonoBehaviour, ISaveDataCollector
     /// </summary>
     private System.Collections.IEnumerator SpawnBehindPlayer(HorseController horse)
     {
-        var m_playerController = PlayerController.GetInstance();
-        var m_mainCamera = m_playerController.Camera.transform;
+        var playerController = PlayerController.GetInstance();
+        var cameraTransform = playerController.Camera.transform;
 
         Vector3 spawnPosition = Vector3.zero;
         bool foundSpawnPoint = false;
         bool navMeshExists = NavigationManager.Instance.NavigationGraphs.Count > 0;
-        Vector3 playerPosition = m_playerController.transform.position;
-        Vector3 cameraPosition = m_mainCamera.position;
+        Vector3 playerPosition = playerController.transform.position;
+        Vector3 cameraPosition = cameraTransform.position;
         // Flattens the camera position so the direction behind the player is horizontal.
         cameraPosition.y = playerPosition.y;
         Vector3 cameraForward = playerPosition - cameraPosition;

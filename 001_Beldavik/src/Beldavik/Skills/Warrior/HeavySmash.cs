@@ -101,19 +101,18 @@ namespace Beldavik.Skills.Warrior
             m_groundImpactEffect.Play(player.transform.TransformPoint(m_groundImpactOffset));
          }
 
-         StunEnemiesInFront();
+         StunEnemiesAround();
 
          Camera.main.SendMessage("OnCameraShake", "GroundShake", SendMessageOptions.DontRequireReceiver);
       }
 
 
-      private void StunEnemiesInFront() {
+      private void StunEnemiesAround() {
          PlayerController player = PlayerController.GetInstance();
-         // Despite the method name this is a full sphere around the player, not a cone in front.
-         Collider[] hI = Physics.OverlapSphere(player.transform.position, m_stunRadius, m_enemyMask.value);
+         Collider[] colliders = Physics.OverlapSphere(player.transform.position, m_stunRadius, m_enemyMask.value);
          HashSet<Character> rolledCharacters = new HashSet<Character>();
-         for (int i = 0; i < hI.Length; ++i) {
-            CharacterHitbox hitbox = hI[i].GetComponent<CharacterHitbox>();
+         for (int i = 0; i < colliders.Length; ++i) {
+            CharacterHitbox hitbox = colliders[i].GetComponent<CharacterHitbox>();
             Character enemyCharacter = hitbox.Character;
             if (enemyCharacter != null && RPGUtils.IsAllowedToDoDamage(m_playerCharacter, enemyCharacter) && rolledCharacters.Add(enemyCharacter)) {
                StunEnemy(enemyCharacter);
