@@ -861,31 +861,31 @@ public class Inventory : MonoBehaviour {
             return;
         }
 
-        int auxIndex;
+        int swapValue;
         if (itemType == ItemType.Usable) {
             // Swap id's
-            auxIndex = m_usableItemPages[pageIndex][slotA].id;
+            swapValue = m_usableItemPages[pageIndex][slotA].id;
             m_usableItemPages[pageIndex][slotA].id = m_usableItemPages[pageIndex][slotB].id;
-            m_usableItemPages[pageIndex][slotB].id = auxIndex;
+            m_usableItemPages[pageIndex][slotB].id = swapValue;
 
             // Swap stack sizes
-            auxIndex = m_usableItemPages[pageIndex][slotA].stackSize;
+            swapValue = m_usableItemPages[pageIndex][slotA].stackSize;
             m_usableItemPages[pageIndex][slotA].stackSize = m_usableItemPages[pageIndex][slotB].stackSize;
-            m_usableItemPages[pageIndex][slotB].stackSize = auxIndex;
+            m_usableItemPages[pageIndex][slotB].stackSize = swapValue;
 
             RaiseSlotChangedEvent(ItemType.Usable, m_usableItemPages[pageIndex][slotA].id, pageIndex, slotA);
             RaiseSlotChangedEvent(ItemType.Usable, m_usableItemPages[pageIndex][slotB].id, pageIndex, slotB);
         }
         else {
             // Swap id's
-            auxIndex = m_equipableItemPages[pageIndex][slotA].id;
+            swapValue = m_equipableItemPages[pageIndex][slotA].id;
             m_equipableItemPages[pageIndex][slotA].id = m_equipableItemPages[pageIndex][slotB].id;
-            m_equipableItemPages[pageIndex][slotB].id = auxIndex;
+            m_equipableItemPages[pageIndex][slotB].id = swapValue;
 
             // Swap stack sizes
-            auxIndex = m_equipableItemPages[pageIndex][slotA].stackSize;
+            swapValue = m_equipableItemPages[pageIndex][slotA].stackSize;
             m_equipableItemPages[pageIndex][slotA].stackSize = m_equipableItemPages[pageIndex][slotB].stackSize;
-            m_equipableItemPages[pageIndex][slotB].stackSize = auxIndex;
+            m_equipableItemPages[pageIndex][slotB].stackSize = swapValue;
 
             RaiseSlotChangedEvent(ItemType.Equipable, m_equipableItemPages[pageIndex][slotA].id, pageIndex, slotA);
             RaiseSlotChangedEvent(ItemType.Equipable, m_equipableItemPages[pageIndex][slotB].id, pageIndex, slotB);

@@ -151,12 +151,12 @@ public class Pool<T> : IDisposable where T : MonoBehaviour, IPoolable<T>
 		{
 			while (m_inactiveObjects.Count > 0)
 			{
-				T init = m_inactiveObjects.Dequeue();
+				T inactive = m_inactiveObjects.Dequeue();
 				// Skips instances Unity has already destroyed, such as after a scene change.
-				if (init != null)
+				if (inactive != null)
 				{
-					init.Expired -= HandleInstanceExpired;
-					GameObject.Destroy(init.gameObject);
+					inactive.Expired -= HandleInstanceExpired;
+					GameObject.Destroy(inactive.gameObject);
 				}
 			}
 

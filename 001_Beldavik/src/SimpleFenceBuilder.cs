@@ -771,16 +771,16 @@ public class SimpleFenceBuilder : MonoBehaviour
 			// fenceTurnIndex has already advanced past the turn just triggered, so the angle comes
 			// from the previous entry; an index of 0 means it wrapped, so the last used entry is
 			// fenceTurnsSize - 1.
-			int _lastAddedRotation = fenceTurnsSize - 1;
+			int lastTurnIndex = fenceTurnsSize - 1;
 			if (fenceTurnIndex != 0)
 			{
-				_lastAddedRotation = fenceTurnIndex - 1;
+				lastTurnIndex = fenceTurnIndex - 1;
 			}
 
-			fenceRotation += FenceTurns[_lastAddedRotation].turnAngle;
+			fenceRotation += FenceTurns[lastTurnIndex].turnAngle;
 			// The turn is added to cumulativeRotation so later pieces keep the new heading even
 			// when random rotation recomputes fenceRotation from the anchor's angle.
-			cumulativeRotation += FenceTurns[_lastAddedRotation].turnAngle;
+			cumulativeRotation += FenceTurns[lastTurnIndex].turnAngle;
 
 			applyTurn = false;
 		}
@@ -1078,10 +1078,10 @@ public class SimpleFenceBuilder : MonoBehaviour
 	float GetAngle(Vector3 newPos, Vector3 oldPos)
 	{
 		// create a line based on the points
-		Vector3 angle = newPos - oldPos;
+		Vector3 line = newPos - oldPos;
 		// ignore the height part of it and flatten it out
-		Vector3 forward = new Vector3(angle.x, 0f, angle.z);
+		Vector3 forward = new Vector3(line.x, 0f, line.z);
 		// work out the angle of the line and we have the x angle
-		return Vector3.Angle(angle, forward);
+		return Vector3.Angle(line, forward);
 	}
 }

@@ -207,12 +207,12 @@ namespace Beldavik
         void OnSaveGameActionConflict(GP_SnapshotConflict result)
         {
             GP_Snapshot localSnapshot = result.Snapshot;
-            GP_Snapshot explicitSnapshot = result.ConflictingSnapshot;
+            GP_Snapshot conflictingSnapshot = result.ConflictingSnapshot;
             GP_Snapshot resolvedSnapshot = localSnapshot;
 
-            if (localSnapshot.meta.LastModifiedTimestamp < explicitSnapshot.meta.LastModifiedTimestamp)
+            if (localSnapshot.meta.LastModifiedTimestamp < conflictingSnapshot.meta.LastModifiedTimestamp)
             {
-                resolvedSnapshot = explicitSnapshot;
+                resolvedSnapshot = conflictingSnapshot;
             }
 
             result.Resolve(resolvedSnapshot);

@@ -215,8 +215,8 @@ namespace Beldavik.Saving
 			{
 				// The guard on IsLoadingGame stops a second load from starting before the first
 				// finishes.
-				SaveGameLoader loaderOp = SaveGameLoader.Create( saveGame );
-				ILoadingOperation loadingOp = loaderOp.Load();
+				SaveGameLoader loader = SaveGameLoader.Create( saveGame );
+				ILoadingOperation loadingOp = loader.Load();
 				if ( loadingOp != null )
 				{
 					// Set only once a loading operation really exists, so a null operation cannot

@@ -119,8 +119,8 @@ namespace Beldavik.AI.Action
         {
             Vector3 dir = target.position - self.position;
             // This is a cosine, not an angle: 1 means straight ahead, 0 means to the side.
-            float angle = Vector3.Dot(dir.normalized, self.forward);
-            return (minTolerance <= angle) && (angle <= maxTolerance);
+            float cosine = Vector3.Dot(dir.normalized, self.forward);
+            return (minTolerance <= cosine) && (cosine <= maxTolerance);
         }
 
         protected abstract bool CanInitiateAttack(AI ai);

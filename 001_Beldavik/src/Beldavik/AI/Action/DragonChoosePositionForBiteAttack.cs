@@ -79,20 +79,20 @@ namespace Beldavik.AI.Action
             // Points from the target toward the dragon, so the destination is on the dragon's
             // side. If the two overlap, this is zero and the destination becomes the target's
             // position.
-            Vector3 toTarget = ai.Body.transform.position - target.transform.position;
-            toTarget.Normalize();
+            Vector3 offset = ai.Body.transform.position - target.transform.position;
+            offset.Normalize();
             // With min 4 and max 8 the point is 6 units from the target. Unlike the distance
             // check, this includes vertical offset.
-            Vector3 destination = target.transform.position + toTarget * (m_minHitRange + m_maxHitRange) / 2.0f;
+            Vector3 destination = target.transform.position + offset * (m_minHitRange + m_maxHitRange) / 2.0f;
 
             if (m_wanderAnchor != null)
             {
-                toTarget = destination - m_wanderAnchor.Value;
+                offset = destination - m_wanderAnchor.Value;
                 // Clamping can push the point out of bite range. It is still returned as success.
-                if (toTarget.magnitude > m_wanderRange)
+                if (offset.magnitude > m_wanderRange)
                 {
-                    toTarget.Normalize();
-                    destination = m_wanderAnchor.Value + toTarget * m_wanderRange;
+                    offset.Normalize();
+                    destination = m_wanderAnchor.Value + offset * m_wanderRange;
                 }
             }
 
