@@ -13,7 +13,7 @@ namespace Beldavik.UI
     /// </summary>
     public class UIGameOverMenu : MenuState
     {
-        #region Monsobehaviour Methods
+        #region MonoBehaviour Methods
         /// <summary>
         /// Subscribes once in Start; the menu opens after every death event for as long as this
         /// object lives.

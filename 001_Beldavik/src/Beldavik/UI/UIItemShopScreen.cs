@@ -512,17 +512,17 @@ namespace Beldavik.UI
         {
             // The page count is read for the starting item type only.
             int maxPageCount = m_inventory.GetPageCount(itemType);
-            int maxUsableSlotCount = m_inventory.MaxSlotsPerPage;
-            int maxEquipableSlotCount = 0;
+            int usableStartIndex = m_inventory.MaxSlotsPerPage;
+            int equipableStartIndex = 0;
 
             for (int i = pageIndex; i < maxPageCount; i++)
             {
                 // Resuming after a usable continues among the usables. Resuming after an equipable
                 // skips the usables entirely, because the start index equals MaxSlotsPerPage.
-                maxUsableSlotCount = (itemType == ItemType.Usable) ? (itemIndex + 1) : m_inventory.MaxSlotsPerPage;
-                maxEquipableSlotCount = (itemType == ItemType.Equipable) ? (itemIndex + 1) : 0;
+                usableStartIndex = (itemType == ItemType.Usable) ? (itemIndex + 1) : m_inventory.MaxSlotsPerPage;
+                equipableStartIndex = (itemType == ItemType.Equipable) ? (itemIndex + 1) : 0;
 
-                for (int j = maxUsableSlotCount; j < m_inventory.MaxSlotsPerPage; j++)
+                for (int j = usableStartIndex; j < m_inventory.MaxSlotsPerPage; j++)
                 {
                     if (m_inventory.GetSlotID(ItemType.Usable, i, j) != -1)
                     {
@@ -533,7 +533,7 @@ namespace Beldavik.UI
                     }
                 }
 
-                for (int j = maxEquipableSlotCount; j < m_inventory.MaxSlotsPerPage; j++)
+                for (int j = equipableStartIndex; j < m_inventory.MaxSlotsPerPage; j++)
                 {
                     int itemID = m_inventory.GetSlotID(ItemType.Equipable, i, j);
 
@@ -596,18 +596,18 @@ namespace Beldavik.UI
         /// </summary>
         private bool FindPreviousPlayerItem(ref int pageIndex, ref int itemIndex, ref ItemType itemType)
         {
-            int maxUsableSlotCount = m_inventory.MaxSlotsPerPage - 1;
-            int maxEquipableSlotCount = -1;
+            int usableStartIndex = m_inventory.MaxSlotsPerPage - 1;
+            int equipableStartIndex = -1;
             int itemID = -1;
 
             for (int i = pageIndex; i >= 0; i--)
             {
-                maxUsableSlotCount = (itemType == ItemType.Usable) ? (itemIndex - 1): m_inventory.MaxSlotsPerPage - 1;
+                usableStartIndex = (itemType == ItemType.Usable) ? (itemIndex - 1): m_inventory.MaxSlotsPerPage - 1;
                 // When resuming from a usable, the start index of -1 skips the equipables, since
                 // they come after the usables on the same page.
-                maxEquipableSlotCount = (itemType == ItemType.Equipable) ? (itemIndex - 1) : -1;
+                equipableStartIndex = (itemType == ItemType.Equipable) ? (itemIndex - 1) : -1;
 
-                for (int j = maxEquipableSlotCount; j >= 0; j--)
+                for (int j = equipableStartIndex; j >= 0; j--)
                 {
                     itemID = m_inventory.GetSlotID(ItemType.Equipable, i, j);
 
@@ -620,7 +620,7 @@ namespace Beldavik.UI
                     }
                 }
 
-                for (int j = maxUsableSlotCount; j >= 0; j--)
+                for (int j = usableStartIndex; j >= 0; j--)
                 {
                     itemID = m_inventory.GetSlotID(ItemType.Usable, i, j);
 

@@ -214,17 +214,17 @@ namespace Beldavik.UI
 		{
 			DeselectCurrentEntry();
 
-			UISyncSaveGameEntry cloudEntry = entry as UISyncSaveGameEntry;
+			UISyncSaveGameEntry syncEntry = entry as UISyncSaveGameEntry;
 
 			if (entry != null && !entry.IsEmpty)
 			{
-				m_selectedEntry = cloudEntry;
+				m_selectedEntry = syncEntry;
 				m_selectedEntry.OnSelected();
 
-				m_uploadButton.interactable = (IsConnected && !cloudEntry.IsCloudSave);
-				m_downloadButton.interactable = (IsConnected && cloudEntry.IsCloudSave);
+				m_uploadButton.interactable = (IsConnected && !syncEntry.IsCloudSave);
+				m_downloadButton.interactable = (IsConnected && syncEntry.IsCloudSave);
 				// Local saves can be deleted offline; deleting a cloud save needs a connection.
-				m_deleteButton.interactable = ((IsConnected && cloudEntry.IsCloudSave) || (!cloudEntry.IsCloudSave));
+				m_deleteButton.interactable = ((IsConnected && syncEntry.IsCloudSave) || (!syncEntry.IsCloudSave));
 				m_uploadAllButton.interactable = (IsConnected && m_saveGameManager.SaveGameCount > 0);
 				m_downloadAllButton.interactable = (IsConnected && m_cloudSaveGameManager.SaveGameCount > 0);
 			}
@@ -543,12 +543,12 @@ namespace Beldavik.UI
 
 		private IEnumerator DeleteCloudSaveAsync()
 		{
-			AsyncTask<bool> task = m_dialogBox.Open("Are you sure you want to delete the selected save game?", 
-			                                        UIDialogBox.ButtonLayout.AcceptAndDecline);
+			AsyncTask<bool> confirmTask = m_dialogBox.Open("Are you sure you want to delete the selected save game?", 
+			                                               UIDialogBox.ButtonLayout.AcceptAndDecline);
 			
-			yield return task;
+			yield return confirmTask;
 
-			if (!task.Value)
+			if (!confirmTask.Value)
 			{
 				yield break;
 			}
@@ -560,12 +560,12 @@ namespace Beldavik.UI
 				m_loadingDialogBox.Open("Deleting cloud save...");
 
 				// Passes the cloud manager index stored in CreateEntries, not a UniqueID.
-				AsyncTask<bool> task2 = m_cloudSaveGameManager.DeleteSaveGame(m_selectedEntry.ID);
-				yield return task2;
+				AsyncTask<bool> deleteTask = m_cloudSaveGameManager.DeleteSaveGame(m_selectedEntry.ID);
+				yield return deleteTask;
 
 				m_loadingDialogBox.Close();
 
-				if (!task2.Value)
+				if (!deleteTask.Value)
 				{
 					yield return m_dialogBox.Open("Failed to delete save game from the cloud!", 
 					                              UIDialogBox.ButtonLayout.OK);

@@ -114,7 +114,7 @@ namespace Beldavik.Skills.Mage
 				offset *= Random.value * m_lightningSpawnRadius;
 				offset.y = m_lightningSpawnHeight;
 
-				CreateArrow( position + offset );
+				CreateLightningStrike( position + offset );
 
 				// An interval of 0 still waits until the next frame, so at most one strike spawns
 				// per frame.
@@ -131,13 +131,13 @@ namespace Beldavik.Skills.Mage
 
 		}
 
-		private void CreateArrow( Vector3 position )
+		private void CreateLightningStrike( Vector3 position )
 		{
 			PooledProjectile projectile = m_lightningProjectile.SpawnAndFire( m_playerCharacter, position, Quaternion.identity );
 
-			LightningStrikeProjectile arrowProjectile = projectile.GetComponent<LightningStrikeProjectile>();
-			arrowProjectile.Collided += HandleProjectileCollided;
-			arrowProjectile.Destroyed += HandleProjectileDestroyed;
+			LightningStrikeProjectile strikeProjectile = projectile.GetComponent<LightningStrikeProjectile>();
+			strikeProjectile.Collided += HandleProjectileCollided;
+			strikeProjectile.Destroyed += HandleProjectileDestroyed;
 		}
 
 		private void HandleProjectileCollided( LightningStrikeProjectile lightningProjectileIntance, Character character, Vector3 position )
