@@ -482,7 +482,7 @@ public static class LevelScene
         var fence = new GameObject("Fence");
         fence.transform.position = new Vector3(-6f, 0f, 76f);
         fence.AddComponent<MeshRenderer>();
-        var builder = Add<SimpleFenceBuilder>(fence, "noOfFences", 6, "gatesEvery", 4, "FenceTurns", Enumerable.Range(0, 10).Select(i => new SimpleFenceBuilder._FenceTurns()).ToArray());
+        Add<SimpleFenceBuilder>(fence, "noOfFences", 6, "gatesEvery", 4, "FenceTurns", Enumerable.Range(0, 10).Select(i => new SimpleFenceBuilder._FenceTurns()).ToArray());
         var pieces = fence.GetComponent<SimpleFenceBuilderAssets>();
         pieces.goodFences = new[] { new SimpleFenceBuilderAssets.Fences { fenceObject = Host.Prefab("Fence piece", null), fenceLength = 2f } };
         pieces.miscellany = new[] { new SimpleFenceBuilderAssets.Fences { fenceObject = Host.Prefab("Gate", null), fenceLength = 3f, extraFencePosts = SimpleFenceBuilderAssets._posts.After } };

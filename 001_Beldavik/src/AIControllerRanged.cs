@@ -394,7 +394,7 @@ public class AIControllerRanged : AIController
                     GameObject weaponPrefab = this.LoadItemModel(m_weapon);
                     if (weaponPrefab != null)
                     {
-                        GameObject weaponInstance = (GameObject)Object.Instantiate(weaponPrefab);
+                        GameObject weaponInstance = Object.Instantiate(weaponPrefab);
 
                         m_weaponModel = weaponInstance.transform;
                     }
@@ -444,7 +444,7 @@ public class AIControllerRanged : AIController
                     GameObject quiverPrefab = this.LoadItemModel(m_quiver);
                     if (quiverPrefab != null)
                     {
-                        GameObject quiverInstance = (GameObject)Object.Instantiate(quiverPrefab);
+                        GameObject quiverInstance = Object.Instantiate(quiverPrefab);
 
                         m_quiverModel = quiverInstance.transform;
                     }

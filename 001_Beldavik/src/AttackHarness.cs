@@ -269,12 +269,10 @@ public class AttackHarness : MonoBehaviour
 
     private bool IsSlotPositionOnNavMesh(AI ai, Vector3 position)
     {
-        NavigationManager man = NavigationManager.Instance;
-
         // The point counts as on the nav mesh when any graph with the navigator's tags covers it
         // within the motor's max height offset. The navigator must be a BasicNavigator, or the
         // cast throws.
-        List<RAINNavigationGraph> graphList = man.GraphForPoint(position, ai.Motor.MaxHeightOffset, NavigationManager.GraphType.ANY, ((BasicNavigator)ai.Navigator).GraphTags);
+        List<RAINNavigationGraph> graphList = NavigationManager.Instance.GraphForPoint(position, ai.Motor.MaxHeightOffset, NavigationManager.GraphType.ANY, ((BasicNavigator)ai.Navigator).GraphTags);
 
         return graphList.Count > 0;
     }

@@ -79,7 +79,7 @@ public class Chest : MonoBehaviour, IIntractableItem
 
 	public void OnChestOpened()
 	{
-		GameObject uiObject = (GameObject)Instantiate(m_containerUIPrefab);
+		GameObject uiObject = Instantiate(m_containerUIPrefab);
 		m_containerWindow = uiObject.GetComponentInChildren<UIItemContainerScreen>();
 		m_containerWindow.SetItemContainer(m_itemContainer);
         m_containerWindow.Closed += HandleContainerWindowClosed;

@@ -13,7 +13,7 @@ public static class CombatUtils
         {
             // The instance appears at the prefab's own position and rotation with no parent;
             // callers place it.
-            GameObject instance = GameObject.Instantiate(prefab) as GameObject;
+            GameObject instance = GameObject.Instantiate(prefab);
             return instance.GetComponent<CombatProjectile>();
         }
 
@@ -34,7 +34,7 @@ public static class CombatUtils
     {
         if (prefab != null && prefab.GetComponent<CombatVisualEffect>() != null)
         {
-            GameObject instance = GameObject.Instantiate(prefab) as GameObject;
+            GameObject instance = GameObject.Instantiate(prefab);
             return instance.GetComponent<CombatVisualEffect>();
         }
 

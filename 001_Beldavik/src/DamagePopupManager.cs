@@ -54,7 +54,7 @@ public class DamagePopupManager : MonoBehaviour {
 
     private DamagePopup CreateNewPopup()
     {
-		var popupGO = Instantiate(m_damagePopupPrefab) as GameObject;
+		var popupGO = Instantiate(m_damagePopupPrefab);
         popupGO.transform.SetParent(transform, false);
         var popup = popupGO.GetComponent<DamagePopup>();
         // The popup reports when it finishes and is then returned to the pool.

@@ -89,7 +89,7 @@ public class DungeonDoor : MonoBehaviour, IIntractableItem, ISavableComponent {
 	/// </summary>
 	private void Unlock()
 	{
-		if (m_playerInventory.DestroyQuestItem ((int)m_keyID))
+		if (m_playerInventory.DestroyQuestItem (m_keyID))
 		{
 			m_isLocked = false;
 		}

@@ -61,7 +61,7 @@ public class PlayerSpawner : MonoBehaviour
 	    }
         else
 	    {
-	        currentPlayer = (GameObject) GameObject.Instantiate(m_playerPrefab, spawnPosition.Value, spawnRotation.Value);
+	        currentPlayer = GameObject.Instantiate(m_playerPrefab, spawnPosition.Value, spawnRotation.Value);
         }
 
 		CharacterMarker cm = GetComponent<CharacterMarker> ();

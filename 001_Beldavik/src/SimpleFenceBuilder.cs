@@ -594,7 +594,7 @@ public class SimpleFenceBuilder : MonoBehaviour
 					fence++;
 
 					int stockLeft = CalculateRemaining(sfb.goodFences) + CalculateRemaining(sfb.brokenFences) + (gatesEvery != 0 ? CalculateRemaining(sfb.miscellany) : 0);
-					reachedMinimumLength = fenceLength >= fenceMustBeAtLeastThisLong || stockLeft == 0 ? true : false;
+					reachedMinimumLength = fenceLength >= fenceMustBeAtLeastThisLong || stockLeft == 0;
 				}
 				while (fence < noOfFences && haveMinimumFenceLength == false);
 			}
@@ -712,7 +712,7 @@ public class SimpleFenceBuilder : MonoBehaviour
 
 					count++;
 
-					reachedMinimumLength = fenceLength >= fenceMustBeAtLeastThisLong ? true : false;
+					reachedMinimumLength = fenceLength >= fenceMustBeAtLeastThisLong;
 				}
 				while (count < noOfFences && haveMinimumFenceLength == false);
 			}
@@ -827,7 +827,7 @@ public class SimpleFenceBuilder : MonoBehaviour
 		}
 
 		// create the post
-		GameObject g = Instantiate(sfb.FencePostObject, fencePosition, Quaternion.AngleAxis(fenceRotation, Vector3.up)) as GameObject;
+		GameObject g = Instantiate(sfb.FencePostObject, fencePosition, Quaternion.AngleAxis(fenceRotation, Vector3.up));
 		g.transform.parent = transform;
 
 		if (chainLinkFences == true && _prevFenceObject != null)
@@ -836,7 +836,7 @@ public class SimpleFenceBuilder : MonoBehaviour
 		}
 
 		// Posts join the chain too, so the next fence hangs off the post.
-		_prevFenceObject = g.transform.gameObject;
+		_prevFenceObject = g;
 
 		height = SampleTerrain(fencePosition);
 
@@ -858,9 +858,7 @@ public class SimpleFenceBuilder : MonoBehaviour
 		}
 
 		// create the fence
-		GameObject go = Instantiate(obj, pos, Quaternion.AngleAxis(rot, Vector3.up)) as GameObject;
-
-		return go;
+		return Instantiate(obj, pos, Quaternion.AngleAxis(rot, Vector3.up));
 	}
 
 	/**

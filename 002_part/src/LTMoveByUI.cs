@@ -100,8 +100,7 @@ public class LTMoveByUI : MonoBehaviour
 
     void Reset()
     {
-        // The Vector3 zero is converted to a Vector2 zero.
-        amount = Vector3.zero;
+        amount = Vector2.zero;
         time = 0f;
         delay = 0f;
         loopCount = 0;

@@ -198,7 +198,6 @@ namespace UnityEngine
                 foreach (Component c in go.m_components.ToArray())
                 {
                     if (c.m_destroyed || !type.IsInstanceOfType(c)) continue;
-                    Behaviour b = c as Behaviour;
                     yield return c;
                 }
             }

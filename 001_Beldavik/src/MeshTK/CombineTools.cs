@@ -16,7 +16,7 @@ namespace MeshTK
             ArrayList combines = new ArrayList();
             
             // Also returns the parent's own MeshFilter if it has one.
-            MeshFilter[] filterF = (MeshFilter[])parent.GetComponentsInChildren<MeshFilter>();
+            MeshFilter[] filterF = parent.GetComponentsInChildren<MeshFilter>();
 
             foreach (MeshFilter filter in filterF)
             {
@@ -100,10 +100,9 @@ namespace MeshTK
             if (!meshRendererP) meshRendererP = parent.AddComponent<MeshRenderer>();
 
             //Assign materials
-            Material[] materialsArray = materials.ToArray();
             // Material m renders submesh m, so this order must match the order of the combine
             // list.
-            meshRendererP.materials = materialsArray;
+            meshRendererP.materials = materials.ToArray();
             // The parent can be among the deactivated objects above when it has a filter, so it is
             // re-activated here.
             parent.SetActive(true);

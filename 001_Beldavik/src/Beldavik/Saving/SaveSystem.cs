@@ -465,7 +465,7 @@ namespace Beldavik.Saving
 
 		private DataStorage OnLoadGlobalState()
 		{
-			DataStorage storage = m_serializer.Load( SaveSystemUtils.GetUserSettingsPath( m_saveLocation ) ) as DataStorage;
+			DataStorage storage = m_serializer.Load( SaveSystemUtils.GetUserSettingsPath( m_saveLocation ) );
 			return ( storage != null ) ? storage : new DataStorage();
 		}
 

@@ -193,7 +193,7 @@ namespace Beldavik.Saving
 			if ( prefab != null )
 			{
 				// parent the new object to this component
-				GameObject obj = GameObject.Instantiate( prefab ) as GameObject;
+				GameObject obj = GameObject.Instantiate( prefab );
 				// Parenting to this component ties the spawned object's lifetime to this scene.
 				obj.transform.parent = transform;
 

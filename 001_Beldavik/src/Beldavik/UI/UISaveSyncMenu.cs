@@ -199,7 +199,7 @@ namespace Beldavik.UI
 
 		private UISyncSaveGameEntry CreateEntry(ISaveGame saveGame, Transform saveEntryRoot)
 		{
-			GameObject newEntry = (GameObject)GameObject.Instantiate(m_saveEntryTemplate);
+			GameObject newEntry = GameObject.Instantiate(m_saveEntryTemplate);
 			newEntry.transform.SetParent(saveEntryRoot, false);
 			
 			UISyncSaveGameEntry entry = newEntry.GetComponent<UISyncSaveGameEntry>();

@@ -80,8 +80,7 @@ namespace Beldavik.AI.Action
 
             if (opponent != null)
             {
-                var dir = Utility.DirectionXZ(ai.Body.transform.position, opponent.transform.position);
-                return dir;
+                return Utility.DirectionXZ(ai.Body.transform.position, opponent.transform.position);
             }
             else
             {
