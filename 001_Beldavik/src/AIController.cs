@@ -104,8 +104,8 @@ public abstract class AIController : MonoBehaviour, IStatusEffectHandler
         else
         {
             // A missing projectile path is expected for bows, whose arrows come from the quiver,
-            // and for type 0.
-            if (item.type != 0 && item.type != EquipableType.Bow)
+            // and for melee weapons.
+            if (item.type != EquipableType.Melee && item.type != EquipableType.Bow)
             {
                 Debug.LogWarning("You did not assign an attack prefab path for item " + item.name);
             }

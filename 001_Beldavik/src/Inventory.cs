@@ -80,11 +80,11 @@ public class Inventory : MonoBehaviour {
                 // ItemStack is a struct, so slots are filled in place in the array; an id of -1
                 // with stack 0 marks an empty slot.
                 m_usableItemPages[i][j].itemType = ItemType.Usable;
-                m_usableItemPages[i][j].id = -1;
+                m_usableItemPages[i][j].id = EMPTY_ID;
                 m_usableItemPages[i][j].stackSize = 0;
 
                 m_equipableItemPages[i][j].itemType = ItemType.Equipable;
-                m_equipableItemPages[i][j].id = -1;
+                m_equipableItemPages[i][j].id = EMPTY_ID;
                 m_equipableItemPages[i][j].stackSize = 0;
             }
         }
@@ -479,7 +479,7 @@ public class Inventory : MonoBehaviour {
         pageIndex = slotIndex = -1;
         for (int i = 0; i < m_equipableItemPages.Count; i++) {
             for (int j = 0; j < m_maxSlotsPerPage; j++) {
-                if (m_equipableItemPages[i][j].id == -1) {
+                if (m_equipableItemPages[i][j].id == EMPTY_ID) {
                     pageIndex = i;
                     slotIndex = j;
                     return;

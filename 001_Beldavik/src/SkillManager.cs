@@ -161,7 +161,7 @@ public class SkillManager : MonoBehaviour
                     pClass.skills[i] = null;
                 }
 
-                RaiseSlotChangedEvent(classType, pClass.skills[i] != null ? pClass.skills[i].ID : -1, i);
+                RaiseSlotChangedEvent(classType, pClass.skills[i] != null ? pClass.skills[i].ID : EMPTY_ID, i);
             }
         }
     }

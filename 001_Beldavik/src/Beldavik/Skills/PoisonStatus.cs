@@ -99,7 +99,7 @@ namespace Beldavik.Skills
 				int damageDone = 0;
 				// Damage lands before the wait, so the first tick hits immediately on application.
 				RPGUtils.CalculateStatusEffectDamage (enemyCharacter, playerCharacter, StatusEffect.Poisoned, damagePerSecond, out damageDone);
-				DamagePopupManager.Show (enemyCharacter.transform, damageDone, 8);
+				DamagePopupManager.Show (enemyCharacter.transform, damageDone, (int)DamagePopup.DamagePopupStyle.Poison);
 				yield return new WaitForSeconds (1);
 				elapsedTime++;
 			}

@@ -45,7 +45,7 @@ namespace Beldavik.Tests
             PlayerClassManager playerClassManager = PlayerController.GetGameObject().GetComponent<PlayerClassManager>();
 
             // A mount ID of -1 means no mount. The mount is equipped on the Warrior class only.
-            if (mountID != -1)
+            if (mountID != Inventory.EMPTY_ID)
             {
                 playerInventory.EquipUsableItem(
                     PlayerClassType.Warrior,

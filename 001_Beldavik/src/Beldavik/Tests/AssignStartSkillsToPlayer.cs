@@ -18,7 +18,7 @@ namespace Beldavik.Tests
             {
                 // Only the first four entries are used. The index is the slot, so list order decides
                 // the input slot.
-                if (i >= 4)
+                if (i >= SkillManager.NUMBER_OF_SKILL_SLOTS)
                 {
                     break;
                 }
@@ -32,7 +32,7 @@ namespace Beldavik.Tests
             // Uses the same four-slot rule as the warrior list.
             for (int i = 0; i < rangerSkills.Length; ++i)
             {
-                if (i >= 4)
+                if (i >= SkillManager.NUMBER_OF_SKILL_SLOTS)
                 {
                     break;
                 }
@@ -46,7 +46,7 @@ namespace Beldavik.Tests
             // Uses the same four-slot rule as the warrior list.
             for (int i = 0; i < mageSkills.Length; ++i)
             {
-                if (i >= 4)
+                if (i >= SkillManager.NUMBER_OF_SKILL_SLOTS)
                 {
                     break;
                 }

@@ -209,7 +209,7 @@ namespace Beldavik.UI {
             for (int i = itemIndex + 1; i < m_itemShop.Items.Count; i++) {
                 ItemStack item = m_itemShop.GetItemStack(m_itemShop.Items[i]);
                 // Skips empty entries (id -1) and the fists equipable, which are not sold.
-                if (item.itemType == ItemType.Equipable && item.id == ItemDatabase.FistsItemID || item.id == -1) {
+                if (item.itemType == ItemType.Equipable && item.id == ItemDatabase.FistsItemID || item.id == Inventory.EMPTY_ID) {
                     continue;
                 }
 
@@ -270,7 +270,7 @@ namespace Beldavik.UI {
         private bool FindPreviousShopItem(ref int itemIndex) {
             for (int i = itemIndex - 1; i >= 0; i--) {
                 ItemStack item = m_itemShop.GetItemStack(m_itemShop.Items[i]);
-                if (item.itemType == ItemType.Equipable && item.id == ItemDatabase.FistsItemID || item.id == -1) {
+                if (item.itemType == ItemType.Equipable && item.id == ItemDatabase.FistsItemID || item.id == Inventory.EMPTY_ID) {
                     continue;
                 }
 

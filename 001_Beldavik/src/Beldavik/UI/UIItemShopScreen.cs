@@ -491,7 +491,7 @@ namespace Beldavik.UI
                     }
 
                     // Skip empty slots
-                    if (m_itemShop.Pages[i].items[j].id == -1)
+                    if (m_itemShop.Pages[i].items[j].id == Inventory.EMPTY_ID)
                     {
                         continue;
                     }
@@ -524,7 +524,7 @@ namespace Beldavik.UI
 
                 for (int j = usableStartIndex; j < m_inventory.MaxSlotsPerPage; j++)
                 {
-                    if (m_inventory.GetSlotID(ItemType.Usable, i, j) != -1)
+                    if (m_inventory.GetSlotID(ItemType.Usable, i, j) != Inventory.EMPTY_ID)
                     {
                         itemType = ItemType.Usable;
                         pageIndex = i;
@@ -537,7 +537,7 @@ namespace Beldavik.UI
                 {
                     int itemID = m_inventory.GetSlotID(ItemType.Equipable, i, j);
 
-                    if (itemID != -1 && itemID != ItemDatabase.FistsItemID)
+                    if (itemID != Inventory.EMPTY_ID && itemID != ItemDatabase.FistsItemID)
                     {
                         itemType = ItemType.Equipable;
                         pageIndex = i;
@@ -572,7 +572,7 @@ namespace Beldavik.UI
                     }
 
                     // Skip empty slots
-                    if (m_itemShop.Pages[i].items[j].id == -1)
+                    if (m_itemShop.Pages[i].items[j].id == Inventory.EMPTY_ID)
                     {
                         continue;
                     }
@@ -611,7 +611,7 @@ namespace Beldavik.UI
                 {
                     itemID = m_inventory.GetSlotID(ItemType.Equipable, i, j);
 
-                    if (itemID != -1 && itemID != ItemDatabase.FistsItemID)
+                    if (itemID != Inventory.EMPTY_ID && itemID != ItemDatabase.FistsItemID)
                     {
                         itemType = ItemType.Equipable;
                         pageIndex = i;
@@ -624,7 +624,7 @@ namespace Beldavik.UI
                 {
                     itemID = m_inventory.GetSlotID(ItemType.Usable, i, j);
 
-                    if (itemID != -1)
+                    if (itemID != Inventory.EMPTY_ID)
                     {
                         itemType = ItemType.Usable;
                         pageIndex = i;
