@@ -274,7 +274,7 @@ public static class LevelScene
         Add<UIInterface>(hud, "m_interactPrompt", prompt, "m_interactMessage", Child(prompt, "Message", Vector3.zero).AddComponent<Text>(),
             "m_notification", Child(hud, "Notification", Vector3.zero).AddComponent<Text>(), "m_questTracker", tracker);
         hud.AddComponent<UpdateQuestTracker>();
-        // The HUD fades in and its bars slide in from below as it shows (part 002's tweens).
+        // The HUD fades in and its bars slide in from below as it shows (the LT tweens).
         hud.AddComponent<CanvasGroup>().alpha = 0f;
         var ease = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
         Add<LTFadeIn>(hud, "time", 0.5f, "delay", 1f, "easing", ease, "playOnStart", true);
@@ -497,7 +497,7 @@ public static class LevelScene
         stone.transform.position = new Vector3(0f, 0f, 128f);
         Box(stone, Vector3.up, new Vector3(8f, 2f, 4f), true);
         Add<FastTravelTrigger>(stone, "m_fastTravelPointID", 1);
-        // Its crystal floats up and down, turns and swells (part 002's tweens).
+        // Its crystal floats up and down, turns and swells (the LT tweens).
         var crystal = Child(stone, "Crystal", new Vector3(0f, 2f, 0f));
         var ease = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
         Add<LTMoveBy>(crystal, "amount", new Vector3(0f, 0.5f, 0f), "time", 1f, "easing", ease, "loopCount", -1, "pingPongLoop", true, "playOnStart", true);
