@@ -88,8 +88,7 @@ public class SkillDatabase : MonoBehaviour
         foreach (Skill skill in m_databaseAsset.mageSkills)
             skill.Dispose();
 
-        if(m_instance == this)
-            m_instance = null;
+        m_instance = null;
     }
 
     #endregion
