@@ -256,6 +256,13 @@ public class SaveTests : SceneTest
         Assert.Null(standard.Load(path));
         File.WriteAllBytes(path, new byte[20]);
         Assert.Null(standard.Load(path));
+
+        // A file holding a type that no save holds is refused by both formats.
+        storage.Set("note", new System.Text.StringBuilder("edited"));
+        Assert.True(standard.Save(path, storage));
+        Assert.Null(standard.Load(path));
+        Assert.True(new ProtobufDataSerializer().Save(path, storage));
+        Assert.Null(new ProtobufDataSerializer().Load(path));
     }
 
     [Fact]

@@ -20,7 +20,7 @@ namespace Beldavik.Saving
         private const byte FORMAT_VERSION = 2;
 
         private static RuntimeTypeModel s_model;
-        private BinaryFormatter m_binaryFormatter = new BinaryFormatter();
+        private BinaryFormatter m_binaryFormatter = new BinaryFormatter { Binder = new SaveDataBinder() };
 
         public ProtobufDataSerializer()
         {

@@ -48,6 +48,8 @@ namespace Beldavik.Saving
 		public StandardDataSerializer()
 		{
 			m_binaryFormatter = new BinaryFormatter();
+			// The binder keeps a save file from naming types that saves don't hold.
+			m_binaryFormatter.Binder = new SaveDataBinder();
 			CreateTypeSurrogates();
 		}
 
