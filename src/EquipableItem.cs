@@ -125,8 +125,7 @@ public class EquipableItem
     // Weapon
     public bool IsWeapon
     {
-        // Shield counts as a weapon here, while Sword does not; check IsMeleeWeapon separately.
-        get { return type == EquipableType.Shield || type == EquipableType.Bow || type == EquipableType.Staff || type == EquipableType.SpellBook || type == EquipableType.Rifle; }
+        get { return type == EquipableType.Sword || type == EquipableType.Bow || type == EquipableType.Staff || type == EquipableType.SpellBook || type == EquipableType.Rifle; }
     }
     public bool IsMeleeWeapon
     {
@@ -134,7 +133,6 @@ public class EquipableItem
     }
     public bool IsRangedWeapon
     {
-        // Shield is a weapon but neither melee nor ranged.
         get { return type == EquipableType.Bow || type == EquipableType.Staff || type == EquipableType.SpellBook || type == EquipableType.Rifle; }
     }
     

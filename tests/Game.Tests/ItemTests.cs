@@ -185,6 +185,9 @@ public class ItemTests : SceneTest
         Assert.Equal((1, 10, 120), (Warrior.GetEquippedItem(PlayerEquipSlotType.Weapon).id, Warrior.Stats.AttackPower, Warrior.Stats.MaxHealth));
         Assert.Equal(Warrior.model.transform, Warrior.weaponModels[0].transform.parent);
         Assert.Equal(-1, Bag.GetSlotID(ItemType.Equipable, 0, 0));
+        // the sword is a weapon; a shield, with its own slot, is not
+        Assert.True(Warrior.GetEquippedItem(PlayerEquipSlotType.Weapon).IsWeapon);
+        Assert.False(new EquipableItem { type = EquipableType.Shield }.IsWeapon);
 
         Assert.True(Bag.UnequipItem(PlayerClassType.Warrior, PlayerEquipSlotType.Weapon, 0, 3));
         Host.Step();
