@@ -31,8 +31,8 @@ namespace MeshTK
                             continue;
 
                         // Materials are matched by name, so different materials that share a name
-                        // are treated as one. Null entries never match.
-                        int materialArrayIndex = materials.FindIndex(delegate (Material p) { return p != null ? p.name == renderer.sharedMaterials[s].name : false; });
+                        // are treated as one. Null entries never match, nor does a submesh without a material slot.
+                        int materialArrayIndex = materials.FindIndex(delegate (Material p) { return p != null && renderer.sharedMaterials.Length > s ? p.name == renderer.sharedMaterials[s].name : false; });
                         if (materialArrayIndex == -1)
                         {
 

@@ -283,6 +283,13 @@ public class EngineTests : SceneTest
                 part.transform.SetParent(parent.transform, false);
                 part.transform.localPosition = new Vector3(parts.Count * 2f, 0f, 0f);
                 var mesh = new Mesh { vertices = new[] { Vector3.zero, Vector3.up, Vector3.right }, triangles = new[] { 0, 1, 2 } };
+                if (parts.Count == 2)
+                {
+                    // the last part: two submeshes and one material slot
+                    var twice = new Mesh();
+                    twice.CombineMeshes(new[] { new CombineInstance { mesh = mesh }, new CombineInstance { mesh = mesh } }, false, false);
+                    mesh = twice;
+                }
                 part.AddComponent<MeshFilter>().sharedMesh = mesh;
                 part.AddComponent<MeshRenderer>().sharedMaterial = material;
                 parts.Add(part);
@@ -291,9 +298,10 @@ public class EngineTests : SceneTest
 
         MeshTK.CombineTools.CombineChildren(parent);
         Mesh combined = parent.GetComponent<MeshFilter>().sharedMesh;
-        Assert.Equal(new[] { stone, wood }, parent.GetComponent<MeshRenderer>().sharedMaterials);
-        Assert.Equal(2, combined.subMeshCount);
+        Assert.Equal(new[] { stone, wood, null }, parent.GetComponent<MeshRenderer>().sharedMaterials);
+        Assert.Equal(3, combined.subMeshCount);
         Assert.Equal(6, combined.GetTriangles(0).Length);
+        Assert.Equal(3, combined.GetTriangles(2).Length);
         Assert.All(parts, p => Assert.False(p.activeSelf));
         Assert.True(parent.activeSelf);
         // The third part's tip, where it stood in the world before the merge.
