@@ -163,7 +163,7 @@ public class HorseController : MonoBehaviour {
 	public HorseMountingDirection MountingDirection { get; set; }
 
 	/// <summary>
-	/// True for m_manualCameraControlTimeout seconds after the last rightward mouse motion, and
+	/// True for m_manualCameraControlTimeout seconds after the last mouse motion, and
 	/// always true while the animator reports the horse as idle.
 	/// </summary>
 	private bool ManualCameraControl {
@@ -211,7 +211,7 @@ public class HorseController : MonoBehaviour {
 			}
 
 		  //detect motion
-			if (TeamUtility.IO.InputManager.GetAxis("Mouse X") - m_lastMouseX > 0) {
+			if (TeamUtility.IO.InputManager.GetAxis("Mouse X") != 0) {
 				m_lastMouseMotionTime = TimeManager.time;
 			}
 

@@ -239,6 +239,15 @@ public class HorseInputTests : SceneTest
         Assert.True(Host.RunUntil(() => horse.RootTransform.position.y > 0.3f, 1f));
         Near(horse.RiderLink.position, m_player.transform.position);
 
+        // the mouse turning the camera steadily leftward keeps it under the player's control
+        var camera = Camera.main.GetComponent<SimpleRpgCamera>();
+        for (int i = 0; i < 30; i++)
+        {
+            Host.SetMouse(new Vector3(300f - 2f * i, 200f, 0f), false);
+            Host.Step();
+        }
+        Assert.True(camera.allowRotation);
+
         MobileInputAdapter.SetVertical(0f, 0f);
         Host.Run(1f);
         dismount.GetComponent<DismountButton>().Dismount();
